@@ -1,0 +1,783 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.IO;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace Csv2Dbf.Converter
+{
+    class CsvToDbfConverter : r.ConverterBase
+    {
+        private b.DbfWriter writer;
+        private StreamReader reader;
+
+        public override string GetVersion()
+        {
+            return "3.51";
+        }
+
+        public override string GetShortName()
+        {
+            return "csv2dbf";
+        }
+
+        public override string GetTitle()
+        {
+            return "CSV to DBF Converter";
+        }
+
+        public override List<string> GetRelatedFiles(string sourceFile, bool option)
+        {
+            return new List<string>();
+        }
+
+        public override bool OpenInput(BackgroundWorker worker)
+        {
+            try
+            {
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.Parsing, 0, zv, ""));
+
+                // The input encoding comes from lc. The output side later uses ld, so source and
+                // target encodings can differ.
+                System.Text.Encoding encode = v.AppHost.AppSettings.oq(v.AppHost.AppSettings.lc);
+
+                reader = new StreamReader(zv, encode);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        public override bool CloseInput()
+        {
+            reader.Close();
+            reader.Dispose();
+
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the target file only when none exists yet. Otherwise the existing table is opened
+        /// and appended to.
+        /// </summary>
+        private bool PrepareWriter(BackgroundWorker worker)
+        {
+            var parsed = false;
+
+            try
+            {
+                if (!File.Exists(aab))
+                {
+                    try
+                    {
+                        var parsedResult = CreateTargetFile();
+
+                        if (!parsedResult)
+                        {
+                            return false;
+                        }
+                    }
+                    catch (Exception x)
+                    {
+                        MessageBox.Show(x.ToString());
+                    }
+                }
+
+                writer = new b.DbfWriter();
+        
+                if (writer.bs())
+                {
+                    writer.bt(j.DbfFormat.rw, j.DbfFormat.rx);
+
+                    parsed = writer.bu(aab);
+                }
+
+                if (!parsed)
+                {
+                    writer = null;
+                }
+                else
+                {
+                    // Cases group the date formats by day/month/year order in steps of three. Any
+                    // index of 9 or more falls through to "asis".
+                    switch (v.AppHost.AppSettings.lw)
+                    {
+                        case 0:
+                        case 3:
+                        case 6:
+                            writer.el("dmy");
+                            break;
+                        case 1:
+                        case 4:
+                        case 7:
+                            writer.el("mdy");
+                            break;
+                        case 2:
+                        case 5:
+                        case 8:
+                            writer.el("ymd");
+                            break;
+                        default:
+                            writer.el("asis");
+                            break;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+
+            return parsed;
+        }
+
+        /// <summary>
+        /// Infers field names, types and widths from the head of the file, then creates an empty
+        /// table. This consumes lines from the reader, so ConvertRows must rewind it.
+        /// </summary>
+        private bool CreateTargetFile()
+        {
+            var result = false;
+
+            // The fixed arrays cap the table at 2048 columns.
+            var names = new string[2048];
+            var types = new char[2048];
+            int[] maxLen = new int[2048];
+            int[] inda = new int[2048];
+            var maxId = 0;
+
+            // Skips the first mz lines before the names line.
+            for (var i = 0; i < v.AppHost.AppSettings.mz; i++)
+            {
+                reader.ReadLine();
+            }
+
+            // The line after the skipped ones is always taken as the names line, even when mp is
+            // off. In that case the names come from acd or fall back to FLD_nnnn.
+            var line = reader.ReadLine();
+
+            if (line == null)
+            {
+                return result;
+            }
+
+            var lineItems = SplitLine(line);
+
+            maxId = Math.Max(maxId, lineItems.Count);
+
+            aam.Clear();
+            aan.Clear();
+
+            var id = 0;
+            
+            foreach (var item in lineItems)
+            {
+                string name = "";
+
+                var uname = acd(id, item);
+
+                if (uname != null)
+                {
+                    name = uname;
+                }
+                else if (v.AppHost.AppSettings.mp && Char.IsLetter(item.FirstOrDefault()))
+                {
+                    // Drivers at index 5 and above allow 31-character names. Older ones allow 10.
+                    var maxNameLength = (v.AppHost.AppSettings.lo >= 5 ? 31 : 10);
+
+                    var rgx = new Regex("[^a-zA-Z0-9_]");
+
+                    // Drops everything except letters, digits and underscore, then truncates. For
+                    // example, "Total Amount" becomes "TotalAmount", and then "TotalAmoun" at 10
+                    // characters.
+                    var pattern = new string (rgx.Replace(item, "").Take(maxNameLength).ToArray());
+
+                    // A name that matches an earlier column is discarded, so the column falls back
+                    // to FLD_nnnn.
+                    for (var i = 0; i < id; i++)
+                    {
+                        if (names[i] == pattern)
+                        {
+                            pattern = null;
+                        }
+                    }
+
+                    if (pattern != null)
+                    {
+                        name = pattern;
+                    }
+                }
+
+                if (name == "")
+                {
+                    // The number is one-based: column 0 gets FLD_0001.
+                    name = String.Format("FLD_{0:0000}", id + 1);
+                }
+
+                names[id] = name;
+
+                id++;
+            }
+
+            // With ll set, one more line is read past. It only widens the column count and adds no
+            // type evidence.
+            if (v.AppHost.AppSettings.ll)
+            {
+                line = reader.ReadLine();
+
+                if (line != null)
+                {
+                    lineItems = SplitLine(line);
+
+                    maxId = Math.Max(maxId, lineItems.Count);
+                }
+            }
+
+            {
+                // Only the first 100 data lines are sampled, so a longer value later in the file
+                // is not seen when widths are set.
+                const uint MAXRECORDSFORPARSE = 100;
+                uint parsedRecords = 0;
+
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (parsedRecords == MAXRECORDSFORPARSE)
+                        break;
+
+                    lineItems = SplitLine(line);
+
+                    maxId = Math.Max(maxId, lineItems.Count);
+
+                    var idx = 0;
+
+                    foreach (var item in lineItems)
+                    {
+                        var lenItem = item.Length;
+
+                        if (lenItem == 0)
+                        {
+                            idx++;
+
+                            continue;
+                        }
+
+                        // Uppercase codes are final for the sampling loop. Lowercase ('d', 'n',
+                        // 'l') are provisional and are rechecked on every non-empty value. Once a
+                        // column reaches 'C' it only grows in width.
+                        if (types[idx] == 'C')
+                        {
+                            maxLen[idx] = Math.Max(maxLen[idx], lenItem);
+                        }
+                        else if (types[idx] != 'D' && types[idx] != 'M' && types[idx] != 'N')
+                        {
+                            // Any value over 255 characters makes the column a memo for good.
+                            if (lenItem > 255)
+                            {
+                                types[idx] = 'M';
+                            }
+                            else if (!v.AppHost.AppSettings.mq && lenItem <= 20)
+                            {
+                                var isDate = false;
+
+                                //  Check for date only
+                                if ((lenItem == 10 && v.AppHost.AppSettings.lw < 9) || (lenItem == 8 && v.AppHost.AppSettings.lw == 9))
+                                {
+                                    var fOnlyItem = item.Replace(".", "").Replace("-", "").Replace("/", "");
+
+                                    // Separators are stripped before the digit check. For example,
+                                    // "25.12.2021" becomes "25122021", which is 8 digits, and the
+                                    // day/month ranges are then tested by serverDateFormat.
+                                    isDate = fOnlyItem.Length == 8 && fOnlyItem.All(char.IsDigit) && this.serverDateFormat(item) != null;
+                                }
+
+                                if (isDate)
+                                {
+                                    types[idx] = 'd';
+                                }
+                                else
+                                {
+                                    var dvalue = 0.0;
+
+                                    //  Check for numeric
+                                    if (ace(item, out dvalue) && dvalue != 0 && types[idx] != 'c')
+                                    {
+                                        types[idx] = 'n';
+                                        // Key is the width needed and Value is the number of
+                                        // decimals. Each is widened separately across rows.
+                                        var s = j.DbfFormat.ry(dvalue);
+
+                                        maxLen[idx] = Math.Max(maxLen[idx], s.Key);
+                                        inda[idx] = Math.Max(inda[idx], s.Value);
+                                    }
+                                    else
+                                    {
+                                        maxLen[idx] = Math.Max(maxLen[idx], lenItem);
+
+                                        types[idx] = 'C';
+                                    }
+
+                                    //  Check for logical T/F/0/1
+                                    if (lenItem == 1 && item.IndexOfAny(new char[] { ' ', 'T', 'F', 'N', 'Y', '1', '0' }) >= 0)
+                                    {
+                                        types[idx] = 'l';
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                types[idx] = 'C';
+
+                                maxLen[idx] = Math.Max(maxLen[idx], lenItem);
+                            }
+                        }
+
+                        idx++;
+                    }
+                }
+
+                for (var i = 0; i < maxId; i++)
+                {
+                    //  Fields that have no values/size - use defaults
+
+                    if (types[i] == 0)
+                    {
+                        types[i] = 'C';
+                    }
+
+                    // Uppercasing turns the provisional codes into real dBase types.
+                    types[i] = Char.ToUpper(types[i]);
+
+                    if (maxLen[i] == 0)
+                    {
+                        // A column that never had a non-empty sampled value gets width 10.
+                        maxLen[i] = 10;
+                    }
+
+                    if (inda[i] > 0)
+                    {
+                        // Total width is the digits plus the point plus the decimals, capped at
+                        // 20. For example, width 5 with 2 decimals becomes 8.
+                        maxLen[i] = Math.Min(20, maxLen[i] + 1 + inda[i]);
+                    }
+                }
+
+                //  Check options
+                if (v.AppHost.AppSettings.mx != null)
+                {
+                    for (var i = 0; i < Math.Min(v.AppHost.AppSettings.mx.Count(), maxId); i++)
+                    {
+                        var t = v.AppHost.AppSettings.mx[i].Split('(');
+
+                        if (t.Count() == 0 || t[0].Length == 0)
+                        {
+                            continue;
+                        }
+
+                        types[i] = t[0][0];
+
+                        if (t.Count() > 1)
+                        {
+                            var l = t[1].Split('.');
+
+                            int len = 0;
+                            int dec = 0;
+
+                            if (l.Count() > 0) int.TryParse(l[0].Replace(")", ""), out len);
+                            if (l.Count() > 1) int.TryParse(l[1].Replace(")", ""), out dec);
+
+                            if (len > 0)
+                            {
+                                maxLen[i] = len;
+                                inda[i] = dec;
+                            }
+                        }
+                    }
+                }
+
+                // nm gives overrides by name, such as "PRICE=N(10.2)". They are applied after the
+                // positional ones, so they win. Names that are not found are ignored.
+                for (var i = 0; i < v.AppHost.AppSettings.nm.Count(); i++)
+                {
+                    var e = v.AppHost.AppSettings.nm[i].Split('=');
+
+                    if (e.Count() > 1)
+                    {
+                        var j = 0;
+
+                        for (; j < maxId; j++)
+                        {
+                            if (names[j] == e[0])
+                            {
+                                break;
+                            }
+                        }
+
+                        if (j >= maxId)
+                            continue;
+
+                        var t = e[1].Split('(');
+
+                        types[j] = t[0][0];
+
+                        if (t.Count() > 1)
+                        {
+                            var l = t[1].Split('.');
+
+                            var len = 0;
+                            var dec = 0;
+
+                            if (l.Count() > 0) int.TryParse(l[0].Replace(")", ""), out len);
+                            if (l.Count() > 1) int.TryParse(l[1].Replace(")", ""), out dec);
+
+                            if (len > 0)
+                            {
+                                maxLen[j] = len;
+                                inda[j] = dec;
+                            }
+                        }
+                    }
+                }
+              
+                {
+                    var dbfWriter = new b.DbfWriter();
+
+                    var driverIndex = v.AppHost.AppSettings.lo;
+
+                    // Index 0 ("Auto") and index 1 both map to driver 0. Higher values shift down
+                    // by one, and 6 after the shift becomes 7.
+                    if (driverIndex > 0)
+                        driverIndex--;
+
+                    if (driverIndex == 5)
+                        driverIndex = 7;                //  dBase Level 7
+
+                    dbfWriter.ed(driverIndex, v.AppHost.AppSettings.mb, v.AppHost.AppSettings.mc);
+
+                    for (var i = 0; i < maxId; i++)
+                    {
+                        // Columns seen only in later rows have no name yet, so they are numbered
+                        // here.
+                        if (names[i] == null || names[i].FirstOrDefault() == 0)
+                            names[i] = String.Format("FLD_{0:0000}", i + 1);
+
+                        // Only N fields carry a decimal count.
+                        if (types[i] == 'N')
+                        {
+                            dbfWriter.ef(names[i], types[i], maxLen[i], inda[i]);
+                        }
+                        else
+                        {
+                            dbfWriter.ee(names[i], types[i], maxLen[i]);
+                        }
+                    }
+
+                    result = dbfWriter.ei(aab);
+                    
+                    dbfWriter = null;
+
+                    return result;
+                }
+            }
+        }
+
+        private bool FinishWriter(BackgroundWorker worker)
+        {
+            try
+            {
+                writer.bv();
+
+                writer = null;
+            }
+            catch (Exception)
+            {
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Splits on aai and then glues pieces back together while a field opened by a quote is
+        /// still unclosed. For example, with ',' the line "a,b",c gives the pieces "a / b" / c,
+        /// which yield a,b and c. An unclosed quote at the end of the line keeps its leading quote.
+        /// </summary>
+        private List<string> SplitLine(string line)
+        {
+            var result = new List<string>();
+
+            var lineItems = line.Split(new string[] { aai }, StringSplitOptions.None);
+                
+            if (lineItems.Length < 1)
+            {
+                return result;
+            }
+
+            var item = "";
+
+            foreach (var lineItem in lineItems)
+            {
+                if (item.Length > 0)
+                {
+                    item += aai;
+                    item += lineItem;
+                }
+                else
+                {
+                    item = lineItem;
+                }
+
+                // A lone quote character is treated as an opening quote, not as an empty quoted
+                // field.
+                if (item.Length > 0 && item.StartsWith("\""))
+                {
+                    if (item.Length > 1 && item.EndsWith("\""))
+                    {
+                        item = item.Substring(1, item.Length - 2);
+                    }
+                    else
+                    {
+                        continue;
+                    }
+                }
+
+                result.Add(item);
+
+                item = "";
+            }
+
+            if (item.Length > 0)
+            {
+                result.Add(item);
+            }
+
+            return result;
+        }
+
+        public override bool ConvertRows(BackgroundWorker worker)
+        {
+            var fi = new FileInfo(zv);
+            var fileLength = fi.Length;
+
+            zz = 100;
+
+            worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorOption, zz, "", ""));
+
+            if (!PrepareWriter(worker))
+            {
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.TargetName, 0, aab, ""));
+                return false;
+            }
+
+            System.Text.Encoding encode = v.AppHost.AppSettings.oq(v.AppHost.AppSettings.ld);
+
+            writer.ek(encode);
+
+            long progress = 0;
+
+            String line;
+            var nRecord = 0;
+            var pc = 0;
+            var pcPrev = -1;
+
+            try
+            {
+                // Rewinds because CreateTargetFile has already consumed the head of the file. The
+                // same skips are then replayed, but the names line is skipped only when mp is set.
+                reader.BaseStream.Seek(0, SeekOrigin.Begin);
+
+                for (var i = 0; i < v.AppHost.AppSettings.mz; i++)
+                {
+                    reader.ReadLine();
+                }
+
+                if (v.AppHost.AppSettings.mp)
+                {
+                    reader.ReadLine();
+                }
+
+                if (v.AppHost.AppSettings.ll)
+                {
+                    reader.ReadLine();
+                }
+
+                while ((line = reader.ReadLine()) != null)
+                {
+                    if (nRecord > aak) break;
+
+                    nRecord++;
+ 
+                    if (aal)
+                        break;
+
+                    // Counts characters, not bytes, and excludes line breaks. The percentage is
+                    // therefore approximate and may stay below 100.
+                    progress += line.Length;
+
+                    pc = (int)(100.0 * progress / fileLength);
+
+                    // Progress is reported only when the whole percentage changes, which limits
+                    // cross-thread messages.
+                    if (pcPrev != pc)
+                    {
+                        worker.ReportProgress(pc, new q.ProgressReport(p.ProgressKind.ConvertorProgress, pc, "", ""));
+
+                        pcPrev = pc;
+                    }
+                
+                    var lineItems = SplitLine(line);
+
+                    writer.cs();
+
+                    var fieldNo = 0;
+
+                    foreach (var item in lineItems)
+                    {
+                        if (item != null)
+                        {
+                            var isDoubleValue = 0.0;
+
+                            // When the item does not parse, the writer receives 0.0 alongside the
+                            // text.
+                            ace(item, out isDoubleValue);
+
+                            writer.cy(fieldNo, this.formatValue(item, writer.dz(fieldNo)), isDoubleValue);
+                        }
+
+                        fieldNo++;
+                    }
+
+                    writer.df(false);
+
+                    aaa++;
+                }
+            }
+            catch (Exception)
+            {
+                // Setting aal makes sure no completion message is sent after the read error.
+                aal = true;
+
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorReadLineError, 0, nRecord.ToString(), ""));
+            }
+
+            FinishWriter(worker);
+
+            if (aal == false)
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorCompleted, 0, aab, ""));
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the date as yyyymmdd, or null when the parts are out of range. The check is only
+        /// 1–31 for the day, so a date such as "31.02.2021" passes.
+        /// </summary>
+        private string serverDateFormat(string strVal)
+        {
+            if (strVal == null)
+                return null;
+
+            string result = null;
+
+            string sDay, sMonth, sYear;
+
+            switch (v.AppHost.AppSettings.lw)
+            {
+                // Format 9 and any unknown index expect yyyymmdd positions. For example,
+                // "20211225" gives year 2021, month 12 and day 25.
+                default:
+
+                    if (strVal.Length < 8)
+                    {
+                        return null;
+                    }
+
+                    //  asis
+                    sDay = strVal.Substring(6, 2);
+                    sMonth = strVal.Substring(4, 2);
+                    sYear = strVal.Substring(0, 4);
+
+                    break;
+
+                case 0:
+                case 3:
+                case 6:
+
+                    if (strVal.Length < 10)
+                    {
+                        return null;
+                    }
+
+                    sDay = strVal.Substring(0, 2);
+                    sMonth = strVal.Substring(3, 2);
+                    sYear = strVal.Substring(6, 4);
+
+                    break;
+
+                case 1:
+                case 4:
+                case 7:
+                    if (strVal.Length < 10)
+                    {
+                        return null;
+                    }
+
+                    sMonth = strVal.Substring(0, 2);
+                    sDay = strVal.Substring(3, 2);
+                    sYear = strVal.Substring(6, 4);
+                    
+                    break;
+
+                // Year-first formats read the day at position 8. For example, "2021-12-25" gives
+                // day 25 and month 12.
+                case 2:
+                case 5:
+                case 8:
+                    if (strVal.Length < 10)
+                    {
+                        return null;
+                    }
+
+                    sDay = strVal.Substring(8, 2);
+                    sMonth = strVal.Substring(5, 2);
+                    sYear = strVal.Substring(0, 4);
+
+                    break;
+            }
+
+            var lDay = 0;
+            int.TryParse(sDay, out lDay);
+
+            var lMonth = 0;
+            int.TryParse(sMonth, out lMonth);
+
+            var lYear = 0;
+            int.TryParse(sYear, out lYear);
+
+            if ((lMonth >= 1 && lMonth <= 12) && (lDay >= 1 && lDay <= 31) && (lYear <= 9999))
+            {
+                result = String.Format("{0:0000}{1:00}{2:00}", lYear, lMonth, lDay);
+            }
+
+            return result;
+        }
+
+        private string formatValue(string inStr, Char type)
+        {
+            inStr = v.AppHost.AppSettings.ow(inStr);
+            inStr = v.AppHost.AppSettings.ov(inStr);
+
+            return inStr;
+        }
+
+        public CsvToDbfConverter()
+        {
+            Bootstrap.StartupHelper.Initialize();
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+
+namespace DbfFields {
+	public class FieldDescriptor
+	{
+		public string Name;
+		public char Type;
+		public int Length;
+		public int Decimals;
+		public string Display;
+		public string Caption;
+		public bool IsKey;
+		
+		public FieldDescriptor(string k, char t, int w, int p)
+		{
+			Name = k;
+
+			Type = t;
+			Length = w;
+			Decimals = p;
+
+			Display = Type + "(" + Length + "." + Decimals + ")";
+		}
+
+		/// <summary>
+		/// Builds an identifier from k. If k does not start with a letter, or is null or empty, it
+		/// becomes FLD_ plus the four-digit count, so count 7 gives FLD_0007. The name is cut to 10
+		/// characters, or to 31 when transferFormat is 6.
+		/// </summary>
+		public string BuildColumnName(string k, int count)
+		{
+			String res = "";
+			
+			String s = k;
+
+			if (s != null)
+			{
+				if (v.Engine.AppSettings.upperStringForId)
+					s = s.ToUpper();
+			}
+
+			if (s != null && char.IsLetter(s.FirstOrDefault()))
+				res = s.Replace(" ", @"_");
+			
+			if (res == "")
+				res = String.Format("FLD_{0:0000}", count);
+
+			int l1 = res.Length;
+			int l2 = 10;
+
+			if (v.Engine.AppSettings.transferFormat == 6)
+			{
+				l2 = 31;
+			}
+
+			res = res.Substring(0, Math.Min(l1, l2));
+
+			return res;
+		}
+	}
+}

@@ -1,0 +1,593 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.IO;
+using System.Windows.Forms;
+using System.Data;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Globalization;
+using FileActions;
+using Progress;
+using Shared;
+using l;
+
+namespace Conversion
+{
+    /// <summary>
+    /// Shared conversion flow. Subclasses override source listing, open and close, the per-table
+    /// and default conversion, and output path resolution. PrepareRun resets the per-run state.
+    /// </summary>
+    public class ConverterBase
+    {
+        public Dictionary<string, Array> ArraysByKey;
+        public string SourceFile;
+        public Array SelectedTables;
+        public string CurrentTable;
+        public string EmptyFileName;
+        public int ProgressTotal;
+        public int RecordCount;
+        public string OutputFile;
+        public string LastOutputFile;
+        public bool IsPrepared;
+        public AutoResetEvent UserResponse;
+        public ExistingFileAction CurrentFileAction;
+        public ExistingFileAction PendingFileAction;
+        public System.DateTime StartTime;
+        public string Separator;
+        public string OpenPassword;
+        public uint InvalidIndex;
+        public bool IsCancelled;
+        public List<int> RecordRows;
+        public List<string> RecordValues;
+        public string BaseUrl;
+        private string sGroupSep;
+
+        public ConverterBase()
+            :base()
+        {
+            RecordRows = new List<int>();
+            RecordValues = new List<string>();
+            // Captured once from the thread culture at construction. TryParseNumber strips it, so
+            // a culture change made later is not seen.
+            sGroupSep = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator;
+            ArraysByKey = new Dictionary<string, Array>();
+            // Starts unsignaled. The worker blocks on it in prepareOutputFile until the UI answers
+            // the existing-file question and calls Set.
+            UserResponse = new AutoResetEvent(false);
+            InvalidIndex = uint.MaxValue;
+            LastOutputFile = null;
+            OpenPassword = null;
+            IsCancelled = false;
+            BaseUrl = "http://www.obtelix.com/";
+        }
+        /// <summary>
+        /// Call before every run. Clearing LastOutputFile lets an output file left by an earlier
+        /// run be deleted once again.
+        /// </summary>
+        public void PrepareRun()
+        {
+            SourceFile = null;
+            SelectedTables = null;
+            CurrentTable = null;
+            EmptyFileName = null;
+            ProgressTotal = 0;
+            RecordCount = 0;
+            OutputFile = null;
+            LastOutputFile = null;
+            OpenPassword = null;
+            IsPrepared = true;
+            // "PIPE" and "TAB" are keywords. Any other value is used literally as the separator,
+            // for example ";".
+            if (SharedState.Options.sepChar == "PIPE") { Separator = "|"; }
+            else if (SharedState.Options.sepChar == "TAB") { Separator = "\t"; }
+            else { Separator = SharedState.Options.sepChar; }
+        }
+        public void OpenOrderPage()
+        {
+            Process.Start(BaseUrl +  "order/" + SharedState.Converter.GetProductCode() + "/");
+        }
+        public void OpenProductPage()
+        {
+            Process.Start(BaseUrl + SharedState.Converter.GetProductCode() + "/");
+        }
+        public void OpenHelpPage()
+        {
+            Process.Start(BaseUrl +  "winhelp/winhelp.php?product=" + SharedState.Converter.GetProductCode());
+        }
+        public void OpenSupportPage()
+        {
+            Process.Start(BaseUrl + "support/");
+        }
+        public virtual string GetVersion() { return "3.0"; }
+        public virtual string GetProductCode() { return "logo"; }
+        public virtual string GetConverterName() { return "Converter"; }
+        public virtual List<string> ListSourceItems(string fn, bool includeSystem) { List<string> ls = new List<string>(); return ls; }
+        /// <summary>
+        /// A missing file and a failed open give the same CannotOpen report, sent with percent
+        /// value 2.
+        /// </summary>
+        public bool TryOpenSource(BackgroundWorker worker)
+        {
+            if (File.Exists(SourceFile) && OpenSource(worker)) { return true; }
+            worker.ReportProgress(2, new ProgressReport(ProgressKind.CannotOpen, 0, SourceFile, ""));
+            return false;
+        }
+        /// <summary>
+        /// A source that lists tables gets one output per table; otherwise the whole file goes to
+        /// one output. Returns false only when the existing-file prompt is cancelled.
+        /// </summary>
+        public bool RunConversion(BackgroundWorker worker)
+        {
+            List<string> ls = ListSourceItems(SourceFile, true);
+            if (ls.Count() > 0)
+            {
+                foreach (string s in ls)
+                {
+                    // A null or empty SelectedTables converts every listed table. The name match
+                    // ignores case.
+                    if ((SelectedTables != null) && (SelectedTables.Length > 0))
+                    {
+                        bool ff = false;
+                        foreach (string s1 in SelectedTables)
+                        {
+                            if (s1.ToLower() == s.ToLower()) { ff = true; break; }
+                        }
+                        if (!ff) { continue; }
+                    }
+                    CurrentTable = s;
+                    int w = prepareOutputFile(SourceFile, CurrentTable, worker);
+                    if (w == -1)
+                    {
+                        // On cancel the source is closed before returning. The single-output
+                        // branch below returns without closing.
+                        CloseSource();
+                        return false;
+                    }
+                    else if (w == 0)
+                    {
+                        worker.ReportProgress(0, new ProgressReport(ProgressKind.Skipped, 0, EmptyFileName, ""));
+                        continue;
+                    }
+                    worker.ReportProgress(0, new ProgressReport(ProgressKind.Start, 0, SourceFile, OutputFile));
+                    StartTime = System.DateTime.Now;
+                    if (ReportOutputReady(worker))
+                    {
+                        worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, ""));
+                    }
+                }
+            }
+            else
+            {
+                int w = prepareOutputFile(SourceFile, null, worker);
+                if (w == -1) { return false; }
+                else if (w == 0) { worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, "")); return true; }
+                worker.ReportProgress(0, new ProgressReport(ProgressKind.Start, 0, SourceFile, OutputFile));
+                StartTime = System.DateTime.Now;
+                if (RunDefaultConversion(worker))
+                {
+                    worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, ""));
+                }
+            }
+            return true;
+        }
+        /// <summary>
+        /// Inserts or raises a numeric counter before the extension until the name is unused.
+        /// "a.csv" becomes "a.1.csv", and "a.1.csv" becomes "a.2.csv". A non-numeric inner part
+        /// parses as 0 and is replaced, so "a.b.csv" becomes "a.1.csv".
+        /// </summary>
+        private string getUniqueName(string fileName)
+        {
+            while (true)
+            {
+                string ext = Path.GetExtension(fileName);
+                string fn = Path.GetFileNameWithoutExtension(fileName);
+                string rn = Path.GetExtension(fn);
+                if (ext.StartsWith("."))
+                {
+                    ext = ext.Substring(1);
+                }
+                if (rn.StartsWith("."))
+                {
+                    rn = rn.Substring(1);
+                }
+                if (rn.Length > 0)
+                {
+                    fn = Path.GetFileNameWithoutExtension(fn);
+                }
+                int r;
+                // On parse failure r stays 0, so the counter starts at 1.
+                int.TryParse(rn, out r);
+                r++;
+                rn = r.ToString();
+                fileName = Path.Combine(Path.GetDirectoryName(fileName), fn + "." + rn + "." + ext);
+                if (!File.Exists(fileName))
+                {
+                    break;
+                }
+            }
+            return fileName;
+        }
+        /// <summary>
+        /// Sets OutputFile. Returns -1 to cancel the run, 0 to skip this output, and 1 to go ahead.
+        /// </summary>
+        private int prepareOutputFile(string w, string ds, BackgroundWorker worker)
+        {
+            string o_folder = SharedState.Options.outputFolder;
+            bool o_exists = false;
+            // With outputUseFolder, a value that is not an existing directory is cut to its parent
+            // directory, so the option may hold a file path. Without it, a non-directory value is
+            // used as the output path itself.
+            if (Directory.Exists(o_folder)) { o_exists = true; }
+            if ((ds != null) && (ds.Length > 0))
+            {
+                string o1 = ds + "." + SharedState.Options.outputExt;
+                if (SharedState.Options.outputUseFolder)
+                {
+                    if (!o_exists) { o_folder = Path.GetDirectoryName(o_folder); }
+                    o_folder = Path.Combine(o_folder, o1);
+                }
+                else
+                {
+                    if (o_exists) { o_folder = Path.Combine(o_folder, o1); }
+                }
+            }
+            else
+            {
+                // For a file with no tables, the output is named after the source file with its
+                // extension swapped.
+                string o1 = Path.ChangeExtension(Path.GetFileName(w), SharedState.Options.outputExt);
+                if (SharedState.Options.outputUseFolder)
+                {
+                    if (!o_exists) { o_folder = Path.GetDirectoryName(o_folder); }
+                    o_folder = Path.Combine(o_folder, o1);
+                }
+                else
+                {
+                    if (o_exists) { o_folder = Path.Combine(o_folder, o1); }
+                }
+            }
+            OutputFile = ResolveOutputPath(o_folder);
+
+            if (File.Exists(OutputFile))
+            {
+                CurrentFileAction = SharedState.Options.onDupFile;
+                if (CurrentFileAction == ExistingFileAction.askType)
+                {
+                    worker.ReportProgress(0, new ProgressReport(ProgressKind.AskExistingFile, 0, SourceFile, OutputFile));
+                    // The UI must set CurrentFileAction before signalling. If it is still askType
+                    // afterwards, the switch treats that as cancel.
+                    UserResponse.WaitOne();
+                }
+                switch (CurrentFileAction)
+                {
+                    case ExistingFileAction.useType:
+                        break;
+                    case ExistingFileAction.skipType:
+                        return 0;
+                    case ExistingFileAction.uniqueType:
+                        OutputFile = getUniqueName(OutputFile);
+                        break;
+                    case ExistingFileAction.askType:
+                        IsCancelled = true;
+                        return -1;
+                    default:
+                        // Any other action overwrites. The file is deleted only once per path, so
+                        // several tables written to the same fixed path do not wipe each other's
+                        // output.
+                        if ((LastOutputFile == null) || (LastOutputFile != OutputFile))
+                        {
+                            try
+                            {
+                                // Set before the delete, so a failed delete is reported once and
+                                // not retried for this path.
+                                LastOutputFile = OutputFile;
+                                File.Delete(OutputFile);
+                            }
+                            catch (Exception)
+                            {
+                                worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotRemove, 0, OutputFile, ""));
+                            }
+                        }
+                        break;
+                }
+            }
+            else
+            {
+                LastOutputFile = OutputFile;
+            }
+            return 1;
+        }
+        public virtual string ResolveOutputPath(string o) { return o; }
+        public virtual bool OpenSource(BackgroundWorker worker) { MessageBox.Show("Error in openSourceFile"); return true; }
+        public virtual bool CloseSource() { MessageBox.Show("Error in closeSourceFile"); return true; }
+        /// <summary>
+        /// Placeholder run that reports steps 1 to 100, 10 ms apart, and checks IsCancelled after
+        /// each step. It always returns true.
+        /// </summary>
+        public virtual bool RunDefaultConversion(BackgroundWorker worker)
+        {
+            ProgressTotal = 100;
+            worker.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, 100, "", ""));
+            for (int j = 1; j <= 100; j++)
+            {
+                worker.ReportProgress(j, new ProgressReport(ProgressKind.Step, j, "", ""));
+                Thread.Sleep(10);
+                if (IsCancelled) { break; }
+            }
+            if (!IsCancelled) { worker.ReportProgress(0, new ProgressReport(ProgressKind.Done, 100, OutputFile, "")); }
+            return true;
+        }
+        public virtual bool ReportOutputReady(BackgroundWorker worker)
+        {
+            worker.ReportProgress(0, new ProgressReport(ProgressKind.OutputReady, 100, OutputFile, ""));
+            return true;
+        }
+        /// <summary>
+        /// Appends one line per call. A null loggerFile turns logging off. Write errors are
+        /// swallowed so that logging never stops a conversion.
+        /// </summary>
+        public void AppendLog(string s)
+        {
+            if (SharedState.Options.loggerFile != null)
+            {
+                try
+                {
+                    using (StreamWriter sw = new StreamWriter(SharedState.Options.loggerFile, true))
+                    {
+                        sw.WriteLine(s);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+        public void LogSkipped(TextBox tb, string s_sk)
+        {
+            string ss = string.Format("Skipped: {0}", s_sk);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            tb.AppendText(Environment.NewLine);
+            AppendLog(ss);
+        }
+        public void LogCannotRemove(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Cannot remove output file: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogCannotCreate(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Cannot create output file: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogMessage(TextBox tb, string s_file)
+        {
+            string ss = string.Format("{0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogLoading(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Loading the file: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogCannotOpen(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Cannot open: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogCannotOpenOrCreate(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Cannot open or create: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogCannotSave(TextBox tb, string s_file)
+        {
+            string ss = string.Format("Cannot save: {0}", s_file);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogStart(TextBox tb, string s_ifile, string s_ofile)
+        {
+            string ss = string.Format("Start converting: {0} -> {1}", s_ifile, s_ofile);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogTable(TextBox tb, string s_fieldname)
+        {
+            string ss = string.Format("  Table: {0}", s_fieldname);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogSpacer(TextBox tb)
+        {
+        }
+        public void LogIndentedSkip(TextBox tb, string s_fieldname)
+        {
+            string ss = string.Format("  Skipped: {0}", s_fieldname);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+        }
+        public void LogBlank(TextBox tb)
+        {
+        }
+        public void LogGap(TextBox tb)
+        {
+        }
+        public void LogDone(TextBox tb, string s_file)
+        {
+            // A missing output file is reported as 0 bytes.
+            FileInfo o_file = new FileInfo(s_file);
+            long l = o_file.Exists ? o_file.Length : 0;
+            string ss = string.Format("Done, {0} records, size of the output file: {1} bytes", RecordCount, l);
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            AppendLog(ss);
+            tb.AppendText(Environment.NewLine);
+            TimeSpan elapsed = System.DateTime.Now - StartTime;
+            // TotalHours keeps runs over a day readable, for example "26:03:05" rather than
+            // wrapping the hours.
+            string rtime = string.Format("Time: {0:00}:{1:00}:{2:00}", (int)elapsed.TotalHours, elapsed.Minutes, elapsed.Seconds);
+            tb.AppendText(rtime);
+            tb.AppendText(Environment.NewLine);
+            AppendLog(rtime);
+        }
+        public void LogCancelled(TextBox tb)
+        {
+            string ss = "Cancelled!";
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            tb.AppendText(Environment.NewLine);
+            AppendLog(ss);
+        }
+        public void LogFinished(TextBox tb)
+        {
+            string ss = "Finished!";
+            tb.AppendText(Environment.NewLine);
+            tb.AppendText(ss);
+            tb.AppendText(Environment.NewLine);
+            AppendLog(ss);
+        }
+        /// <summary>
+        /// FindItemWithText matches by prefix. A new text is therefore not added if an existing
+        /// item begins with it.
+        /// </summary>
+        public void AddListItem(ListView lv, string ss)
+        {
+            ListViewItem lvi = lv.FindItemWithText(ss);
+            if (lvi == null)
+            {
+                lv.Items.Add(ss, ss);
+            }
+        }
+        /// <summary>
+        /// dateType 0-2 use ".", 3-5 use "-", and 6-8 use "/". Within each group the first value
+        /// gives day-month-year, the second month-day-year and the third year-month-day. Any other
+        /// value gives year-month-day with no separator, 8 characters for the date part.
+        /// </summary>
+        public string FormatDateTime(int year, int month, int day, int hour, int minute, int second)
+        {
+            string s = "";
+            string fch = "";
+            int sz = 10;
+            switch (SharedState.Options.dateType)
+            {
+                case 0: case 1: case 2: fch = "."; break;
+                case 3: case 4: case 5: fch = "-"; break;
+                case 6: case 7: case 8: fch = "/"; break;
+                default: sz = 8; break;
+            }
+            switch (SharedState.Options.dateType)
+            {
+                case 0: case 3: case 6: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", day, fch, month, fch, year, hour, minute, second); break;
+                case 1: case 4: case 7: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", month, fch, day, fch, year, hour, minute, second); break;
+                case 8: default: s = string.Format("{0:0000}{1}{2:00}{3}{4:00} {5:00}:{6:00}:{7:00}", year, fch, month, fch, day, hour, minute, second); break;
+            }
+            // At exactly midnight only the date part is kept. That is 10 characters, or 8 without
+            // a separator, for example "dd.MM.yyyy".
+            if (hour + minute + second == 0)
+            {
+                s = s.Substring(0, sz);
+            }
+            return s;
+        }
+        /// <summary>
+        /// Returns 0 when no lookup file exists or it fails to load, and -1 when the field maps to
+        /// an empty string. Otherwise it returns 1 plus the number of parts: "Varchar;20" gives 3,
+        /// with schemaType "Varchar" and precision "20". A first part of "=" keeps the original
+        /// name.
+        /// </summary>
+        public int ReadMapping(string fieldname, out string schemaType, out string precision)
+        {
+            schemaType = null;
+            precision = null;
+            int retv = 0;
+            i.LookupFile env_choice = null;
+            // The outputPath lookup is keyed by the source file name only. The inputPath lookup is
+            // keyed by the full source path. outputPath wins when both exist.
+            if (File.Exists(SharedState.Options.outputPath)) { env_choice = new i.LookupFile(SharedState.Options.outputPath, Path.GetFileName(SourceFile)); }
+            else if (File.Exists(SharedState.Options.inputPath)) { env_choice = new i.LookupFile(SharedState.Options.inputPath, SourceFile); }
+            if (env_choice == null) { return retv; }
+            if (!env_choice.Load()) { return retv; }
+            string ss = env_choice.Lookup(fieldname);
+            if (ss == "") { return -1; }
+            Array als = ss.Split(new char[] { ';' });
+            retv++;
+            if (als != null)
+            {
+                if (als.Length > 0) {string s1 = (string)als.GetValue(0); if (s1 != "=") { schemaType = s1; } retv++; }
+                if (als.Length > 1) {precision = (string)als.GetValue(1); retv++;}
+            }
+            return retv;
+        }
+        /// <summary>
+        /// A field mapped to empty (-1) is dropped: it returns null and records nothing. RecordRows
+        /// and RecordValues always grow together, one entry each.
+        /// </summary>
+        public string AddRecord(int groupNo, string fieldname)
+        {
+            string scht1 = fieldname;
+            string scht = null;
+            string prec = null;
+            int rs = ReadMapping(scht1,out scht,out prec);
+            if (rs == -1) { return null; }
+            if ((rs > 0) && (scht != null) && (scht.Length > 0)) { scht1 = scht; }
+            RecordRows.Add(groupNo);
+            RecordValues.Add(scht1);
+            return scht1;
+        }
+        /// <summary>
+        /// Tries the current culture, then en-US, then invariant. The group separator is removed
+        /// first, so with "," as separator "1,234.5" parses as 1234.5. NumberStyles.Any also
+        /// accepts currency symbols, parentheses and exponents.
+        /// </summary>
+        public bool TryParseNumber(string schValue, out double dd)
+        {
+            bool retv = true;
+            dd = 0;
+            if (schValue == null) { return false; }
+            string s = schValue.Trim();
+            if (s.Length == 0) { return false; }
+            s = s.Replace(sGroupSep, "");
+            if (!double.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out dd))
+            {
+                if (!double.TryParse(s, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out dd))
+                {
+                    if (!double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out dd))
+                    {
+                        retv = false;
+                    }
+                }
+            }
+            return retv;
+        }
+        /// <summary>
+        /// Writes only into a lookup file that already exists. Nothing is created here.
+        /// </summary>
+        public void SaveLookupEntry(string schValue)
+        {
+            if (schValue == null) { return; }
+            if (!File.Exists(SharedState.Options.inputPath)) { return; }
+            i.LookupFile env_schema = new i.LookupFile(SharedState.Options.inputPath, null);
+            env_schema.SaveEntry(schValue);
+        }
+        public virtual List<h.ColumnInfo> GetColumns(string i_filename, string tableFieldName) { return null; }
+    }
+}

@@ -1,0 +1,483 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using AppState;
+
+namespace Mdb2DbfEngine
+{
+    /// <summary>
+    /// Reads Access tables and writes each one to a DBF file, one row per record.
+    /// </summary>
+    internal class Mdb2DbfConverter : r.ConverterPluginBase
+    {
+        private b.DbfWriter writer;
+        private s.AccessReader reader;
+        private List<i.FieldDefinition> fields;
+
+        public override string GetVersion()
+        {
+            return "3.45";
+        }
+
+        public override string GetConverterId()
+        {
+            return "mdb2dbf";
+        }
+
+        public override string GetDescription()
+        {
+            return "MDB to DBF Converter";
+        }
+
+        /// <summary>
+        /// An empty list is returned when the file can't be opened, so the caller gets no tables
+        /// rather than an error.
+        /// </summary>
+        public override List<string> GetTableNames(string fileName, bool refresh)
+        {
+            List<string> tables = new List<string>();
+            s.AccessReader tableReader = new s.AccessReader();
+            if (tableReader.acn(fileName, AppSettings.Options.nl))
+            {
+                tables = tableReader.acp();
+            }
+            return tables;
+        }
+
+        public override bool OpenDatabase(BackgroundWorker worker)
+        {
+            try
+            {
+                // The result is thrown away; the call only throws if zx is not a valid path, which
+                // the outer catch turns into false.
+                Path.GetExtension(zx).ToLower();
+                reader = new s.AccessReader();
+                try
+                {
+                    worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.initialize, 0, zx, ""));
+                    return reader.acn(zx, AppSettings.Options.nl);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.ToString());
+                    return false;
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public override bool CloseDatabase()
+        {
+            reader = null;
+            return true;
+        }
+
+        private bool OpenWriter(BackgroundWorker worker)
+        {
+            bool opened = false;
+            try
+            {
+                // The DBF file is made with the field list only when it does not exist yet; an
+                // existing file is opened and appended to as it is.
+                if (!File.Exists(aad))
+                {
+                    try
+                    {
+                        if (!CreateDbfFile())
+                        {
+                            return false;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // A creation exception is shown but not returned, so the open below is
+                        // still tried.
+                        MessageBox.Show(ex.ToString());
+                    }
+                }
+                writer = new b.DbfWriter();
+                if (writer.bv())
+                {
+                    writer.bx(j.DbfConstants.rz, j.DbfConstants.sa);
+                    opened = writer.bz(aad);
+                }
+                // A failed open sets writer to null so later code can't use a half-opened writer.
+                if (!opened)
+                {
+                    writer = null;
+                }
+                else
+                {
+                    writer.eo("asis");
+                }
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            return opened;
+        }
+
+        private bool CreateDbfFile()
+        {
+            bool created = false;
+            b.DbfWriter creator = new b.DbfWriter();
+            // Combo index 0 is Auto and stays 0; other entries shift down one, so "dBase Level 7"
+            // (index 6) becomes 5 and is then set to 7.
+            int fileType = AppSettings.Options.lr;
+            if (fileType > 0)
+            {
+                fileType--;
+            }
+            if (fileType == 5)
+            {
+                fileType = 7;
+            }
+            creator.eg(fileType, AppSettings.Options.me, AppSettings.Options.mf);
+            foreach (i.FieldDefinition field in fields)
+            {
+                // Fields with decimals use the four-argument form; others are added with name,
+                // type and length only.
+                if (field.rr > 0)
+                {
+                    creator.ei(field.rt, field.rp, field.rq, field.rr);
+                }
+                else
+                {
+                    creator.eh(field.rt, field.rp, field.rq);
+                }
+            }
+            created = creator.el(aad);
+            creator = null;
+            return created;
+        }
+
+        /// <summary>
+        /// Close errors are swallowed and true is always returned, so a failed close is never
+        /// reported.
+        /// </summary>
+        private bool CloseWriter(BackgroundWorker worker)
+        {
+            try
+            {
+                writer.ca();
+                writer = null;
+            }
+            catch (Exception)
+            {
+            }
+            return true;
+        }
+
+        public override string GetFinalPath(string path)
+        {
+            return path;
+        }
+
+        public override bool PostProcess(BackgroundWorker worker)
+        {
+            return true;
+        }
+
+        public override bool ExportRecords(BackgroundWorker worker)
+        {
+            // fields must be filled and adjusted before OpenWriter, as CreateDbfFile builds the
+            // file header from them.
+            fields = reader.acq(zz);
+            AdjustFieldTypes();
+            aab = 100;
+            worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.convert, aab, "", ""));
+            if (!OpenWriter(worker))
+            {
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.failed, 0, aad, ""));
+                return false;
+            }
+            int percent = 0;
+            int lastPercent = -1;
+            Encoding encoding = AppSettings.Options.ou(AppSettings.Options.lg);
+            writer.en(encoding);
+            aac = 0;
+            DataTable table = reader.acr(zz);
+            // The row limit is the smaller of the table's row count and aam.
+            uint limit = Math.Min((uint)table.Rows.Count, aam);
+            int index = 0;
+            int column;
+            string fieldName;
+            double number;
+            string text;
+            object value;
+            bool flag;
+            int fieldIndex;
+            foreach (DataRow row in table.Rows)
+            {
+                // The test is index > limit, so one row past the limit can still be written; aan
+                // stops the loop at the next row.
+                if (aan || index > limit)
+                {
+                    break;
+                }
+                // Example: row 37 of 200 gives (100 * 37) / 200 = 18 percent; progress is reported
+                // only when the percent changes.
+                percent = (int)((double)(100f * index) / table.Rows.Count);
+                if (lastPercent != percent)
+                {
+                    worker.ReportProgress(percent, new q.ProgressReport(p.ProgressKind.progress, percent, "", ""));
+                    lastPercent = percent;
+                }
+                writer.cv();
+                // Columns are matched to fields by position, so the reader must return them in the
+                // same order as acq.
+                for (column = 0; column < Enumerable.Count(row.ItemArray); column++)
+                {
+                    fieldName = fields[column].rt;
+                    number = 0.0;
+                    text = "";
+                    // Each value is sent both as text and as a number; the writer picks the one
+                    // that suits the field type.
+                    value = row[column];
+                    if (value is double)
+                    {
+                        number = (double)value;
+                        text = number.ToString();
+                    }
+                    else if (value is int)
+                    {
+                        number = (int)value;
+                        text = number.ToString();
+                    }
+                    else if (value is bool)
+                    {
+                        flag = (bool)value;
+                        text = AppSettings.Options.oo(flag);
+                        if (flag)
+                        {
+                            // False leaves number at 0.0, so logicals also go out as 1 or 0.
+                            number = 1.0;
+                        }
+                    }
+                    else if (value is DateTime)
+                    {
+                        text = FormatDate((DateTime)value);
+                    }
+                    else if (value is Guid)
+                    {
+                        text = value.ToString();
+                    }
+                    else
+                    {
+                        text = value.ToString();
+                        // Other values are parsed for a number by acg; a failed parse should leave
+                        // number at 0.
+                        acg(text, out number);
+                    }
+                    fieldIndex = writer.ci(fieldName);
+                    writer.db(fieldIndex, ConvertText(text), number);
+                }
+                writer.di(false);
+                aac++;
+                index++;
+            }
+            CloseWriter(worker);
+            if (!aan)
+            {
+                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.saved, 0, aad, ""));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Dates go out as yyyyMMdd, or yyyyMMddHHmmss when any time part is set; e.g. 2020-03-05
+        /// 14:07:09 gives "20200305140709".
+        /// </summary>
+        private string FormatDate(DateTime date)
+        {
+            string result = "";
+            try
+            {
+                // Midnight counts as "no time", so a real 00:00:00 time is dropped.
+                if ((date.Hour + date.Minute + date.Second) > 0)
+                {
+                    result = string.Format("{0:0000}{1:00}{2:00}{3:00}{4:00}{5:00}", new object[]
+                    {
+                        date.Year,
+                        date.Month,
+                        date.Day,
+                        date.Hour,
+                        date.Minute,
+                        date.Second
+                    });
+                }
+                else
+                {
+                    result = string.Format("{0:0000}{1:00}{2:00}", date.Year, date.Month, date.Day);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Both text passes run in this order on every value before it is written.
+        /// </summary>
+        private string ConvertText(string text)
+        {
+            text = AppSettings.Options.oz(text);
+            text = AppSettings.Options.oy(text);
+            return text;
+        }
+
+        /// <summary>
+        /// Maps Access field types to DBF types; later steps override earlier ones, and the user's
+        /// overrides come last.
+        /// </summary>
+        private void AdjustFieldTypes()
+        {
+            for (int i = 0; i < fields.Count; i++)
+            {
+                if (fields[i].rp == 'Y' || fields[i].rp == 'B')
+                {
+                    // When lr is not 4 (Visual FoxPro in the list), Y and B become N(20) with at
+                    // most 15 decimals.
+                    if (AppSettings.Options.lr != 4)
+                    {
+                        fields[i].rp = 'N';
+                        fields[i].rq = 20;
+                        fields[i].rr = Math.Min(15, fields[i].rr);
+                    }
+                }
+                if (fields[i].rr > 0 && AppSettings.Options.mw > 0)
+                {
+                    // A precision of n in the list means n-1 decimals: "0.00" (index 3) gives 2.
+                    fields[i].rr = AppSettings.Options.mw - 1;
+                }
+                if (fields[i].rp == 'T')
+                {
+                    if (AppSettings.Options.lr == 1 || AppSettings.Options.mt)
+                    {
+                        fields[i].rp = 'C';
+                        fields[i].rq = 14;
+                    }
+                }
+                if (fields[i].rp == 'D' && AppSettings.Options.mt)
+                {
+                    fields[i].rp = 'C';
+                    fields[i].rq = 10;
+                }
+                // With mt set (all fields Character) or with no type, every field becomes C with
+                // no decimals.
+                if (fields[i].rp == 0 || AppSettings.Options.mt)
+                {
+                    fields[i].rp = 'C';
+                    fields[i].rr = 0;
+                }
+                // A zero length becomes 10 so no field is written with width 0.
+                if (fields[i].rq == 0)
+                {
+                    fields[i].rq = 10;
+                }
+            }
+            // Positional overrides such as "N(12.2)" apply to fields in order; extra entries past
+            // the field count are ignored.
+            if (AppSettings.Options.na != null)
+            {
+                for (int i = 0; i < Math.Min(Enumerable.Count(AppSettings.Options.na), fields.Count); i++)
+                {
+                    string[] typeParts = AppSettings.Options.na[i].Split(new char[]
+                    {
+                        '('
+                    });
+                    if (Enumerable.Count(typeParts) != 0 && typeParts[0].Length != 0)
+                    {
+                        fields[i].rp = typeParts[0][0];
+                        if (Enumerable.Count(typeParts) > 1)
+                        {
+                            string[] sizeParts = typeParts[1].Split(new char[]
+                            {
+                                '.'
+                            });
+                            int length = 0;
+                            int decimals = 0;
+                            if (Enumerable.Count(sizeParts) > 0)
+                            {
+                                int.TryParse(sizeParts[0].Replace(")", ""), out length);
+                            }
+                            if (Enumerable.Count(sizeParts) > 1)
+                            {
+                                int.TryParse(sizeParts[1].Replace(")", ""), out decimals);
+                            }
+                            // Length and decimals change only when a length above 0 parses;
+                            // otherwise only the type letter changes.
+                            if (length > 0)
+                            {
+                                fields[i].rq = length;
+                                fields[i].rr = decimals;
+                            }
+                        }
+                    }
+                }
+            }
+            // Named overrides "name=N(12.2)" match ro exactly; unknown names and entries with no
+            // '=' are skipped.
+            for (int i = 0; i < Enumerable.Count(AppSettings.Options.np); i++)
+            {
+                string[] pair = AppSettings.Options.np[i].Split(new char[]
+                {
+                    '='
+                });
+                if (Enumerable.Count(pair) > 1)
+                {
+                    int fieldIndex = 0;
+                    while (fieldIndex < fields.Count && fields[fieldIndex].ro != pair[0])
+                    {
+                        fieldIndex++;
+                    }
+                    if (fieldIndex == fields.Count)
+                    {
+                        continue;
+                    }
+                    string[] typeParts = pair[1].Split(new char[]
+                    {
+                        '('
+                    });
+                    if (typeParts[0].Length == 0)
+                    {
+                        continue;
+                    }
+                    fields[fieldIndex].rp = typeParts[0][0];
+                    if (Enumerable.Count(typeParts) > 1)
+                    {
+                        string[] sizeParts = typeParts[1].Split(new char[]
+                        {
+                            '.'
+                        });
+                        int length = 0;
+                        int decimals = 0;
+                        if (Enumerable.Count(sizeParts) > 0)
+                        {
+                            int.TryParse(sizeParts[0].Replace(")", ""), out length);
+                        }
+                        if (Enumerable.Count(sizeParts) > 1)
+                        {
+                            int.TryParse(sizeParts[1].Replace(")", ""), out decimals);
+                        }
+                        if (length > 0)
+                        {
+                            fields[fieldIndex].rq = length;
+                            fields[fieldIndex].rr = decimals;
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,688 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+namespace XlsPreview { using az;
+public class XlsPreviewForm : Form
+{
+  // Fields
+  string fullPath;
+  c.IWorkbookReader workbook;
+  ai.Sheet sheet;
+  System.ComponentModel.IContainer components;
+  Panel ctrlContainer;
+  Label fileInfo;
+  ComboBox sheetsList;
+  DataGridView grid;
+
+  public XlsPreviewForm()
+  {
+    this.InitializeComponent();
+  }
+
+  public void LoadFile(string path)
+  {
+    this.fullPath = path;
+    this.loadXls();
+  }
+
+  void loadXls()
+  {
+    try
+    {
+      if( Path.GetExtension(this.fullPath).ToLower() == ".xls" )
+      {
+        this.workbook = new d.XlsWorkbook();
+      }
+      else
+      {
+        this.workbook = new e.XlsxWorkbook();
+      }
+      // Value formats are applied before opening, so dates and logicals in the preview use the
+      // same defaults as the conversion.
+      this.workbook.SetValueFormats(Defaults.xlsDateType, Defaults.xlsLogicalType);
+      // Pointer size 4 means a 32-bit process; there the workbook is opened through a fresh temp
+      // file name rather than directly from the source path.
+      if( IntPtr.Size == 4 )
+      {
+        this.workbook.OpenViaTempFile(this.fullPath, Path.GetTempFileName());
+      }
+      else
+      {
+        this.workbook.Open(this.fullPath);
+      }
+      for( var i = 0; i < this.workbook.GetSheetCount(); i++ )
+      {
+        var s = this.workbook.GetSheet(i);
+        this.sheetsList.Items.Add(s.GetName());
+      }
+      // Selecting index 0 raises SelectedIndexChanged, which loads the first sheet and sizes the
+      // grid. With zero sheets this throws and the catch below resets the form.
+      this.sheetsList.SelectedIndex = 0;
+      this.Text = this.fullPath;
+    }
+    catch( Exception )
+    {
+      this.grid.RowCount = 0;
+      this.grid.Columns.Clear();
+      this.fileInfo.Text = "Cannot load file " + this.fullPath;
+      this.Text = "No file";
+      this.sheetsList.Items.Clear();
+      this.workbook = null;
+      this.sheet = null;
+      this.grid.Refresh();
+    }
+  }
+
+  /// <summary>
+  /// The grid is in virtual mode, so cells are fetched from the sheet only when painted; cell types
+  /// not handled below stay blank.
+  /// </summary>
+  void grid_CellValueNeeded(object sender, DataGridViewCellValueEventArgs e)
+  {
+    if( this.sheet == null )
+    {
+      return;
+    }
+    try
+    {
+      var v = this.sheet.GetCellType(e.RowIndex, e.ColumnIndex);
+      switch( v )
+      {
+        case r.CellType.xlsNumber:
+          if( this.sheet.IsDateCell(e.RowIndex, e.ColumnIndex) )
+          {
+            var d = 0;
+            var m = 0;
+            var y = 0;
+            var hh = 0;
+            var mm = 0;
+            var ss = 0;
+            var exl = 0;
+            this.workbook.DecodeDateTime(this.sheet.GetNumber(e.RowIndex, e.ColumnIndex), ref d, ref m, ref y, ref hh, ref mm, ref ss, 
+                      ref exl);
+            // The time part is shown only when some component is nonzero, so 5.3.2020 00:00:00
+            // displays as "5.3.2020". Parts are not zero-padded: 9:05 shows as "9:5".
+            if( (hh + mm + ss) > 0 )
+            {
+              e.Value = string.Format("{0}.{1}.{2} {3}:{4}:{5}", d, m, y, hh, mm, ss);
+            }
+            else
+            {
+              e.Value = string.Format("{0}.{1}.{2}", d, m, y);
+            }
+          }
+          else
+          {
+            var dt = this.sheet.GetNumber(e.RowIndex, e.ColumnIndex);
+            e.Value = dt.ToString();
+          }
+          break;
+        case r.CellType.xlsText:
+          var s = this.sheet.GetText(e.RowIndex, e.ColumnIndex);
+          e.Value = s;
+          break;
+        case r.CellType.xlsBoolean:
+          var b = this.sheet.GetBoolean(e.RowIndex, e.ColumnIndex);
+          e.Value = ( b ? "True" : "False" );
+          break;
+      }
+    }
+    catch( ae.ConversionException )
+    {
+      MessageBox.Show(this.workbook.GetLastError());
+    }
+  }
+
+  void sheetsList_SelectedIndexChanged(object sender, EventArgs e)
+  {
+    // Columns are rebuilt on every sheet change because each sheet may have a different width.
+    this.sheet = this.workbook.GetSheet(this.sheetsList.SelectedIndex);
+    this.grid.Columns.Clear();
+    try
+    {
+      for( var i = 0; i < this.sheet.GetColumnCount(); i++ )
+      {
+        // Column names are "col0", "col1", ...; headers show the zero-based index.
+        this.grid.Columns.Add("col" + i.ToString(), i.ToString());
+      }
+    }
+    catch( Exception )
+    {
+    }
+    this.grid.RowCount = this.sheet.GetRowCount();
+    this.fileInfo.Text = this.sheet.GetRowCount().ToString() + " Rows | " + this.sheet.GetColumnCount().ToString() + 
+                         " Columns";
+    this.grid.Refresh();
+  }
+
+  /// <summary>
+  /// Draws one-based row numbers in the row header and widens the header to fit, e.g. row 1000
+  /// needs the width of "1000" plus 40 pixels. Width only ever grows.
+  /// </summary>
+  void grid_RowPostPaint(object sender, DataGridViewRowPostPaintEventArgs e)
+  {
+    var dataGridView = sender as DataGridView;
+    var text = (e.RowIndex + 1).ToString();
+    var stringFormat = new System.Drawing.StringFormat();
+    stringFormat.Alignment = System.Drawing.StringAlignment.Center;
+    stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;
+    var measureText = TextRenderer.MeasureText(text, this.Font);
+    if( dataGridView.RowHeadersWidth < measureText.Width + 40 )
+    {
+      dataGridView.RowHeadersWidth = measureText.Width + 40;
+    }
+    var bounds = e.RowBounds;
+    var r = new System.Drawing.Rectangle(bounds.Left, e.RowBounds.Top, dataGridView.RowHeadersWidth, 
+                                         e.RowBounds.Height);
+    e.Graphics.DrawString(text, this.Font, System.Drawing.SystemBrushes.ControlText, r, stringFormat);
+  }
+
+  protected override void Dispose(bool disposing)
+  {
+    if( disposing && (this.components != null) )
+    {
+      this.components.Dispose();
+    }
+    base.Dispose(disposing);
+  }
+
+  void InitializeComponent()
+  {
+    this.ctrlContainer = new Panel();
+    this.fileInfo = new Label();
+    this.sheetsList = new ComboBox();
+    this.grid = new DataGridView();
+    this.ctrlContainer.SuspendLayout();
+    (( System.ComponentModel.ISupportInitialize )( this.grid )).BeginInit();
+    this.SuspendLayout();
+    // 
+    // ctrlContainer
+    // 
+    this.ctrlContainer.Anchor = (( AnchorStyles )((((AnchorStyles.Bottom | AnchorStyles.Left) | 
+        AnchorStyles.Right))));
+    this.ctrlContainer.BorderStyle = BorderStyle.FixedSingle;
+    this.ctrlContainer.Controls.Add(this.fileInfo);
+    this.ctrlContainer.Controls.Add(this.sheetsList);
+    this.ctrlContainer.Location = new System.Drawing.Point(0, 417);
+    this.ctrlContainer.Name = "ctrlContainer";
+    this.ctrlContainer.Size = new System.Drawing.Size(624, 26);
+    this.ctrlContainer.TabIndex = 1;
+    // 
+    // fileInfo
+    // 
+    this.fileInfo.Anchor = (( AnchorStyles )(((((AnchorStyles.Top | AnchorStyles.Bottom) | 
+        AnchorStyles.Left) | AnchorStyles.Right))));
+    this.fileInfo.Location = new System.Drawing.Point(242, 3);
+    this.fileInfo.Name = "fileInfo";
+    this.fileInfo.Size = new System.Drawing.Size(377, 21);
+    this.fileInfo.TabIndex = 1;
+    this.fileInfo.Text = "-";
+    this.fileInfo.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // sheetsList
+    // 
+    this.sheetsList.DropDownStyle = ComboBoxStyle.DropDownList;
+    this.sheetsList.FormattingEnabled = true;
+    this.sheetsList.Location = new System.Drawing.Point(3, 2);
+    this.sheetsList.Name = "sheetsList";
+    this.sheetsList.Size = new System.Drawing.Size(233, 21);
+    this.sheetsList.TabIndex = 0;
+    this.sheetsList.SelectedIndexChanged += new System.EventHandler(this.sheetsList_SelectedIndexChanged);
+    // 
+    // grid
+    // 
+    this.grid.AllowUserToAddRows = false;
+    this.grid.AllowUserToDeleteRows = false;
+    this.grid.Anchor = (( AnchorStyles )(((((AnchorStyles.Top | AnchorStyles.Bottom) | 
+        AnchorStyles.Left) | AnchorStyles.Right))));
+    this.grid.BackgroundColor = System.Drawing.SystemColors.Window;
+    this.grid.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+    this.grid.Location = new System.Drawing.Point(0, 0);
+    this.grid.Name = "grid";
+    this.grid.ReadOnly = true;
+    this.grid.Size = new System.Drawing.Size(624, 416);
+    this.grid.TabIndex = 2;
+    this.grid.VirtualMode = true;
+    this.grid.CellValueNeeded += new DataGridViewCellValueEventHandler(this.grid_CellValueNeeded);
+    this.grid.RowPostPaint += new DataGridViewRowPostPaintEventHandler(this.grid_RowPostPaint);
+    // 
+    // xlsPreview
+    // 
+    this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+    this.AutoScaleMode = AutoScaleMode.Font;
+    this.ClientSize = new System.Drawing.Size(624, 442);
+    this.Controls.Add(this.grid);
+    this.Controls.Add(this.ctrlContainer);
+    this.Name = "xlsPreview";
+    this.Text = "xlsPreview";
+    this.ctrlContainer.ResumeLayout(false);
+    (( System.ComponentModel.ISupportInitialize )( this.grid )).EndInit();
+    this.ResumeLayout(false);
+  }
+}
+} // ----------  end of namespace XlsPreview  ----------
+
+namespace XlsConversion { using ai;
+
+/// <summary>
+/// JSON output settings for xls, xlsx and xlsm input; both the output file and directory use
+/// overwriteType mode.
+/// </summary>
+internal class XlsJsonConverter : ao.ConverterBase
+{
+  // Constructor
+  public XlsJsonConverter()
+    : base()
+  {
+    this.outputFileRootOverwrite = OutputOptions.OverwriteMode.overwriteType;
+    this.outputDirOverwrite = OutputOptions.OverwriteMode.overwriteType;
+    this.inputFileAccept.Add("xls");
+    this.inputFileAccept.Add("xlsx");
+    this.inputFileAccept.Add("xlsm");
+    this.inputFileMask = "XLS files|*.xls;*.xlsx;*.xlsm|";
+    this.outputExtension = "json";
+    this.outputFileMask = "JSON files|*.json|";
+    this.outputSeparator1 = ",";
+    this.outputSeparator2 = "CRLF";
+    this.outputSeparatorHTML1 = true;
+    this.outputSeparatorHTML2 = false;
+    this.outputTypeNumber = 0;
+    this.outputSeparatorN = "\\";
+    this.outputSeparatorNE = "";
+    this.iCount = 4;
+  }
+
+  public override string ConvertFile(string inputFilename)
+  {
+    // Section name and numeric arguments are passed through unchanged to the base converter.
+    return this.ConvertWithSection(inputFilename, "XLS2JSN", 2, 0, 1, 2);
+  }
+
+  /// <summary>
+  /// Command line option prefixes offered for this converter; each ends in "=" so a value can
+  /// follow.
+  /// </summary>
+  public override System.Collections.Generic.List<string> GetOptionTemplates()
+  {
+    return new System.Collections.Generic.List<string>() {"-incharset=", "-tables=", "-header=", 
+                "-body=", "-types=", "-fields=", "-quotes=", "-beforeslash=", "-beforequotes=", 
+                "-nulldate=", "-blocksize=", "-driver=", "-recall=", "-recno=", "-delmark=", "-cdata=", 
+                "-brackets=", "-backticks=", "-names=", "-addgo=", "-drop=", "-fieldnames=", "-uppercase=", 
+                "-memochar=", "-precision=", "-maxfilesize=", "-skipdel=", "-password="};
+  }
+
+  public override ListViewItem CreateTypeItem()
+  {
+    return new ListViewItem("-type=" + this.GetOutputType()) {Checked = true};
+  }
+}
+} // ----------  end of namespace XlsConversion  ----------
+
+namespace AppState {
+using System;
+using System.ComponentModel;
+/// <summary>
+/// Process-wide converter instances, created once on first use of this class, shared by the
+/// settings form, preview and Main.
+/// </summary>
+internal class AppServices {
+  public static XlsConversion.XlsJsonConverter XlsConverter;
+  public static XlsToJson.XlsToJsonConverter Exporter;
+static AppServices() { XlsConverter=new XlsConversion.XlsJsonConverter(); Exporter=new XlsToJson.XlsToJsonConverter(); }
+} // ----------  end of class AppServices  ----------
+} // ----------  end of namespace AppState  ----------
+
+namespace Forms2 {
+
+public class ConversionSettingsForm : ar.SettingsFormBase
+{
+  // Components
+  System.ComponentModel.IContainer components;
+  GroupBox groupBox2;
+  CheckBox skipZeroes;
+  GroupBox groupBox3;
+  Label label3;
+  ComboBox typeOfFile;
+  GroupBox groupBox1;
+  Label label1;
+  NumericUpDown spacing;
+  Label label2;
+  ComboBox delimiterRecords;
+  Label label5;
+  Label label6;
+  ComboBox logical;
+  ComboBox dateFormat;
+  CheckBox allInQuotes;
+  Label label4;
+  NumericUpDown startRow;
+
+  public ConversionSettingsForm()
+    : base()
+  {
+    // 
+    // init component;
+    // 
+    this.InitializeComponent();
+    // Order matters: options must exist before they are loaded, and be loaded before they are
+    // shown in the controls and the control state is updated.
+    this.InitializeOptions();
+    this.LoadOptions();
+    this.ShowOptions();
+    this.UpdateState();
+  }
+
+  public override void showTxtPreview(string path)
+  {
+    var txtPreview = new ay.TextPreviewForm();
+    txtPreview.encoding = AppState.AppServices.XlsConverter.encoding;
+    txtPreview.loadTxt(path);
+    txtPreview.Show();
+  }
+
+  /// <summary>
+  /// Returns false without opening a window for any extension other than xls, xlsx or xlsm,
+  /// compared case-insensitively.
+  /// </summary>
+  public override bool showXlsPreview(string path)
+  {
+    var extension = Path.GetExtension(path).ToLower();
+    if( !(extension == ".xls" || extension == ".xlsx" || extension == ".xlsm") )
+    {
+      return false;
+    }
+    var xlsPreview = new XlsPreview.XlsPreviewForm();
+    xlsPreview.LoadFile(path);
+    xlsPreview.Show();
+    return true;
+  }
+
+  void skipZerosCheckedChanged(object sender, EventArgs e)
+  {
+  }
+
+  protected override void Dispose(bool disposing)
+  {
+    if( disposing && (this.components != null) )
+    {
+      this.components.Dispose();
+    }
+    base.Dispose(disposing);
+  }
+
+  void InitializeComponent()
+  {
+    this.groupBox2 = new GroupBox();
+    this.skipZeroes = new CheckBox();
+    this.allInQuotes = new CheckBox();
+    this.groupBox3 = new GroupBox();
+    this.label3 = new Label();
+    this.typeOfFile = new ComboBox();
+    this.groupBox1 = new GroupBox();
+    this.label1 = new Label();
+    this.spacing = new NumericUpDown();
+    this.label2 = new Label();
+    this.delimiterRecords = new ComboBox();
+    this.label5 = new Label();
+    this.label6 = new Label();
+    this.logical = new ComboBox();
+    this.dateFormat = new ComboBox();
+    this.label4 = new Label();
+    this.startRow = new NumericUpDown();
+    this.groupBox_process.SuspendLayout();
+    this.groupBox2.SuspendLayout();
+    this.groupBox3.SuspendLayout();
+    this.groupBox1.SuspendLayout();
+    (( System.ComponentModel.ISupportInitialize )( this.spacing )).BeginInit();
+    (( System.ComponentModel.ISupportInitialize )( this.startRow )).BeginInit();
+    this.SuspendLayout();
+    // 
+    // groupBox_process
+    // 
+    this.groupBox_process.Controls.Add(this.groupBox3);
+    this.groupBox_process.Controls.Add(this.groupBox1);
+    this.groupBox_process.Controls.Add(this.groupBox2);
+    this.groupBox_process.Controls.SetChildIndex(this.groupBox2, 0);
+    this.groupBox_process.Controls.SetChildIndex(this.groupBox1, 0);
+    this.groupBox_process.Controls.SetChildIndex(this.groupBox3, 0);
+    // 
+    // groupBox2
+    // 
+    this.groupBox2.Anchor = (( AnchorStyles )(((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right)));
+    this.groupBox2.Controls.Add(this.label4);
+    this.groupBox2.Controls.Add(this.startRow);
+    this.groupBox2.Controls.Add(this.skipZeroes);
+    this.groupBox2.Controls.Add(this.allInQuotes);
+    this.groupBox2.Location = new System.Drawing.Point(10, 173);
+    this.groupBox2.Name = "groupBox2";
+    this.groupBox2.Size = new System.Drawing.Size(471, 78);
+    this.groupBox2.TabIndex = 7;
+    this.groupBox2.TabStop = false;
+    // 
+    // skipZeroes
+    // 
+    this.skipZeroes.AutoSize = true;
+    this.skipZeroes.Location = new System.Drawing.Point(22, 20);
+    this.skipZeroes.Name = "skipZeroes";
+    this.skipZeroes.Size = new System.Drawing.Size(152, 17);
+    this.skipZeroes.TabIndex = 9;
+    this.skipZeroes.Text = "Skip values that equal to 0";
+    this.skipZeroes.UseVisualStyleBackColor = true;
+    // 
+    // allInQuotes
+    // 
+    this.allInQuotes.AutoSize = true;
+    this.allInQuotes.Location = new System.Drawing.Point(266, 19);
+    this.allInQuotes.Name = "allInQuotes";
+    this.allInQuotes.Size = new System.Drawing.Size(98, 17);
+    this.allInQuotes.TabIndex = 8;
+    this.allInQuotes.Text = "All in Quotes \"\"";
+    this.allInQuotes.UseVisualStyleBackColor = true;
+    // 
+    // groupBox3
+    // 
+    this.groupBox3.Anchor = (( AnchorStyles )(((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right)));
+    this.groupBox3.Controls.Add(this.label3);
+    this.groupBox3.Controls.Add(this.typeOfFile);
+    this.groupBox3.Location = new System.Drawing.Point(9, 15);
+    this.groupBox3.Name = "groupBox3";
+    this.groupBox3.Size = new System.Drawing.Size(472, 52);
+    this.groupBox3.TabIndex = 8;
+    this.groupBox3.TabStop = false;
+    // 
+    // label3
+    // 
+    this.label3.Location = new System.Drawing.Point(20, 19);
+    this.label3.Name = "label3";
+    this.label3.Size = new System.Drawing.Size(100, 20);
+    this.label3.TabIndex = 9;
+    this.label3.Text = "Type:";
+    this.label3.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // typeOfFile
+    // 
+    this.typeOfFile.Anchor = (( AnchorStyles )(((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right)));
+    this.typeOfFile.DropDownStyle = ComboBoxStyle.DropDownList;
+    this.typeOfFile.FormattingEnabled = true;
+    this.typeOfFile.Items.AddRange(new object[] {"Compact format", "Compact format but every row on a new line", 
+                        "Pretty printed"});
+    this.typeOfFile.Location = new System.Drawing.Point(132, 19);
+    this.typeOfFile.Name = "typeOfFile";
+    this.typeOfFile.Size = new System.Drawing.Size(323, 21);
+    this.typeOfFile.TabIndex = 8;
+    // 
+    // groupBox1
+    // 
+    this.groupBox1.Anchor = (( AnchorStyles )(((AnchorStyles.Top | AnchorStyles.Left) | AnchorStyles.Right)));
+    this.groupBox1.Controls.Add(this.label1);
+    this.groupBox1.Controls.Add(this.spacing);
+    this.groupBox1.Controls.Add(this.label2);
+    this.groupBox1.Controls.Add(this.delimiterRecords);
+    this.groupBox1.Controls.Add(this.label5);
+    this.groupBox1.Controls.Add(this.label6);
+    this.groupBox1.Controls.Add(this.logical);
+    this.groupBox1.Controls.Add(this.dateFormat);
+    this.groupBox1.Location = new System.Drawing.Point(9, 73);
+    this.groupBox1.Name = "groupBox1";
+    this.groupBox1.Size = new System.Drawing.Size(472, 93);
+    this.groupBox1.TabIndex = 9;
+    this.groupBox1.TabStop = false;
+    // 
+    // label1
+    // 
+    this.label1.Location = new System.Drawing.Point(20, 57);
+    this.label1.Name = "label1";
+    this.label1.Size = new System.Drawing.Size(64, 20);
+    this.label1.TabIndex = 23;
+    this.label1.Text = "Spacing:";
+    this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // spacing
+    // 
+    this.spacing.Location = new System.Drawing.Point(90, 56);
+    this.spacing.Name = "spacing";
+    this.spacing.Size = new System.Drawing.Size(120, 20);
+    this.spacing.TabIndex = 22;
+    // 
+    // label2
+    // 
+    this.label2.Location = new System.Drawing.Point(20, 21);
+    this.label2.Name = "label2";
+    this.label2.Size = new System.Drawing.Size(64, 20);
+    this.label2.TabIndex = 17;
+    this.label2.Text = "Records:";
+    this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // delimiterRecords
+    // 
+    this.delimiterRecords.DropDownStyle = ComboBoxStyle.DropDownList;
+    this.delimiterRecords.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.5F, 
+                    (( System.Drawing.FontStyle )( System.Drawing.FontStyle.Regular )), 
+                    System.Drawing.GraphicsUnit.Point, (( byte )( 204 )));
+    this.delimiterRecords.FormattingEnabled = true;
+    this.delimiterRecords.Items.AddRange(new object[] {"CRLF", "CR", "LF"});
+    this.delimiterRecords.Location = new System.Drawing.Point(90, 20);
+    this.delimiterRecords.Name = "delimiterRecords";
+    this.delimiterRecords.Size = new System.Drawing.Size(120, 21);
+    this.delimiterRecords.TabIndex = 16;
+    // 
+    // label5
+    // 
+    this.label5.Anchor = (( AnchorStyles )((AnchorStyles.Top | AnchorStyles.Right)));
+    this.label5.Location = new System.Drawing.Point(265, 57);
+    this.label5.Name = "label5";
+    this.label5.Size = new System.Drawing.Size(64, 20);
+    this.label5.TabIndex = 19;
+    this.label5.Text = "Logical:";
+    this.label5.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // label6
+    // 
+    this.label6.Anchor = (( AnchorStyles )((AnchorStyles.Top | AnchorStyles.Right)));
+    this.label6.Location = new System.Drawing.Point(265, 19);
+    this.label6.Name = "label6";
+    this.label6.Size = new System.Drawing.Size(64, 20);
+    this.label6.TabIndex = 21;
+    this.label6.Text = "Date:";
+    this.label6.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    // 
+    // logical
+    // 
+    this.logical.Anchor = (( AnchorStyles )((AnchorStyles.Top | AnchorStyles.Right)));
+    this.logical.DropDownStyle = ComboBoxStyle.DropDownList;
+    this.logical.FormattingEnabled = true;
+    this.logical.Items.AddRange(new object[] {"As Is", "1/0", "True/False", "Yes/No"});
+    this.logical.Location = new System.Drawing.Point(334, 56);
+    this.logical.Name = "logical";
+    this.logical.Size = new System.Drawing.Size(121, 21);
+    this.logical.TabIndex = 18;
+    // 
+    // dateFormat
+    // 
+    this.dateFormat.Anchor = (( AnchorStyles )((AnchorStyles.Top | AnchorStyles.Right)));
+    this.dateFormat.DropDownStyle = ComboBoxStyle.DropDownList;
+    this.dateFormat.FormattingEnabled = true;
+    this.dateFormat.Items.AddRange(new object[] {"dd.mm.yyyy", "mm.dd.yyyy", "yyyy.mm.dd", "dd-mm-yyyy", 
+                        "mm-dd-yyyy", "yyyy-mm-dd", "dd/mm/yyyy", "mm/dd/yyyy", "yyyy/mm/dd", 
+                        "yyyymmdd"});
+    this.dateFormat.Location = new System.Drawing.Point(334, 20);
+    this.dateFormat.Name = "dateFormat";
+    this.dateFormat.Size = new System.Drawing.Size(121, 21);
+    this.dateFormat.TabIndex = 20;
+    // 
+    // label4
+    // 
+    this.label4.Location = new System.Drawing.Point(19, 47);
+    this.label4.Name = "label4";
+    this.label4.Size = new System.Drawing.Size(64, 20);
+    this.label4.TabIndex = 25;
+    this.label4.Text = "Start row:";
+    this.label4.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
+    this.label4.Click += new System.EventHandler(this.skipZerosCheckedChanged);
+    // 
+    // startRow
+    // 
+    this.startRow.Location = new System.Drawing.Point(89, 46);
+    this.startRow.Name = "startRow";
+    this.startRow.Size = new System.Drawing.Size(120, 20);
+    this.startRow.TabIndex = 24;
+    // 
+    // Form1
+    // 
+    this.AutoScaleMode = AutoScaleMode.None;
+    this.ClientSize = new System.Drawing.Size(524, 462);
+    this.Name = "xls2jsonForm";
+    this.Text = "Form1";
+    this.groupBox_process.ResumeLayout(false);
+    this.groupBox2.ResumeLayout(false);
+    this.groupBox2.PerformLayout();
+    this.groupBox3.ResumeLayout(false);
+    this.groupBox1.ResumeLayout(false);
+    (( System.ComponentModel.ISupportInitialize )( this.spacing )).EndInit();
+    (( System.ComponentModel.ISupportInitialize )( this.startRow )).EndInit();
+    this.ResumeLayout(false);
+  }
+}
+}
+
+namespace Startup { using AppState; using System;
+
+static class Program
+{
+  [STAThread]
+  static int Main(string[] args)
+  {
+    // Settings are loaded before arguments are parsed, so command line values take precedence over
+    // saved ones.
+    AppServices.XlsConverter.Initialize();
+    AppServices.XlsConverter.LoadSettings();
+    AppServices.XlsConverter.ParseArguments(args);
+    System.Windows.Forms.Application.EnableVisualStyles();
+    System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+    var form = new Forms2.ConversionSettingsForm();
+    // In auto-run mode a successful conversion keeps the message loop running without showing the
+    // settings form. On failure auto-run and silent mode are cleared and the form is shown
+    // normally.
+    if( AppServices.XlsConverter.autoRun )
+    {
+      if( form.RunConversion() )
+      {
+        System.Windows.Forms.Application.Run();
+        return 0;
+      }
+      else
+      {
+        AppServices.XlsConverter.autoRun = false;
+        AppServices.XlsConverter.silentMode = false;
+      }
+    }
+    System.Windows.Forms.Application.Run(form);
+    return 0;
+  }
+} // ----------  end of class Program  ----------
+} // ----------  end of namespace Startup  ----------
+
+namespace Converters {
+public class xls2jsonAPI : commonAPI
+{
+}
+} // ----------  end of namespace Converters  ----------
