@@ -10,7 +10,7 @@ namespace Converters
         /// </summary>
         public csv2dbfAPI()
         {
-            Bootstrap.StartupHelper.Initialize();
+            Startup.Initializer.EnsureInitialized();
         }
     }
 }

@@ -4,9 +4,8 @@ using System.Collections.Generic;
 
 using System.Windows.Forms;
 using System.ComponentModel;
-using Enums;
-using Messaging;
-using FileOptions;
+using Progress;
+using FileActions;
 
 namespace Converters {
 	public class commonAPI {
@@ -41,11 +40,11 @@ namespace Converters {
 			if (bw != null)
 				return 0;
 
-			v.Engine.AppSettings.parseParameters (parameters);
+			Shared.SharedState.Options.ApplyCommandLine (parameters);
 
 			// Code 10 is reported when a merge or gathering mode is still set to ask, or when
 			// there are no files or no output folder. No worker is created in that case.
-			if ((v.Engine.AppSettings.gatheringMode == ExistingFileAction.askType) || (v.Engine.AppSettings.mergingMode == ExistingFileAction.askType) || (v.Engine.AppSettings.filesList.Count == 0) || (v.Engine.AppSettings.outputFolder == null) || (v.Engine.AppSettings.outputFolder.Length == 0)) {
+			if ((Shared.SharedState.Options.onDupFile == ExistingFileAction.askType) || (Shared.SharedState.Options.optsDoRecreateAccessTable == ExistingFileAction.askType) || (Shared.SharedState.Options.filesList.Count == 0) || (Shared.SharedState.Options.outputFolder == null) || (Shared.SharedState.Options.outputFolder.Length == 0)) {
 				if (conversionDidFail != null)
 					conversionDidFail (10);
 
@@ -53,18 +52,18 @@ namespace Converters {
 			}
 
 			// fix for screen encoding
-			if (v.Engine.AppSettings.outputScreenEncoding != null &&
-				v.Engine.AppSettings.outputScreenEncoding.Length > 10 &&
-				v.Engine.AppSettings.outputScreenEncoding.Substring (7, 1) == "=" &&
-				v.Engine.AppSettings.getEncodingwholeOption (v.Engine.AppSettings.outputScreenEncoding) != null)
-				v.Engine.ConversionEngine.thisTaskEncodingOption = 0xFFFFFFFF;
+			if (Shared.SharedState.Options.outputScreenEncoding != null &&
+				Shared.SharedState.Options.outputScreenEncoding.Length > 10 &&
+				Shared.SharedState.Options.outputScreenEncoding.Substring (7, 1) == "=" &&
+				Shared.SharedState.Options.getEncodingwholeOption (Shared.SharedState.Options.outputScreenEncoding) != null)
+				Shared.SharedState.Converter.InvalidIndex = 0xFFFFFFFF;
 
 			// Tasks are keyed by file name, so a duplicate entry in filesList makes Add throw an
 			// ArgumentException here, before the worker starts.
-			v.Engine.ConversionEngine.allTasks.Clear ();
+			Shared.SharedState.Converter.ArraysByKey.Clear ();
 
-			foreach (string key in v.Engine.AppSettings.filesList)
-				v.Engine.ConversionEngine.allTasks.Add (key, null);
+			foreach (string key in Shared.SharedState.Options.filesList)
+				Shared.SharedState.Converter.ArraysByKey.Add (key, null);
 
 			bw = new BackgroundWorker ();
 			bw.WorkerReportsProgress = true;
@@ -74,29 +73,29 @@ namespace Converters {
 			bw.DoWork += (object o, DoWorkEventArgs args) => {
 				var worker = o as BackgroundWorker;
 
-				v.Engine.ConversionEngine.startSequente ();
-				v.Engine.ConversionEngine.displayMsg (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
+				Shared.SharedState.Converter.PrepareRun ();
+				Shared.SharedState.Converter.AppendLog (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
 
 				try {
-					foreach (var kv in v.Engine.ConversionEngine.allTasks) {
+					foreach (var kv in Shared.SharedState.Converter.ArraysByKey) {
 						// Cancellation is cooperative and is checked only between files. A file
 						// already in progress runs to the end of its own steps.
-						if (v.Engine.ConversionEngine.bwCancel == true)
+						if (Shared.SharedState.Converter.IsCancelled == true)
 							break;
 
 						System.Threading.Thread.Sleep (100);
 
-						v.Engine.ConversionEngine.taskFileName = kv.Key;
-						v.Engine.ConversionEngine.nextTemplate = kv.Value;
-						v.Engine.ConversionEngine.taskParams = null;
+						Shared.SharedState.Converter.SourceFile = kv.Key;
+						Shared.SharedState.Converter.SelectedTables = kv.Value;
+						Shared.SharedState.Converter.CurrentTable = null;
 
-						if (v.Engine.ConversionEngine.nextFileExist(worker))
+						if (Shared.SharedState.Converter.TryOpenSource(worker))
 						{
-							// commitTask runs even when gathering says stop, so the file in
+							// CloseSource runs even when gathering says stop, so the file in
 							// progress is committed before the loop ends.
-							bool gatheringContinue = v.Engine.ConversionEngine.continueNextGathering (worker);
+							bool gatheringContinue = Shared.SharedState.Converter.RunConversion (worker);
 
-							v.Engine.ConversionEngine.commitTask ();
+							Shared.SharedState.Converter.CloseSource ();
 
 							if (gatheringContinue == false)
 								break;
@@ -111,24 +110,24 @@ namespace Converters {
 			// ProgressChanged is raised on the thread that called RunWorkerAsync, so UI callbacks
 			// are safe here when StartConversion is called from the UI thread.
 			bw.ProgressChanged += (object o, ProgressChangedEventArgs args) => {
-				ProgressMessage p = (ProgressMessage)args.UserState;
+				ProgressReport p = (ProgressReport)args.UserState;
 
-				switch (p.messageType) {
-					case (MessageKind.endCalculation):
+				switch (p.Kind) {
+					case (ProgressKind.Start):
 					{
-						v.Engine.ConversionEngine.displayFilesCountTotalAllTasks (logWindow, p.firstMsg, p.secondMsg);
+						Shared.SharedState.Converter.LogStart (logWindow, p.FileName, p.Detail);
 						return;
 					}
 
-					case (MessageKind.endGathering):
+					case (ProgressKind.Done):
 					{
-						v.Engine.ConversionEngine.displayRecordsCount (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogDone (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.sourceFileError):
+					case (ProgressKind.CannotOpen):
 					{
-						v.Engine.ConversionEngine.displayMsgError (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogCannotOpen (logWindow, p.FileName);
 
 						if (conversionDidFail != null)
 							conversionDidFail (30);
@@ -136,9 +135,9 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.outputFileError):
+					case (ProgressKind.CannotCreate):
 					{
-						v.Engine.ConversionEngine.displayMsgError2 (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogCannotCreate (logWindow, p.FileName);
 
 						if (conversionDidFail != null)
 							conversionDidFail (40);
@@ -146,9 +145,9 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.memoryError):
+					case (ProgressKind.RecordError):
 					{
-						v.Engine.ConversionEngine.displayMemoryErrorInfo (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogCannotOpenOrCreate (logWindow, p.FileName);
 
 						if (conversionDidFail != null)
 							conversionDidFail (50);
@@ -156,9 +155,9 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.memoryInfo):
+					case (ProgressKind.CannotSave):
 					{
-						v.Engine.ConversionEngine.displayMemoryInfo (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogCannotSave (logWindow, p.FileName);
 
 						// memoryInfo is also reported to conversionDidFail, with code 60.
 						if (conversionDidFail != null)
@@ -167,8 +166,8 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.beginWaiting):
-					case (MessageKind.endWaiting):
+					case (ProgressKind.SetMaximum):
+					case (ProgressKind.AskExistingFile):
 					{
 						if (conversionProgress != null)
 							conversionProgress (0);
@@ -176,8 +175,8 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.sendPercent):
-					case (MessageKind.endGatheringPercent):
+					case (ProgressKind.Step):
+					case (ProgressKind.AskExistingTable):
 					{
 
 						if (conversionProgress != null)
@@ -186,49 +185,48 @@ namespace Converters {
 						return;
 					}
 
-					case (MessageKind.endTask):
+					case (ProgressKind.Skipped):
 					{
-						v.Engine.ConversionEngine.displayFilesCountTotal (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogSkipped (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.beginGathering):
+					case (ProgressKind.Loading):
 					{
-						v.Engine.ConversionEngine.displayGatheringBeginning (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogLoading (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.taskInfo):
+					case (ProgressKind.OutputReady):
 					{
-						v.Engine.ConversionEngine.displayTaskInfo (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogTable (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.fileInfo):
+					case (ProgressKind.TableSkipped):
 					{
-						v.Engine.ConversionEngine.displayFileInfo (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogIndentedSkip (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.beginCalculation):
-					case (MessageKind.endAllTask):
+					case (ProgressKind.CannotRemove):
+					case (ProgressKind.FileLimit):
 					{
-						v.Engine.ConversionEngine.displayAllInfo (logWindow, p.firstMsg);
+						Shared.SharedState.Converter.LogMessage (logWindow, p.FileName);
 						return;
 					}
 
-					case (MessageKind.fileCreated):
+					case (ProgressKind.Completed):
 					{
-						// The output path is read from the engine at the moment this event is
-						// handled rather than from the message, and repeated reports of the same
-						// file are kept only once.
-						if (outputFiles.IndexOf (v.Engine.ConversionEngine.outputFile) < 0)
-							outputFiles.Add (v.Engine.ConversionEngine.outputFile);
+						// The output path is read from the message, since the engine may have
+						// gone on to the next output; repeated reports of the same file are kept
+						// only once.
+						if (outputFiles.IndexOf (p.FileName) < 0)
+							outputFiles.Add (p.FileName);
 						
 						break;
 					}
 
-					case (MessageKind.updateWindow):
 					default:
 						break;
 				}
@@ -236,19 +234,19 @@ namespace Converters {
 			};
 
 			bw.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) => {
-				if (v.Engine.ConversionEngine.bwCancel == true)
-					v.Engine.ConversionEngine.displayMsgCancel (logWindow);
+				if (Shared.SharedState.Converter.IsCancelled == true)
+					Shared.SharedState.Converter.LogCancelled (logWindow);
 				else {
-					v.Engine.ConversionEngine.displayAllDone (logWindow);
+					Shared.SharedState.Converter.LogFinished (logWindow);
 					
-					if ((!v.Engine.ConversionEngine.bwCancel) && (conversionProgress != null))
+					if ((!Shared.SharedState.Converter.IsCancelled) && (conversionProgress != null))
 						conversionProgress (100);
 				}
 
 				// The cancel flag is reset, so the next run does not stop at its first file.
-				v.Engine.ConversionEngine.bwCancel = false;
+				Shared.SharedState.Converter.IsCancelled = false;
 
-				v.Engine.ConversionEngine.displayMsg (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
+				Shared.SharedState.Converter.AppendLog (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
 
 				if (conversionComplete != null)
 					conversionComplete (outputFiles.ToArray ());
@@ -260,7 +258,7 @@ namespace Converters {
 		}
 
 		public void CancelConversion () {
-			v.Engine.ConversionEngine.bwCancel = true;
+			Shared.SharedState.Converter.IsCancelled = true;
 		}
 	}
 }

@@ -421,7 +421,7 @@ namespace DbfApi
 		public DbfTable() {
             // This runs before the first native call in the object, so whatever it prepares is in
             // place before cdbfapiPlus.dll is loaded.
-            Startup.Bootstrap.Touch();
+            Startup.Initializer.EnsureInitialized();
 
             // If the library cannot be found, the exception is swallowed and handle stays
             // IntPtr.Zero. Callers should check HasHandle, because the other methods pass the
@@ -562,7 +562,6 @@ namespace DbfApi
             if (length == 0)
                 return null;
 
-            System.Runtime.InteropServices.Marshal.PtrToStringAnsi(dataPtr);
             byte[] rawBytes = new byte[length];
             // Exactly length bytes are copied, so the encoding branch does not depend on a
             // terminating zero. Bytes past length are never read.
@@ -628,7 +627,6 @@ namespace DbfApi
             if (size == 0)
                 return null;
 
-            System.Runtime.InteropServices.Marshal.PtrToStringAnsi(dataPtr);
             byte[] rawBytes = new byte[size];
             // The bytes are copied out of the native buffer, so the result stays valid after the
             // library reuses that buffer.
@@ -893,7 +891,6 @@ namespace DbfApi
                 return null;
             }
 
-            System.Runtime.InteropServices.Marshal.PtrToStringAnsi(dataPtr);
             byte[] rawBytes = new byte[length];
             System.Runtime.InteropServices.Marshal.Copy(dataPtr, rawBytes, 0, length);
 

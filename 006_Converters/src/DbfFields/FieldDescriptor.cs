@@ -26,7 +26,7 @@ namespace DbfFields {
 		/// <summary>
 		/// Builds an identifier from k. If k does not start with a letter, or is null or empty, it
 		/// becomes FLD_ plus the four-digit count, so count 7 gives FLD_0007. The name is cut to 10
-		/// characters, or to 31 when transferFormat is 6.
+		/// characters, or to 31 when outputType is 6.
 		/// </summary>
 		public string BuildColumnName(string k, int count)
 		{
@@ -36,7 +36,7 @@ namespace DbfFields {
 
 			if (s != null)
 			{
-				if (v.Engine.AppSettings.upperStringForId)
+				if (Shared.SharedState.Options.upperStringForId)
 					s = s.ToUpper();
 			}
 
@@ -49,7 +49,7 @@ namespace DbfFields {
 			int l1 = res.Length;
 			int l2 = 10;
 
-			if (v.Engine.AppSettings.transferFormat == 6)
+			if (Shared.SharedState.Options.outputType == 6)
 			{
 				l2 = 31;
 			}

@@ -14,9 +14,9 @@ namespace DbfViewer {
 
 			// The list is filled before EncodingIndex is read, and LoadFile later maps that index
 			// back to a position in the list.
-			v.Engine.AppSettings.sampleEncodingSelector(this.sampleEncodingSelector);
+			Shared.SharedState.Options.FillEncodings(this.sampleEncodingSelector);
 
-			EncodingIndex = v.Engine.AppSettings.encodingIndexByPriority;
+			EncodingIndex = Shared.SharedState.Options.InputEncoding;
 		}
 
 		string currentFileName;
@@ -29,14 +29,14 @@ namespace DbfViewer {
 
 			// Setting SelectedIndex raises SelectedIndexChanged, which sets EncodingIndex again
 			// and redraws the grid with the chosen encoding.
-			this.sampleEncodingSelector.SelectedIndex = v.Engine.AppSettings.getCalcindexByPriority(EncodingIndex);
+			this.sampleEncodingSelector.SelectedIndex = Shared.SharedState.Options.GetEncodingItemIndex(EncodingIndex);
 		}
 
 		private void setupFileContain () {
 			try {
 				System.IO.FileInfo fif = new System.IO.FileInfo(currentFileName);
 
-				System.Text.Encoding e = v.Engine.AppSettings.getEncodingFromSelectedIndex(EncodingIndex);
+				System.Text.Encoding e = Shared.SharedState.Options.GetEncoding(EncodingIndex);
 
 				localProcessor = new DbfApi.DbfTable();
 
@@ -80,9 +80,9 @@ namespace DbfViewer {
 		}
 
 		private void sampleEncodingSelector_SelectedIndexChanged(object sender, EventArgs e) {
-			EncodingIndex = v.Engine.AppSettings.getEncodingindexByEncodingsIndex(sampleEncodingSelector.SelectedIndex);
+			EncodingIndex = Shared.SharedState.Options.GetEncodingAt(sampleEncodingSelector.SelectedIndex);
 
-			System.Text.Encoding enc = v.Engine.AppSettings.getEncodingFromSelectedIndex(EncodingIndex);
+			System.Text.Encoding enc = Shared.SharedState.Options.GetEncoding(EncodingIndex);
 
 			// Changing the encoding changes only how records are decoded. Refresh then makes the
 			// visible cells ask for their values again.

@@ -11,7 +11,6 @@ using System.Globalization;
 using FileActions;
 using Progress;
 using Shared;
-using l;
 
 namespace Conversion
 {
@@ -80,9 +79,9 @@ namespace Conversion
             IsPrepared = true;
             // "PIPE" and "TAB" are keywords. Any other value is used literally as the separator,
             // for example ";".
-            if (SharedState.Options.sepChar == "PIPE") { Separator = "|"; }
-            else if (SharedState.Options.sepChar == "TAB") { Separator = "\t"; }
-            else { Separator = SharedState.Options.sepChar; }
+            if (SharedState.Options.FieldDelimiter == "PIPE") { Separator = "|"; }
+            else if (SharedState.Options.FieldDelimiter == "TAB") { Separator = "\t"; }
+            else { Separator = SharedState.Options.FieldDelimiter; }
         }
         public void OpenOrderPage()
         {
@@ -265,6 +264,7 @@ namespace Conversion
                     case ExistingFileAction.useType:
                         break;
                     case ExistingFileAction.skipType:
+                        EmptyFileName = OutputFile;
                         return 0;
                     case ExistingFileAction.uniqueType:
                         OutputFile = getUniqueName(OutputFile);
@@ -519,14 +519,14 @@ namespace Conversion
             schemaType = null;
             precision = null;
             int retv = 0;
-            i.LookupFile env_choice = null;
+            IniIO.IniFile env_choice = null;
             // The outputPath lookup is keyed by the source file name only. The inputPath lookup is
             // keyed by the full source path. outputPath wins when both exist.
-            if (File.Exists(SharedState.Options.outputPath)) { env_choice = new i.LookupFile(SharedState.Options.outputPath, Path.GetFileName(SourceFile)); }
-            else if (File.Exists(SharedState.Options.inputPath)) { env_choice = new i.LookupFile(SharedState.Options.inputPath, SourceFile); }
+            if (File.Exists(SharedState.Options.outputPath)) { env_choice = new IniIO.IniFile(SharedState.Options.outputPath, Path.GetFileName(SourceFile)); }
+            else if (File.Exists(SharedState.Options.inputPath)) { env_choice = new IniIO.IniFile(SharedState.Options.inputPath, SourceFile); }
             if (env_choice == null) { return retv; }
-            if (!env_choice.Load()) { return retv; }
-            string ss = env_choice.Lookup(fieldname);
+            if (!env_choice.HasSection()) { return retv; }
+            string ss = env_choice.ReadValue(fieldname);
             if (ss == "") { return -1; }
             Array als = ss.Split(new char[] { ';' });
             retv++;
@@ -585,9 +585,9 @@ namespace Conversion
         {
             if (schValue == null) { return; }
             if (!File.Exists(SharedState.Options.inputPath)) { return; }
-            i.LookupFile env_schema = new i.LookupFile(SharedState.Options.inputPath, null);
-            env_schema.SaveEntry(schValue);
+            IniIO.IniFile env_schema = new IniIO.IniFile(SharedState.Options.inputPath, null);
+            env_schema.DeleteKey(schValue);
         }
-        public virtual List<h.ColumnInfo> GetColumns(string i_filename, string tableFieldName) { return null; }
+        public virtual List<DbfFields.FieldDescriptor> GetColumns(string i_filename, string tableFieldName) { return null; }
     }
 }

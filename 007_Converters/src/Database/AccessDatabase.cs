@@ -168,11 +168,11 @@ namespace Database
         /// Columns come in ORDINAL_POSITION order. groupNo is the zero-based position passed into
         /// name repair.
         /// </summary>
-        public List<h.ColumnInfo> GetColumnInfos(string tableName)
+        public List<DbfFields.FieldDescriptor> GetColumnInfos(string tableName)
         {
             DataTable dt = Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, tableName });
             DataRow[] dra = dt.Select(null, "ORDINAL_POSITION", DataViewRowState.CurrentRows);
-            List<h.ColumnInfo> L = new List<h.ColumnInfo>();
+            List<DbfFields.FieldDescriptor> L = new List<DbfFields.FieldDescriptor>();
             int groupNo = 0;
             foreach (DataRow dr in dra)
             {
@@ -184,13 +184,13 @@ namespace Database
                 // 15 differs by 5, within the limit of 10, so it becomes 10 and 9.
                 if ((prec2 == 15) && ((prec1 - prec2) <= 10)) { prec1 = 10; prec2 = 9; }
 
-                h.ColumnInfo tr = new h.ColumnInfo(dr["COLUMN_NAME"].ToString(), dataType, prec1, prec2);
+                DbfFields.FieldDescriptor tr = new DbfFields.FieldDescriptor(dr["COLUMN_NAME"].ToString(), dataType, prec1, prec2);
 
-                string ss = tr.repairFieldName(tr.sourceName, groupNo);
+                string ss = tr.BuildColumnName(tr.Name, groupNo);
                 // If the repaired name collides with one already taken, it is repaired again from
                 // an empty name with the same groupNo.
-                foreach (h.ColumnInfo ff in L) { if (ff.name == ss) { ss = tr.repairFieldName("", groupNo); break; } }
-                tr.name = ss;
+                foreach (DbfFields.FieldDescriptor ff in L) { if (ff.Caption == ss) { ss = tr.BuildColumnName("", groupNo); break; } }
+                tr.Caption = ss;
 
                 L.Add(tr);
                 groupNo++;

@@ -16,7 +16,7 @@ namespace Exporting
     class Mdb2CsvConverter : Conversion.ConverterBase
     {
         Database.AccessDatabase database;
-        List<h.ColumnInfo> columns;
+        List<DbfFields.FieldDescriptor> columns;
         private StreamWriter writer;
 
         public override string GetVersion()
@@ -54,7 +54,7 @@ namespace Exporting
 
                 try
                 {
-                    bw.ReportProgress(0, new Progress.ProgressReport(l.ProgressKind.loadate, 0, this.SourceFile, ""));
+                    bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, this.SourceFile, ""));
                     return this.database.OpenDatabase(this.SourceFile, Shared.SharedState.Options.DatabasePassword);
                 }
                 catch (Exception er)
@@ -131,11 +131,11 @@ namespace Exporting
             this.columns = this.database.GetColumnInfos(this.CurrentTable);
             this.ProgressTotal = 100;
 
-            bw.ReportProgress(0, new Progress.ProgressReport(l.ProgressKind.loadto, this.ProgressTotal, "", ""));
+            bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, this.ProgressTotal, "", ""));
 
             if (!this.OpenOutput(bw))
             {
-                bw.ReportProgress(0, new Progress.ProgressReport(l.ProgressKind.baddest, 0, this.OutputFile, ""));
+                bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, this.OutputFile, ""));
                 return false;
             }
 
@@ -148,11 +148,11 @@ namespace Exporting
             else delimiter = Shared.SharedState.Options.FieldDelimiter;
 
             string line = "";
-            foreach (h.ColumnInfo column in this.columns)
+            foreach (DbfFields.FieldDescriptor column in this.columns)
             {
                 if (line != "") line += delimiter;
                 // Header names go through as type 1, so TextInQuotes alone never quotes them.
-                line += this.FormatValue(column.name, 1);
+                line += this.FormatValue(column.Caption, 1);
             }
 
             // CR and LF are taken literally; anything else gives CRLF.
@@ -171,13 +171,13 @@ namespace Exporting
             bool flag;
             foreach (DataRow row in dataTable.Rows)
             {
-                if (this.IsCancelled || index > limit) break;
+                if (this.IsCancelled || index >= limit) break;
                 // Example: index 25 of 200 rows gives 12, so it is reported once until index 26
                 // reaches 13.
                 percent = (int)((100.0f * index) / (double)dataTable.Rows.Count);
                 if (lastPercent != percent)
                 {
-                    bw.ReportProgress(percent, new Progress.ProgressReport(l.ProgressKind.recprocessed, percent, "", ""));
+                    bw.ReportProgress(percent, new Progress.ProgressReport(Progress.ProgressKind.Step, percent, "", ""));
                     lastPercent = percent;
                 }
                 line = "";
@@ -242,7 +242,7 @@ namespace Exporting
             this.CloseOutput(bw);
             if (!this.IsCancelled)
             {
-                bw.ReportProgress(0, new Progress.ProgressReport(l.ProgressKind.end, 0, this.OutputFile, ""));
+                bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, this.OutputFile, ""));
             }
             return true;
         }

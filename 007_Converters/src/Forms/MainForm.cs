@@ -7,7 +7,7 @@ namespace Forms
     /// <summary>
     /// Main window; binds the delimiter, date, logical and quoting controls and opens previews.
     /// </summary>
-    public class MainForm : j.MainFormBase
+    public class MainForm : MainFormBase
     {
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
@@ -63,7 +63,7 @@ namespace Forms
 			string extension = Path.GetExtension(filePath).ToLower();
             if (extension != ".mdb" && extension != ".accdb") return false;
 
-            q.AccessPreviewForm accForm = new q.AccessPreviewForm();
+            AccessViewer.AccessPreviewForm accForm = new AccessViewer.AccessPreviewForm();
             accForm.LoadFile(filePath);
             accForm.Show();
             return true;

@@ -8,13 +8,13 @@ namespace Options
     /// Options for the Access-to-CSV converter: source extensions, file dialog filters and
     /// command-line switches.
     /// </summary>
-    class Mdb2CsvOptions : g.ConverterOptionsBase
+    class Mdb2CsvOptions : ConverterOptionsBase
     {
         public Mdb2CsvOptions()
             : base()
         {
             //Defaults
-            this.optsDoCreateAccessTable = FileActions.ExistingFileAction.overwriteType;
+            this.onDupFile = FileActions.ExistingFileAction.overwriteType;
             // Defaults to overwriting an existing output.
             this.optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
 
@@ -25,7 +25,7 @@ namespace Options
             this.fileFilterSrc = "Access files|*.mdb;*.accdb|";
             this.toExtension = "csv";
             this.fileFilterDst = "CSV (Comma separated values) files|*.csv|Text files|*.txt|";
-            this.encoding = 0;
+            this.OutputEncoding = 0;
         }
 
         public override string BuildArguments(string input)

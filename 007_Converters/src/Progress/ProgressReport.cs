@@ -8,11 +8,11 @@ namespace Progress
     /// </summary>
     public class ProgressReport
     {
-        public l.ProgressKind Kind;
+        public ProgressKind Kind;
         public int Value;
         public string FileName;
         public string Detail;
-        public ProgressReport(l.ProgressKind mType, int mData, string FN1, string FN2)
+        public ProgressReport(ProgressKind mType, int mData, string FN1, string FN2)
         {
             Kind = mType;
             Value = mData;

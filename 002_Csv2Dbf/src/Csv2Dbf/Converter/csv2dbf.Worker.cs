@@ -10,9 +10,9 @@ using System.Windows.Forms;
 
 namespace Csv2Dbf.Converter
 {
-    class CsvToDbfConverter : r.ConverterBase
+    class CsvToDbfConverter : Conversion.ConverterBase
     {
-        private b.DbfWriter writer;
+        private DbfApi.DbfTable writer;
         private StreamReader reader;
 
         public override string GetVersion()
@@ -20,32 +20,32 @@ namespace Csv2Dbf.Converter
             return "3.51";
         }
 
-        public override string GetShortName()
+        public override string GetProductCode()
         {
             return "csv2dbf";
         }
 
-        public override string GetTitle()
+        public override string GetConverterName()
         {
             return "CSV to DBF Converter";
         }
 
-        public override List<string> GetRelatedFiles(string sourceFile, bool option)
+        public override List<string> ListSourceItems(string sourceFile, bool option)
         {
             return new List<string>();
         }
 
-        public override bool OpenInput(BackgroundWorker worker)
+        public override bool OpenSource(BackgroundWorker worker)
         {
             try
             {
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.Parsing, 0, zv, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, SourceFile, ""));
 
-                // The input encoding comes from lc. The output side later uses ld, so source and
+                // The input encoding comes from InputEncoding. The output side later uses OutputEncoding, so source and
                 // target encodings can differ.
-                System.Text.Encoding encode = v.AppHost.AppSettings.oq(v.AppHost.AppSettings.lc);
+                System.Text.Encoding encode = Shared.SharedState.Options.GetEncoding(Shared.SharedState.Options.InputEncoding);
 
-                reader = new StreamReader(zv, encode);
+                reader = new StreamReader(SourceFile, encode);
             }
             catch (Exception)
             {
@@ -55,7 +55,7 @@ namespace Csv2Dbf.Converter
             return true;
         }
 
-        public override bool CloseInput()
+        public override bool CloseSource()
         {
             reader.Close();
             reader.Dispose();
@@ -73,7 +73,7 @@ namespace Csv2Dbf.Converter
 
             try
             {
-                if (!File.Exists(aab))
+                if (!File.Exists(OutputFile))
                 {
                     try
                     {
@@ -90,13 +90,13 @@ namespace Csv2Dbf.Converter
                     }
                 }
 
-                writer = new b.DbfWriter();
+                writer = new DbfApi.DbfTable();
         
-                if (writer.bs())
+                if (writer.HasHandle())
                 {
-                    writer.bt(j.DbfFormat.rw, j.DbfFormat.rx);
+                    writer.Initialize(NumberUtils.NumericHelpers.ContactCode, NumberUtils.NumericHelpers.SupportEmail);
 
-                    parsed = writer.bu(aab);
+                    parsed = writer.OpenFile(OutputFile);
                 }
 
                 if (!parsed)
@@ -107,25 +107,25 @@ namespace Csv2Dbf.Converter
                 {
                     // Cases group the date formats by day/month/year order in steps of three. Any
                     // index of 9 or more falls through to "asis".
-                    switch (v.AppHost.AppSettings.lw)
+                    switch (Shared.SharedState.Options.dateType)
                     {
                         case 0:
                         case 3:
                         case 6:
-                            writer.el("dmy");
+                            writer.ChangeDateFormat("dmy");
                             break;
                         case 1:
                         case 4:
                         case 7:
-                            writer.el("mdy");
+                            writer.ChangeDateFormat("mdy");
                             break;
                         case 2:
                         case 5:
                         case 8:
-                            writer.el("ymd");
+                            writer.ChangeDateFormat("ymd");
                             break;
                         default:
-                            writer.el("asis");
+                            writer.ChangeDateFormat("asis");
                             break;
                     }
                 }
@@ -140,7 +140,7 @@ namespace Csv2Dbf.Converter
 
         /// <summary>
         /// Infers field names, types and widths from the head of the file, then creates an empty
-        /// table. This consumes lines from the reader, so ConvertRows must rewind it.
+        /// table. This consumes lines from the reader, so RunDefaultConversion must rewind it.
         /// </summary>
         private bool CreateTargetFile()
         {
@@ -153,14 +153,14 @@ namespace Csv2Dbf.Converter
             int[] inda = new int[2048];
             var maxId = 0;
 
-            // Skips the first mz lines before the names line.
-            for (var i = 0; i < v.AppHost.AppSettings.mz; i++)
+            // Skips the first startRow lines before the names line.
+            for (var i = 0; i < Shared.SharedState.Options.startRow; i++)
             {
                 reader.ReadLine();
             }
 
-            // The line after the skipped ones is always taken as the names line, even when mp is
-            // off. In that case the names come from acd or fall back to FLD_nnnn.
+            // The line after the skipped ones is always taken as the names line, even when firstLine is
+            // off. In that case the names come from AddRecord or fall back to FLD_nnnn.
             var line = reader.ReadLine();
 
             if (line == null)
@@ -172,8 +172,8 @@ namespace Csv2Dbf.Converter
 
             maxId = Math.Max(maxId, lineItems.Count);
 
-            aam.Clear();
-            aan.Clear();
+            RecordRows.Clear();
+            RecordValues.Clear();
 
             var id = 0;
             
@@ -181,16 +181,16 @@ namespace Csv2Dbf.Converter
             {
                 string name = "";
 
-                var uname = acd(id, item);
+                var uname = AddRecord(id, item);
 
                 if (uname != null)
                 {
                     name = uname;
                 }
-                else if (v.AppHost.AppSettings.mp && Char.IsLetter(item.FirstOrDefault()))
+                else if (Shared.SharedState.Options.firstLine && Char.IsLetter(item.FirstOrDefault()))
                 {
                     // Drivers at index 5 and above allow 31-character names. Older ones allow 10.
-                    var maxNameLength = (v.AppHost.AppSettings.lo >= 5 ? 31 : 10);
+                    var maxNameLength = (Shared.SharedState.Options.outputType >= 5 ? 31 : 10);
 
                     var rgx = new Regex("[^a-zA-Z0-9_]");
 
@@ -226,9 +226,9 @@ namespace Csv2Dbf.Converter
                 id++;
             }
 
-            // With ll set, one more line is read past. It only widens the column count and adds no
+            // With types set, one more line is read past. It only widens the column count and adds no
             // type evidence.
-            if (v.AppHost.AppSettings.ll)
+            if (Shared.SharedState.Options.types)
             {
                 line = reader.ReadLine();
 
@@ -282,12 +282,12 @@ namespace Csv2Dbf.Converter
                             {
                                 types[idx] = 'M';
                             }
-                            else if (!v.AppHost.AppSettings.mq && lenItem <= 20)
+                            else if (!Shared.SharedState.Options.allCharacter && lenItem <= 20)
                             {
                                 var isDate = false;
 
                                 //  Check for date only
-                                if ((lenItem == 10 && v.AppHost.AppSettings.lw < 9) || (lenItem == 8 && v.AppHost.AppSettings.lw == 9))
+                                if ((lenItem == 10 && Shared.SharedState.Options.dateType < 9) || (lenItem == 8 && Shared.SharedState.Options.dateType == 9))
                                 {
                                     var fOnlyItem = item.Replace(".", "").Replace("-", "").Replace("/", "");
 
@@ -306,12 +306,12 @@ namespace Csv2Dbf.Converter
                                     var dvalue = 0.0;
 
                                     //  Check for numeric
-                                    if (ace(item, out dvalue) && dvalue != 0 && types[idx] != 'c')
+                                    if (TryParseNumber(item, out dvalue) && dvalue != 0 && types[idx] != 'c')
                                     {
                                         types[idx] = 'n';
                                         // Key is the width needed and Value is the number of
                                         // decimals. Each is widened separately across rows.
-                                        var s = j.DbfFormat.ry(dvalue);
+                                        var s = NumberUtils.NumericHelpers.GetPrecisionAndScale(dvalue);
 
                                         maxLen[idx] = Math.Max(maxLen[idx], s.Key);
                                         inda[idx] = Math.Max(inda[idx], s.Value);
@@ -369,11 +369,11 @@ namespace Csv2Dbf.Converter
                 }
 
                 //  Check options
-                if (v.AppHost.AppSettings.mx != null)
+                if (Shared.SharedState.Options.columnTypes != null)
                 {
-                    for (var i = 0; i < Math.Min(v.AppHost.AppSettings.mx.Count(), maxId); i++)
+                    for (var i = 0; i < Math.Min(Shared.SharedState.Options.columnTypes.Count(), maxId); i++)
                     {
-                        var t = v.AppHost.AppSettings.mx[i].Split('(');
+                        var t = Shared.SharedState.Options.columnTypes[i].Split('(');
 
                         if (t.Count() == 0 || t[0].Length == 0)
                         {
@@ -401,11 +401,11 @@ namespace Csv2Dbf.Converter
                     }
                 }
 
-                // nm gives overrides by name, such as "PRICE=N(10.2)". They are applied after the
+                // fieldTypes gives overrides by name, such as "PRICE=N(10.2)". They are applied after the
                 // positional ones, so they win. Names that are not found are ignored.
-                for (var i = 0; i < v.AppHost.AppSettings.nm.Count(); i++)
+                for (var i = 0; i < Shared.SharedState.Options.fieldTypes.Count(); i++)
                 {
-                    var e = v.AppHost.AppSettings.nm[i].Split('=');
+                    var e = Shared.SharedState.Options.fieldTypes[i].Split('=');
 
                     if (e.Count() > 1)
                     {
@@ -446,9 +446,9 @@ namespace Csv2Dbf.Converter
                 }
               
                 {
-                    var dbfWriter = new b.DbfWriter();
+                    var dbfWriter = new DbfApi.DbfTable();
 
-                    var driverIndex = v.AppHost.AppSettings.lo;
+                    var driverIndex = Shared.SharedState.Options.outputType;
 
                     // Index 0 ("Auto") and index 1 both map to driver 0. Higher values shift down
                     // by one, and 6 after the shift becomes 7.
@@ -458,7 +458,7 @@ namespace Csv2Dbf.Converter
                     if (driverIndex == 5)
                         driverIndex = 7;                //  dBase Level 7
 
-                    dbfWriter.ed(driverIndex, v.AppHost.AppSettings.mb, v.AppHost.AppSettings.mc);
+                    dbfWriter.BeginNewTableWith(driverIndex, Shared.SharedState.Options.blockSize, Shared.SharedState.Options.driverName);
 
                     for (var i = 0; i < maxId; i++)
                     {
@@ -470,15 +470,15 @@ namespace Csv2Dbf.Converter
                         // Only N fields carry a decimal count.
                         if (types[i] == 'N')
                         {
-                            dbfWriter.ef(names[i], types[i], maxLen[i], inda[i]);
+                            dbfWriter.AddFieldDef(names[i], types[i], maxLen[i], inda[i]);
                         }
                         else
                         {
-                            dbfWriter.ee(names[i], types[i], maxLen[i]);
+                            dbfWriter.AddFieldDef(names[i], types[i], maxLen[i]);
                         }
                     }
 
-                    result = dbfWriter.ei(aab);
+                    result = dbfWriter.CreateNewTable(OutputFile);
                     
                     dbfWriter = null;
 
@@ -491,7 +491,7 @@ namespace Csv2Dbf.Converter
         {
             try
             {
-                writer.bv();
+                writer.CloseFile();
 
                 writer = null;
             }
@@ -503,7 +503,7 @@ namespace Csv2Dbf.Converter
         }
 
         /// <summary>
-        /// Splits on aai and then glues pieces back together while a field opened by a quote is
+        /// Splits on Separator and then glues pieces back together while a field opened by a quote is
         /// still unclosed. For example, with ',' the line "a,b",c gives the pieces "a / b" / c,
         /// which yield a,b and c. An unclosed quote at the end of the line keeps its leading quote.
         /// </summary>
@@ -511,7 +511,7 @@ namespace Csv2Dbf.Converter
         {
             var result = new List<string>();
 
-            var lineItems = line.Split(new string[] { aai }, StringSplitOptions.None);
+            var lineItems = line.Split(new string[] { Separator }, StringSplitOptions.None);
                 
             if (lineItems.Length < 1)
             {
@@ -524,7 +524,7 @@ namespace Csv2Dbf.Converter
             {
                 if (item.Length > 0)
                 {
-                    item += aai;
+                    item += Separator;
                     item += lineItem;
                 }
                 else
@@ -559,24 +559,24 @@ namespace Csv2Dbf.Converter
             return result;
         }
 
-        public override bool ConvertRows(BackgroundWorker worker)
+        public override bool RunDefaultConversion(BackgroundWorker worker)
         {
-            var fi = new FileInfo(zv);
+            var fi = new FileInfo(SourceFile);
             var fileLength = fi.Length;
 
-            zz = 100;
+            ProgressTotal = 100;
 
-            worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorOption, zz, "", ""));
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
 
             if (!PrepareWriter(worker))
             {
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.TargetName, 0, aab, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
 
-            System.Text.Encoding encode = v.AppHost.AppSettings.oq(v.AppHost.AppSettings.ld);
+            System.Text.Encoding encode = Shared.SharedState.Options.GetEncoding(Shared.SharedState.Options.OutputEncoding);
 
-            writer.ek(encode);
+            writer.UseEncoding(encode);
 
             long progress = 0;
 
@@ -588,31 +588,31 @@ namespace Csv2Dbf.Converter
             try
             {
                 // Rewinds because CreateTargetFile has already consumed the head of the file. The
-                // same skips are then replayed, but the names line is skipped only when mp is set.
+                // same skips are then replayed, but the names line is skipped only when firstLine is set.
                 reader.BaseStream.Seek(0, SeekOrigin.Begin);
 
-                for (var i = 0; i < v.AppHost.AppSettings.mz; i++)
+                for (var i = 0; i < Shared.SharedState.Options.startRow; i++)
                 {
                     reader.ReadLine();
                 }
 
-                if (v.AppHost.AppSettings.mp)
+                if (Shared.SharedState.Options.firstLine)
                 {
                     reader.ReadLine();
                 }
 
-                if (v.AppHost.AppSettings.ll)
+                if (Shared.SharedState.Options.types)
                 {
                     reader.ReadLine();
                 }
 
                 while ((line = reader.ReadLine()) != null)
                 {
-                    if (nRecord > aak) break;
+                    if (nRecord > InvalidIndex) break;
 
                     nRecord++;
  
-                    if (aal)
+                    if (IsCancelled)
                         break;
 
                     // Counts characters, not bytes, and excludes line breaks. The percentage is
@@ -625,14 +625,14 @@ namespace Csv2Dbf.Converter
                     // cross-thread messages.
                     if (pcPrev != pc)
                     {
-                        worker.ReportProgress(pc, new q.ProgressReport(p.ProgressKind.ConvertorProgress, pc, "", ""));
+                        worker.ReportProgress(pc, new Progress.ProgressReport(Progress.ProgressKind.Step, pc, "", ""));
 
                         pcPrev = pc;
                     }
                 
                     var lineItems = SplitLine(line);
 
-                    writer.cs();
+                    writer.ClearCurrentRecord();
 
                     var fieldNo = 0;
 
@@ -644,31 +644,31 @@ namespace Csv2Dbf.Converter
 
                             // When the item does not parse, the writer receives 0.0 alongside the
                             // text.
-                            ace(item, out isDoubleValue);
+                            TryParseNumber(item, out isDoubleValue);
 
-                            writer.cy(fieldNo, this.formatValue(item, writer.dz(fieldNo)), isDoubleValue);
+                            writer.SetTextAndNumber(fieldNo, this.formatValue(item, writer.GetFieldType(fieldNo)), isDoubleValue);
                         }
 
                         fieldNo++;
                     }
 
-                    writer.df(false);
+                    writer.AddRecord(false);
 
-                    aaa++;
+                    RecordCount++;
                 }
             }
             catch (Exception)
             {
-                // Setting aal makes sure no completion message is sent after the read error.
-                aal = true;
+                // Setting IsCancelled makes sure no completion message is sent after the read error.
+                IsCancelled = true;
 
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorReadLineError, 0, nRecord.ToString(), ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.RecordError, 0, nRecord.ToString(), ""));
             }
 
             FinishWriter(worker);
 
-            if (aal == false)
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.ConvertorCompleted, 0, aab, ""));
+            if (IsCancelled == false)
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
 
             return true;
         }
@@ -686,7 +686,7 @@ namespace Csv2Dbf.Converter
 
             string sDay, sMonth, sYear;
 
-            switch (v.AppHost.AppSettings.lw)
+            switch (Shared.SharedState.Options.dateType)
             {
                 // Format 9 and any unknown index expect yyyymmdd positions. For example,
                 // "20211225" gives year 2021, month 12 and day 25.
@@ -769,15 +769,15 @@ namespace Csv2Dbf.Converter
 
         private string formatValue(string inStr, Char type)
         {
-            inStr = v.AppHost.AppSettings.ow(inStr);
-            inStr = v.AppHost.AppSettings.ov(inStr);
+            inStr = Shared.SharedState.Options.ConvertText(inStr);
+            inStr = Shared.SharedState.Options.CleanText(inStr);
 
             return inStr;
         }
 
         public CsvToDbfConverter()
         {
-            Bootstrap.StartupHelper.Initialize();
+            Startup.Initializer.EnsureInitialized();
         }
     }
 }

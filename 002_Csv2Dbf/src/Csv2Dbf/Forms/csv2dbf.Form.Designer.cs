@@ -10,17 +10,17 @@ using System.Resources;
 
 namespace Csv2Dbf.Forms
 {
-    public class ConversionOptionsForm : m.FormBase
+    public class ConversionOptionsForm : global::Forms.MainFormBase
     {
         private System.ComponentModel.IContainer components = null;
 
         public ConversionOptionsForm()
         {
-            Bootstrap.StartupHelper.Initialize();
+            Startup.Initializer.EnsureInitialized();
             InitializeComponent();
-            vz();
-            wb();
-            wd();
+            Init1();
+            Init3();
+            Init5();
         }
 
         public override bool showDBFPreview(string filename)
@@ -28,9 +28,9 @@ namespace Csv2Dbf.Forms
             var fileExtension = Path.GetExtension(filename).ToLower();
             if (fileExtension == ".dbf")
             {
-                k.DbfViewerForm viewer = new k.DbfViewerForm();
-                viewer.rz = v.AppHost.AppSettings.ld;
-                viewer.sh(filename);
+                DbfViewer.PreviewForm viewer = new DbfViewer.PreviewForm();
+                viewer.EncodingIndex = Shared.SharedState.Options.OutputEncoding;
+                viewer.LoadFile(filename);
                 viewer.Show();
                 return true;
             }
@@ -69,7 +69,7 @@ namespace Csv2Dbf.Forms
             upperNames = new CheckBox();
             firstLine = new CheckBox();
             allCharacter = new CheckBox();
-            uc.SuspendLayout();
+            optionsPanel.SuspendLayout();
             groupBox3.SuspendLayout();
             tableLayoutPanel1.SuspendLayout();
             groupBox2.SuspendLayout();
@@ -77,10 +77,10 @@ namespace Csv2Dbf.Forms
             groupBox1.SuspendLayout();
             SuspendLayout();
             //
-            uc.Controls.Add(tableLayoutPanel1);
-            uc.Controls.Add(groupBox3);
-            uc.Controls.SetChildIndex(groupBox3, 0);
-            uc.Controls.SetChildIndex(tableLayoutPanel1, 0);
+            optionsPanel.Controls.Add(tableLayoutPanel1);
+            optionsPanel.Controls.Add(groupBox3);
+            optionsPanel.Controls.SetChildIndex(groupBox3, 0);
+            optionsPanel.Controls.SetChildIndex(tableLayoutPanel1, 0);
             //
             // groupBox3
             //
@@ -298,7 +298,7 @@ namespace Csv2Dbf.Forms
             ClientSize = new Size(524, 462);
             Name = "csv2dbfForm";
             Text = "Form1";
-            uc.ResumeLayout(false);
+            optionsPanel.ResumeLayout(false);
             groupBox3.ResumeLayout(false);
             groupBox3.PerformLayout();
             tableLayoutPanel1.ResumeLayout(false);

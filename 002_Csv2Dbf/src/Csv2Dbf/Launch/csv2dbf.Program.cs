@@ -9,31 +9,31 @@ namespace Csv2Dbf.Launch
         [STAThread]
         static int Main(string[] args)
         {
-            v.AppHost.AppSettings.ob();
-            v.AppHost.AppSettings.od();
-            v.AppHost.AppSettings.og(args);
+            Shared.SharedState.Options.LoadDefaults();
+            Shared.SharedState.Options.LoadSettings();
+            Shared.SharedState.Options.ApplyCommandLine(args);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
             // Called again here even though the form's constructor also calls it, so it must be
             // safe to repeat.
-            Bootstrap.StartupHelper.Initialize();
+            Startup.Initializer.EnsureInitialized();
             Csv2Dbf.Forms.ConversionOptionsForm csv2dbfAppli = new Csv2Dbf.Forms.ConversionOptionsForm();
 
-            // When np is set, wf() is tried first. On success the message loop runs with no main
-            // form; on failure np and no are cleared and the options form is shown instead.
-            if (v.AppHost.AppSettings.np)
+            // When CommandLineMode is set, RunCommandLine() is tried first. On success the message loop runs with no main
+            // form; on failure CommandLineMode and AutoRun are cleared and the options form is shown instead.
+            if (Shared.SharedState.Options.CommandLineMode)
             {
-                if (csv2dbfAppli.wf())
+                if (csv2dbfAppli.RunCommandLine())
                 {
                     Application.Run();
                     return 0;
                 }
                 else
                 {
-                    v.AppHost.AppSettings.np = false;
-                    v.AppHost.AppSettings.no = false;
+                    Shared.SharedState.Options.CommandLineMode = false;
+                    Shared.SharedState.Options.AutoRun = false;
                 }
             }
             Application.Run(csv2dbfAppli);
