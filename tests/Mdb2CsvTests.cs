@@ -218,5 +218,22 @@ namespace Tests
             Assert.Equal(30, code);
             Assert.Contains("Cannot open: " + dir + "/none.mdb", File.ReadAllText(State.Options.loggerFile));
         }
+
+        [Fact]
+        public void WindowSettingsAreKeptForTheNextStart()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            State.Options.dateType = 5;
+            State.Options.FieldDelimiter = "TAB";
+            State.Options.onDupFile = Action.skipType;
+            State.Options.SaveSettings();
+            State.Options.dateType = 0;
+            State.Options.FieldDelimiter = ",";
+            State.Options.onDupFile = Action.overwriteType;
+            State.Options.LoadSettings();
+            Assert.Equal(5, State.Options.dateType);
+            Assert.Equal("TAB", State.Options.FieldDelimiter);
+            Assert.Equal(Action.skipType, State.Options.onDupFile);
+        }
     }
 }

@@ -171,6 +171,9 @@ namespace Forms
             else if (c is ComboBox && fi.FieldType == typeof(int))
             {
                 ComboBox box = (ComboBox)c;
+                // blockSize's list has no items of its own: position n stands for n x 512 bytes, as
+                // the DBF library takes it; 0 is the library's default.
+                if (box.Items.Count == 0) { box.Items.Add("Default"); for (int j = 1; j <= 8; j++) { box.Items.Add((j * 512).ToString()); } }
                 box.SelectedIndex = Math.Min((int)o, box.Items.Count - 1);
                 box.SelectedIndexChanged += (s, e) => { fi.SetValue(SharedState.Options, box.SelectedIndex); Init5(); };
             }
