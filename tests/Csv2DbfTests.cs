@@ -6,9 +6,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Xunit;
 using State = csv2dbf::Shared.SharedState;
 using DbfTable = csv2dbf::DbfApi.DbfTable;
+using Api = csv2dbf::Converters.csv2dbfAPI;
 
 namespace Tests
 {
@@ -110,6 +112,18 @@ namespace Tests
                 "[[\"Name\", \"C\", 11, 0], [\"Qty\", \"N\", 2, 0], [\"Price\", \"N\", 5, 2], [\"Born\", \"D\", 8, 0], [\"Active\", \"L\", 1, 0], [\"Notes\", \"M\", 10, 0]]",
                 "[\"Smith, John\", 3, 12.25, \"1990-03-07\", true, \"" + memo + "\"]",
                 "[\"Ann\", 42, 0.5, \"1981-12-24\", false, \"short\"]" }, read);
+        }
+
+        [Fact]
+        public void ApiConverts()
+        {
+            string[] outputs = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            Api api = new Api() { conversionComplete = files => { outputs = files; done.Set(); } };
+            Assert.Equal(1, api.StartConversion(new[] { Csv("A;B", "x;2"), dir + "/out/", "-fields=;" }));
+            Assert.True(Mdb2CsvTests.Wait(done));
+            Assert.Equal(new[] { dir + "/out/in.dbf" }, outputs);
+            Assert.Equal(new[] { "A C 1.0", "B N 1.0", "x|2" }, Read(outputs[0]));
         }
 
         [Theory]

@@ -88,7 +88,7 @@ namespace Tests
         /// The API reports through the message loop of the thread that started it, as a window's
         /// would.
         /// </summary>
-        static bool Wait(ManualResetEvent done)
+        internal static bool Wait(ManualResetEvent done)
         {
             for (int j = 0; j < 600 && !done.WaitOne(100); j++) { System.Windows.Forms.Application.DoEvents(); }
             return done.WaitOne(0);
