@@ -345,7 +345,7 @@ namespace Forms
                 foreach (TreeNode t in n.Node.Nodes) { if (t.Checked) { tables.Add(t.Text); } }
                 if (n.Node.Nodes.Count > 0 && !c.ArraysByKey.ContainsKey(n.FilePath)) { c.ArraysByKey.Add(n.FilePath, tables.ToArray()); }
             }
-            tabs.SelectedIndex = tabs.TabPages.Count - (switchList == null ? 1 : 2);
+            tabs.SelectedTab = (TabPage)logBox.Parent;
             worker = new BackgroundWorker() { WorkerReportsProgress = true };
             worker.DoWork += (s, e) =>
             {
