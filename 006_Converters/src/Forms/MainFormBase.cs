@@ -423,7 +423,6 @@ namespace Forms
             ExistingFileAction answer = ExistingFileAction.askType;
             using (Form f = new Form() { Text = Text, Width = 460, Height = 120, FormBorderStyle = FormBorderStyle.FixedDialog })
             {
-                f.Controls.Add(new Label() { Text = question, Dock = DockStyle.Top, Height = 30 });
                 string[] texts = { "Overwrite", "Append", "Skip", "New name", "Cancel" };
                 FlowLayoutPanel p = new FlowLayoutPanel() { Dock = DockStyle.Fill };
                 for (int j = 0; j < texts.Length; j++)
@@ -434,6 +433,7 @@ namespace Forms
                     p.Controls.Add(b);
                 }
                 f.Controls.Add(p);
+                f.Controls.Add(new Label() { Text = question, Dock = DockStyle.Top, Height = 30 });
                 f.ShowDialog();
             }
             return answer;
