@@ -271,7 +271,7 @@ namespace Forms
 
         private void removeFile(object sender, EventArgs e)
         {
-            Trees.NodeItem n = nodes.Find(x => x.Node == filesTree.SelectedNode || x.Node == filesTree.SelectedNode.Parent);
+            Trees.NodeItem n = selectedNode();
             if (n == null) { return; }
             nodes.Remove(n);
             SharedState.Options.filesList.Remove(n.FilePath);
@@ -279,9 +279,18 @@ namespace Forms
             Init5();
         }
 
+        /// <summary>
+        /// The file whose node, or one of whose tables, is selected; null when none is.
+        /// </summary>
+        private Trees.NodeItem selectedNode()
+        {
+            TreeNode t = filesTree.SelectedNode;
+            return t == null ? null : nodes.Find(x => x.Node == t || x.Node == t.Parent);
+        }
+
         private string selectedFile()
         {
-            Trees.NodeItem n = nodes.Find(x => filesTree.SelectedNode != null && (x.Node == filesTree.SelectedNode || x.Node == filesTree.SelectedNode.Parent));
+            Trees.NodeItem n = selectedNode();
             return n != null ? n.FilePath : (nodes.Count > 0 ? nodes[0].FilePath : null);
         }
 
