@@ -67,10 +67,5 @@ namespace Options
                 "-password="
             };
         }
-
-        public override ListViewItem CreateListItem()
-        {
-            return new ListViewItem("-type=" + GetOutputType()) { Checked = true };
-        }
     }
 }
