@@ -127,14 +127,13 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(1, "AVeryLongC")]
-        [InlineData(6, "AVeryLongColumnName")]
-        public void NamesComeFromTheFirstLineOrAreNumberedAndCutByTableType(int outputType, string name)
+        [InlineData(1, "TotalAmoun FLD_0002 name FLD_0004 AVeryLongC")]
+        [InlineData(6, "TotalAmount FLD_0002 name FLD_0004 AVeryLongColumnName")]
+        public void NamesAreCleanedOrNumberedAndCutByTableType(int outputType, string names)
         {
             State.Options.outputType = outputType;
-            List<string> read = Read(Run(Csv(",AVeryLongColumnName", "a,b")));
-            Assert.Equal("FLD_0001", read[0].Split(' ')[0]);
-            Assert.Equal(name, read[1].Split(' ')[0]);
+            List<string> read = Read(Run(Csv("Total Amount,2nd col,name,name,AVeryLongColumnName", "a,b,c,d,e")));
+            Assert.Equal(names, string.Join(" ", read.Take(5).Select(f => f.Split(' ')[0])));
         }
 
         [Fact]

@@ -99,10 +99,9 @@ namespace Tests
             return File.ReadAllText(Path.Combine(dir, "out", name));
         }
 
-        [Fact]
-        public void ProgramConvertsEveryTableFromTheCommandLine()
+        string RunProgram(string args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "mdb2csv.exe \"" + db + "\" \"" + dir + "/out/\" -fields=; -records=LF -date=5 -logical=2 -allinquotes=0");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "mdb2csv.exe " + args);
             psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Mdb2CsvTests).Assembly.Location), "..", "mdb2csv");
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
@@ -111,10 +110,17 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(dir, "out"));
             using (Process p = Process.Start(psi))
             {
-                string log = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-                Assert.True(p.WaitForExit(60000));
-                Assert.Contains("Finished!", log);
+                bool ended = p.WaitForExit(60000);
+                if (!ended) { p.Kill(); }
+                Assert.True(ended);
+                return p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
             }
+        }
+
+        [Fact]
+        public void ProgramConvertsEveryTableFromTheCommandLine()
+        {
+            Assert.Contains("Finished!", RunProgram("\"" + db + "\" \"" + dir + "/out/\" -fields=; -records=LF -date=5 -logical=2 -allinquotes=0"));
             Assert.Equal("Name;Age;Score;Born;Active\n\"Ann \"\"A\"\"\";31;2.5;1990-03-07;True\n\"Bob\\B\";42;10.25;1981-12-24 13:05:09;False\n\"Cy\";5;0.5;2020-01-02;True\n", Read("People.csv"));
             Assert.Equal("Code;Price\n\"X1\";3.75\n", Read("Items.csv"));
         }
@@ -217,6 +223,12 @@ namespace Tests
             Assert.True(Wait(done));
             Assert.Equal(30, code);
             Assert.Contains("Cannot open: " + dir + "/none.mdb", File.ReadAllText(State.Options.loggerFile));
+        }
+
+        [Fact]
+        public void ProgramWithAMissingInputEndsByItselfAndLogsIt()
+        {
+            Assert.Contains("Cannot open: " + dir + "/none.mdb", RunProgram("\"" + dir + "/none.mdb\" \"" + dir + "/out/\""));
         }
 
         [Fact]

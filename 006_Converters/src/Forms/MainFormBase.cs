@@ -265,6 +265,7 @@ namespace Forms
         {
             n.Node.Nodes.Clear();
             n.Node.Checked = true;
+            if (!File.Exists(n.FilePath)) { return; }
             foreach (string t in SharedState.Converter.ListSourceItems(n.FilePath, false)) { n.Node.Nodes.Add(t).Checked = true; }
             n.Node.Expand();
         }

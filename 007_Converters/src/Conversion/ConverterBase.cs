@@ -538,7 +538,8 @@ namespace Conversion
             return retv;
         }
         /// <summary>
-        /// A field mapped to empty (-1) is dropped: it returns null and records nothing. RecordRows
+        /// A field mapped to empty (-1) is dropped: it returns null and records nothing. A field no
+        /// lookup maps returns null too, but is recorded under its own name. RecordRows
         /// and RecordValues always grow together, one entry each.
         /// </summary>
         public string AddRecord(int groupNo, string fieldname)
@@ -551,7 +552,7 @@ namespace Conversion
             if ((rs > 0) && (scht != null) && (scht.Length > 0)) { scht1 = scht; }
             RecordRows.Add(groupNo);
             RecordValues.Add(scht1);
-            return scht1;
+            return (rs > 0) ? scht1 : null;
         }
         /// <summary>
         /// Tries the current culture, then en-US, then invariant. The group separator is removed
