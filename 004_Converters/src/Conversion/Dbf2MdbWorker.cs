@@ -8,12 +8,9 @@ using System.Collections.Generic;
 
 using TextPreview;
 using DbfConversion;
-using SharedState;
-using Options;
-using p;
-using q;
-using r;
-using m;
+using Shared;
+using FileActions;
+using Progress;
 
 namespace Conversion
 {
@@ -23,8 +20,8 @@ namespace Conversion
     /// </summary>
     public class Dbf2MdbWorker : ConverterBase
     {
-        s.AccessDatabase odao = null;
-        b.DbfSource odau = null;
+        Database.AccessDatabase odao = null;
+        DbfApi.DbfTable odau = null;
         string newTName;
         
         public override string GetVersion()
@@ -32,12 +29,12 @@ namespace Conversion
             return "3.45";
         }
 
-        public override string GetIdentifier()
+        public override string GetProductCode()
         {
             return "dbf2mdb";
         }
 
-        public override string GetTitle()
+        public override string GetConverterName()
         {
             return "DBF to MDB Converter";
         }
@@ -45,7 +42,7 @@ namespace Conversion
         /// <summary>
         /// Always returns an empty list; no files are gathered here.
         /// </summary>
-        public override List<string> GetFileList(string path, bool bl)
+        public override List<string> ListSourceItems(string path, bool bl)
         {
             List<string> ls = new List<string>();
             
@@ -56,20 +53,20 @@ namespace Conversion
         /// Opens the source DBF at zx; odau is left null on any failure so later steps can tell
         /// nothing is open.
         /// </summary>
-        public override bool ConvertTable(BackgroundWorker w)
+        public override bool OpenSource(BackgroundWorker w)
         {
             bool success = false;
             try
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, zx, ""));
+                w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, SourceFile, ""));
 
-                odau = new b.DbfSource();
-                if (odau.bv())
+                odau = new DbfApi.DbfTable();
+                if (odau.HasHandle())
                 {
                     // Assignment inside the condition: success records whether the open succeeded.
-                    if (success = odau.bz(zx))
+                    if (success = odau.OpenFile(SourceFile))
                     {
-                        odau.eo("asis");
+                        odau.ChangeDateFormat("asis");
                     }
                 }
             }
@@ -84,11 +81,11 @@ namespace Conversion
             return success;
         }
         
-        public override bool CancelConversion()
+        public override bool CloseSource()
         {
             if (odau != null)
             {
-                odau.ca();
+                odau.CloseFile();
             }
             odau = null;
             return true;
@@ -102,12 +99,12 @@ namespace Conversion
         {
             try
             {
-                odao = new s.AccessDatabase();
-                if (!File.Exists(aad))
+                odao = new Database.AccessDatabase();
+                if (!File.Exists(OutputFile))
                 {
                     try
                     {
-                        if (!odao.aco(aad))
+                        if (!odao.CreateDatabase(OutputFile))
                         {
                             odao = null;
                             return false;
@@ -120,12 +117,12 @@ namespace Conversion
                 }
 
                 // Checked again because the create step may not have left a file behind.
-                if (File.Exists(aad))
+                if (File.Exists(OutputFile))
                 {
-                    w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, aad, ""));
+                    w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, OutputFile, ""));
                     try
                     {
-                        if (!odao.acn(aad, null))
+                        if (!odao.OpenDatabase(OutputFile, null))
                         {
                             odao = null;
                             return false;
@@ -169,7 +166,7 @@ namespace Conversion
                 
                 // The table list is fetched again on each pass, so every candidate is checked
                 // against the current tables.
-                List<string> tnames = odao.acp();
+                List<string> tnames = odao.GetTableNames();
                 using (List<string>.Enumerator ienumerator = tnames.GetEnumerator())
                 {
                     while (ienumerator.MoveNext())
@@ -196,8 +193,8 @@ namespace Conversion
         /// </summary>
         private int mdbNewTableO(BackgroundWorker w)
         {
-            newTName = (zz != null) ? zz : Path.GetFileNameWithoutExtension(zx);
-            var tnames = odao.acp();
+            newTName = (CurrentTable != null) ? CurrentTable : Path.GetFileNameWithoutExtension(SourceFile);
+            var tnames = odao.GetTableNames();
             bool use = true;
             if (tnames.Count > 0)
             {
@@ -208,20 +205,20 @@ namespace Conversion
                     {
                         // The action is read from settings each time; for "ask", the UI is
                         // notified and this thread blocks on aag until an answer is stored in aai.
-                        aai = AppSettings.Format.ll;
-                        if (aai == ExistingFileAction.askType)
+                        PendingFileAction = SharedState.Options.optsDoRecreateAccessTable;
+                        if (PendingFileAction == ExistingFileAction.askType)
                         {
-                            w.ReportProgress(0, new ProgressReport((ProgressKind)19, 0, zx, newTName));
-                            aag.WaitOne();
+                            w.ReportProgress(0, new ProgressReport((ProgressKind)19, 0, SourceFile, newTName));
+                            UserResponse.WaitOne();
                         }
                         
-                        switch (aai)
+                        switch (PendingFileAction)
                         {
                             // Overwrite and any unknown value drop the existing table before it is
                             // created again.
                             default:
                             {
-                                odao.acu(newTName);    
+                                odao.DropTable(newTName);    
                                 break;
                             }
                             case ExistingFileAction.useType:
@@ -263,33 +260,33 @@ namespace Conversion
         private int mdbNTableO(BackgroundWorker w)
         {
             string fs = "";
-            for (int j = 0; j < odau.cc(); j++)
+            for (int j = 0; j < odau.GetFieldCount(); j++)
             {
-                string fname = odau.ea(j);
+                string fname = odau.GetFieldName(j);
                 // When a field selection exists, only listed fields are kept and aap gives each
                 // its output name.
-                if (aao.Count > 0)
+                if (RecordRows.Count > 0)
                 {
-                    int r = aao.IndexOf(j);
+                    int r = RecordRows.IndexOf(j);
                     if (r == -1)
                     {
                         continue;
                     }
-                    fname = aap[r];
+                    fname = RecordValues[r];
                 }
                 
                     string fs1 = "[" + fname + "] ";
-                    int fsize = odau.ed(j);
-                    char ftype = odau.ec(j);
+                    int fsize = odau.GetFieldLength(j);
+                    char ftype = odau.GetFieldType(j);
                     // In all-character mode, columns are sized for their text form: 17 for
                     // datetime, 10 for date, 5 for a mapped logical.
-                    if (AppSettings.Format.mt && !odau.cq(j))
+                    if (SharedState.Options.allCharacter && !odau.IsMemo(j))
                     {
                         switch (ftype)
                         {
                             case 'T':
                             {
-                                if (AppSettings.Format.lz != 9)
+                                if (SharedState.Options.dateType != 9)
                                 {
                                     fsize = 17;
                                 }
@@ -297,7 +294,7 @@ namespace Conversion
                             }
                             case 'L':
                             {
-                                if (AppSettings.Format.mb > 0)
+                                if (SharedState.Options.logical > 0)
                                 {
                                     fsize = 5;
                                 }
@@ -305,24 +302,24 @@ namespace Conversion
                             }
                             case 'D':
                             {
-                                if (AppSettings.Format.lz != 9)
+                                if (SharedState.Options.dateType != 9)
                                 {
                                     fsize = 10;
                                 }
                                 break;
                             }
                         }
-                        fs1 += odao.acy('C', fsize, odau.ee(j));
+                        fs1 += odao.GetFieldTypeName('C', fsize, odau.GetFieldDecimal(j));
                     }
                     else
                     {
                         // A mapped logical is stored as 5 characters, enough for "False".
-                        if (ftype == 'L' && AppSettings.Format.mb > 0)
+                        if (ftype == 'L' && SharedState.Options.logical > 0)
                         {
                             ftype = 'C';
                             fsize = 5;
                         }
-                        fs1 += odao.acy(ftype, fsize, odau.ee(j));
+                        fs1 += odao.GetFieldTypeName(ftype, fsize, odau.GetFieldDecimal(j));
                     }
                 
                 if (fs.Length > 0)
@@ -332,7 +329,7 @@ namespace Conversion
                 fs += fs1;
             }
             
-            if (odao.act(newTName, fs))
+            if (odao.CreateTable(newTName, fs))
             {
                 return 1;
             }
@@ -356,9 +353,9 @@ namespace Conversion
         /// Setting lr picks the extension: 0 gives .mdb, 1 gives .accdb, anything else keeps the
         /// path unchanged.
         /// </summary>
-        public override string GetOutputPath(string path)
+        public override string ResolveOutputPath(string path)
         {
-            switch (AppSettings.Format.lr)
+            switch (SharedState.Options.outputType)
             {
                 default:
                 {
@@ -408,9 +405,9 @@ namespace Conversion
 
             // In all-character mode the value is formatted as text; otherwise an invalid date is
             // caught and yields null.
-            if (AppSettings.Format.mt)
+            if (SharedState.Options.allCharacter)
             {
-                return makeNull(acd(code3, code2, code, code4, code5, code6));
+                return makeNull(FormatDateTime(code3, code2, code, code4, code5, code6));
             }
             else
             {
@@ -433,27 +430,27 @@ namespace Conversion
         /// Copies every record into the target table and reports progress; it returns false only
         /// when opening the database fails or the table action is "ask".
         /// </summary>
-        public override bool ConvertData(BackgroundWorker w)
+        public override bool RunDefaultConversion(BackgroundWorker w)
         {
-            FileInfo fi = new FileInfo(zx);
+            FileInfo fi = new FileInfo(SourceFile);
             long size = fi.Length;
-            aab = 100;
-            w.ReportProgress(0, new ProgressReport((ProgressKind)7, aab, "", ""));
+            ProgressTotal = 100;
+            w.ReportProgress(0, new ProgressReport((ProgressKind)7, ProgressTotal, "", ""));
 
-            Encoding enc = AppSettings.Format.ou(AppSettings.Format.lf);
-            odau.en(enc);
+            Encoding enc = SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
+            odau.UseEncoding(enc);
             
             // Field mapping is rebuilt from the DBF field names for every table.
-            aao.Clear();
-            aap.Clear();
-            for (int i = 0; i < odau.cc(); i++)
+            RecordRows.Clear();
+            RecordValues.Clear();
+            for (int i = 0; i < odau.GetFieldCount(); i++)
             {
-                acf(i, odau.ea(i));
+                AddRecord(i, odau.GetFieldName(i));
             }
             
             if (!mdbOpenO(w))
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)5, 0, aad, ""));
+                w.ReportProgress(0, new ProgressReport((ProgressKind)5, 0, OutputFile, ""));
                 return false;
             }
             
@@ -465,49 +462,49 @@ namespace Conversion
                 if (m == -1)
                 {
                     // Setting aan stops the whole run, not just this table.
-                    aan = true;
+                    IsCancelled = true;
                     mdbCloseO(w);
                     return false;
                 }
                 else if (m == 0)
                 {
-                    w.ReportProgress(0, new ProgressReport((ProgressKind)15, 0, zz, ""));
+                    w.ReportProgress(0, new ProgressReport((ProgressKind)15, 0, newTName, ""));
                     mdbCloseO(w);
                     return true;
                 }
                 
                 n = 0;
-                while (n < odau.cb())
+                while (n < odau.RecordCount())
                 {
                     // Stops after record index aam or when aan is set, so up to aam+1 records are
                     // read.
-                    if (n > aam || aan)
+                    if (n > InvalidIndex || IsCancelled)
                     {
                         break;
                     }
                     // Progress is reported only when the whole percent changes, which keeps UI
                     // messages at no more than 101.
-                    int pr = (int) (100d * n / odau.cb());
+                    int pr = (int) (100d * n / odau.RecordCount());
                     if (prev != pr)
                     {
                         w.ReportProgress(pr, new ProgressReport((ProgressKind)8, pr, "", ""));
                         prev = pr;
                     }
                     
-                    odau.ce(n);
+                    odau.LoadRecord(n);
 
                     // With mg set, records for which ct() is true are skipped.
-                    if (!AppSettings.Format.mg || !odau.ct())
+                    if (!SharedState.Options.skipDeleted || !odau.IsCurrentRecordDeleted())
                     {
                         var fields = new List<string>();
                         var values = new List<Object>();
                         
-                        for (int i = 0; i < odau.cc(); i++)
+                        for (int i = 0; i < odau.GetFieldCount(); i++)
                         {
                             int res1 = 0;
-                            if (aao.Count > 0)
+                            if (RecordRows.Count > 0)
                             {
-                                res1 = aao.IndexOf(i);
+                                res1 = RecordRows.IndexOf(i);
                                 if (res1 == -1)
                                 {
                                     continue;
@@ -518,13 +515,13 @@ namespace Conversion
                                 res1 = i;
                             }
                             
-                            string fieldStr = odau.ck(i);
+                            string fieldStr = odau.GetText(i);
                             if (fieldStr != null)
                             {
                                 Object vsql = null;
                                 
                                 int len = fieldStr.Length;
-                                switch (odau.ec(i))
+                                switch (odau.GetFieldType(i))
                                 {
                                     case 'T':
                                     {
@@ -541,9 +538,9 @@ namespace Conversion
                                         // A value starting with T, Y or 1 is true; anything else
                                         // is false.
                                         bool tf = ("TY1".IndexOf(fieldStr[0]) != -1);
-                                        if (AppSettings.Format.mb > 0 || AppSettings.Format.mt)
+                                        if (SharedState.Options.logical > 0 || SharedState.Options.allCharacter)
                                         {
-                                            vsql = makeNull(AppSettings.Format.oo(tf));
+                                            vsql = makeNull(SharedState.Options.FormatLogical(tf));
                                         }
                                         else
                                         {
@@ -561,15 +558,15 @@ namespace Conversion
                                     }
                                     default:
                                     {
-                                        if (odau.cr(i))
+                                        if (odau.IsNumeric(i))
                                         {
-                                            if (AppSettings.Format.mt)
+                                            if (SharedState.Options.allCharacter)
                                             {
                                                 vsql = makeNull(fieldStr);
                                             }
                                             else
                                             {
-                                                vsql = odau.cm(i);
+                                                vsql = odau.GetNumber(i);
                                             }
                                         }
                                         else
@@ -581,7 +578,7 @@ namespace Conversion
                                 }
                                 if (vsql != null)
                                 {
-                                    fields.Add(aap[res1]);
+                                    fields.Add(RecordValues[res1]);
                                     values.Add(vsql);
                                 }
                             }
@@ -589,8 +586,8 @@ namespace Conversion
                         
                         // A record whose values are all null is still inserted with an empty field
                         // list.
-                        odao.acv (newTName, fields, values);
-                        aac++;
+                        odao.InsertRow (newTName, fields, values);
+                        RecordCount++;
                     }
                     n++;
                 }
@@ -599,15 +596,15 @@ namespace Conversion
             {
                 // Any exception ends the run; the record index n is reported so the failing record
                 // can be found.
-                aan = true;
+                IsCancelled = true;
                 w.ReportProgress(0, new ProgressReport((ProgressKind)17, 0, n.ToString(), ""));
             }
                     
             mdbCloseO(w);
             
-            if (!aan)
+            if (!IsCancelled)
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)10, 0, aad, ""));
+                w.ReportProgress(0, new ProgressReport((ProgressKind)10, 0, OutputFile, ""));
             }
             // True is returned even after an exception; failure is signaled through aan.
             return true;
@@ -615,8 +612,8 @@ namespace Conversion
 
         private string makeNull(string line)
         {
-              line = AppSettings.Format.oz(line);
-              line = AppSettings.Format.oy(line);
+              line = SharedState.Options.ConvertText(line);
+              line = SharedState.Options.CleanText(line);
             return line;
         }
     }

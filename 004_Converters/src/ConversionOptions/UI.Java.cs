@@ -4,19 +4,19 @@ using System.Drawing;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using k;
-using t;
+using DbfViewer;
+using AccessViewer;
 using TextPreview;
 using DbfConversion;
-using SharedState;
-using m;
+using Shared;
+using Forms;
 
 namespace ConversionOptions
 {
     /// <summary>
     /// Options form for Access output type and logical-value mapping, plus preview launchers.
     /// </summary>
-    public class MainForm : PreviewBaseForm
+    public class MainForm : MainFormBase
     {
         private System.ComponentModel.IContainer components = null;
         private GroupBox groupBox1;
@@ -32,8 +32,8 @@ namespace ConversionOptions
         {
             InitializeComponent();
             
-            wc();
-            wf();
+            Init1();
+            Init4();
         }
         
         /// <summary>
@@ -45,8 +45,8 @@ namespace ConversionOptions
             string ext = Path.GetExtension(path).ToLower();
             if (ext == ".dbf")
             {
-                DbfPreviewForm t = new DbfPreviewForm();
-                t.sk(path);
+                PreviewForm t = new PreviewForm();
+                t.LoadFile(path);
                 t.Show();
                 return true;
             }
@@ -64,7 +64,7 @@ namespace ConversionOptions
                 return false;
             }
             AccessPreviewForm t = new AccessPreviewForm();
-            t.adj(path);
+            t.LoadFile(path);
             t.Show();
             return true;
         }
@@ -88,17 +88,17 @@ namespace ConversionOptions
             this.allCharacter = new CheckBox();
             this.label4 = new Label();
             this.logical = new ComboBox();
-            this.uf.SuspendLayout();
+            this.optionsPanel.SuspendLayout();
             this.groupBox1.SuspendLayout();
             this.groupBox3.SuspendLayout();
             this.SuspendLayout();
             // 
             // uf
             // 
-            this.uf.Controls.Add(this.groupBox1);
-            this.uf.Controls.Add(this.groupBox3);
-            this.uf.Controls.SetChildIndex(groupBox3, 0);
-            this.uf.Controls.SetChildIndex(groupBox1, 0);
+            this.optionsPanel.Controls.Add(this.groupBox1);
+            this.optionsPanel.Controls.Add(this.groupBox3);
+            this.optionsPanel.Controls.SetChildIndex(groupBox3, 0);
+            this.optionsPanel.Controls.SetChildIndex(groupBox1, 0);
             // 
             // groupBox1
             // 
@@ -191,7 +191,7 @@ namespace ConversionOptions
             this.ClientSize = new Size(524, 462);
             this.Name = "dbf2mdbForm";
             this.Text = "Form1";
-            this.uf.ResumeLayout(false);
+            this.optionsPanel.ResumeLayout(false);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.groupBox3.ResumeLayout(false);

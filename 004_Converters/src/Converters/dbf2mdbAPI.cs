@@ -1,6 +1,6 @@
 using Converters;
 using DbfConversion;
-using SharedState;
+using Shared;
 using Launcher;
 
 namespace Converters

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
-using SharedState;
-using Options;
-using h;
+using Shared;
+using FileActions;
 
 namespace DbfConversion
 {
@@ -10,28 +9,28 @@ namespace DbfConversion
     /// Default settings for the DBF to Access conversion: both files use the append action, the
     /// target extension is mdb, and the default encoding index is 1251.
     /// </summary>
-    class DbfFormat : ConverterFormatBase
+    class DbfFormat : Options.ConverterOptionsBase
     {
         public DbfFormat()
         {
             // lk and ll are set separately; the table action in Converter reads ll, which starts
             // as overwrite.
-            lk = ExistingFileAction.useType;
-            ll = ExistingFileAction.overwriteType;
-            nv.Add("dbf");
-            nx = "DBF (dBase, FoxPro) files|*.dbf|";
-            nw = "mdb";
-            ny = "Access files|*.mdb;*.accdb|";
-            mw = 0;
-            lf = 1251;
+            onDupFile = ExistingFileAction.useType;
+            optsDoRecreateAccessTable = ExistingFileAction.overwriteType;
+            allowedExtensions.Add("dbf");
+            fileFilterSrc = "DBF (dBase, FoxPro) files|*.dbf|";
+            toExtension = "mdb";
+            fileFilterDst = "Access files|*.mdb;*.accdb|";
+            precision = 0;
+            InputEncoding = 1251;
         }
         
-        public override string BuildCommand(string lang)
+        public override string BuildArguments(string lang)
         {
-            return ol(lang, "DBF2MDB", 1, 2, 2, 2);
+            return ComposeArguments(lang, "DBF2MDB", 1, 2, 2, 2);
         }
 
-        public override List<string> GetOptionList()
+        public override List<string> GetSwitches()
         {
             // The order and spelling of these prefixes must match the command-line parsing that
             // uses them.
@@ -40,7 +39,7 @@ namespace DbfConversion
 
         public override ListViewItem CreateListItem()
         {
-            return new ListViewItem("-type=" + ps()) { Checked = true };
+            return new ListViewItem("-type=" + GetOutputType()) { Checked = true };
        }
        
     }

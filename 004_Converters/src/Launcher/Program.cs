@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 using DbfConversion;
-using SharedState;
+using Shared;
 using TextPreview;
 using ConversionOptions;
 
@@ -14,18 +14,18 @@ namespace Launcher
         static int Main(string[] args)
         {
             // Settings are loaded before the command line, so arguments override stored values.
-            AppSettings.Format.oe();
-            AppSettings.Format.og();
-            AppSettings.Format.oj(args);
+            SharedState.Options.LoadDefaults();
+            SharedState.Options.LoadSettings();
+            SharedState.Options.ApplyCommandLine(args);
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
             MainForm u = new MainForm();
-            if (AppSettings.Format.ns)
+            if (SharedState.Options.CommandLineMode)
             {
                 // In batch mode, when wi() succeeds the message loop runs with no main window.
-                if (u.wi())
+                if (u.RunCommandLine())
                 {
                     Application.Run();
                     return 0;
@@ -34,8 +34,8 @@ namespace Launcher
                 {
                     // If batch start fails, both flags are cleared so the form opens
                     // interactively.
-                    AppSettings.Format.ns = false;
-                    AppSettings.Format.nr = false;
+                    SharedState.Options.CommandLineMode = false;
+                    SharedState.Options.AutoRun = false;
                 }
             }
             Application.Run(u);

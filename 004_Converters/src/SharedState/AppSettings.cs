@@ -5,14 +5,14 @@ using Launcher;
 using TextPreview;
 using ConversionOptions;
 
-namespace SharedState
+namespace Shared
 {
     /// <summary>
     /// Shared state: a single format and converter instance, both created at class load.
     /// </summary>
-    class AppSettings
+    class SharedState
     {
-        public static DbfFormat Format = new DbfFormat();
+        public static DbfFormat Options = new DbfFormat();
         public static Dbf2MdbWorker Converter = new Dbf2MdbWorker();
     }
 }

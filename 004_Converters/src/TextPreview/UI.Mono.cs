@@ -6,7 +6,7 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 
 using DbfConversion;
-using SharedState;
+using Shared;
 using Conversion;
 
 namespace TextPreview
@@ -35,8 +35,8 @@ namespace TextPreview
 
             // Fill the encoding list before any index is set, so the later SelectedIndex
             // assignment has items to select.
-            AppSettings.Format.op(encodingsList);
-            EncodingIndex = AppSettings.Format.lf;
+            SharedState.Options.FillEncodings(encodingsList);
+            EncodingIndex = SharedState.Options.InputEncoding;
         }
         
         private void wordWrapCheckedChanged(object sender, EventArgs e)
@@ -48,10 +48,10 @@ namespace TextPreview
         /// Loading happens only through the SelectedIndexChanged handler; if the mapped index
         /// equals the current selection, the event does not fire and the file is not reloaded.
         /// </summary>
-        public void ShowFile(string path)
+        public void SetFile(string path)
         {
             filePath = path;
-            encodingsList.SelectedIndex = AppSettings.Format.ov(EncodingIndex);
+            encodingsList.SelectedIndex = SharedState.Options.GetEncodingItemIndex(EncodingIndex);
         }
         
         private void loadFile()
@@ -60,7 +60,7 @@ namespace TextPreview
             try
             {
                 FileInfo fi = new FileInfo(filePath);
-                Encoding enc = AppSettings.Format.ou(EncodingIndex);
+                Encoding enc = SharedState.Options.GetEncoding(EncodingIndex);
                 
                 using(StreamReader sr = new StreamReader(filePath, enc))
                 {
@@ -97,7 +97,7 @@ namespace TextPreview
         {
             // The list position is mapped back to a stored encoding index before loading, so
             // EncodingIndex keeps the stored form rather than the list position.
-            EncodingIndex = AppSettings.Format.ow(encodingsList.SelectedIndex);
+            EncodingIndex = SharedState.Options.GetEncodingAt(encodingsList.SelectedIndex);
             loadFile();
         }
         

@@ -219,6 +219,7 @@ namespace Forms
             ComboBox existingTable = addList("If table exists:", "Overwrite", "Append", "Skip", "New name", "Ask");
             existingTable.SelectedIndex = (int)SharedState.Options.optsDoRecreateAccessTable;
             existingTable.SelectedIndexChanged += (s, e) => { SharedState.Options.optsDoRecreateAccessTable = (ExistingFileAction)existingTable.SelectedIndex; Init5(); };
+            Init5();
         }
 
         /// <summary>

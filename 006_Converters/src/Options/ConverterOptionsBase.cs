@@ -44,13 +44,15 @@ namespace Options
         public List<string> allowedExtensions;
         public string fileFilterSrc;
         public string fileFilterDst;
-        public ExistingFileAction onDupFile;
-        public ExistingFileAction optsDoRecreateAccessTable;
+        public FileActions.ExistingFileAction onDupFile;
+        public FileActions.ExistingFileAction optsDoRecreateAccessTable;
         public List<string> filesList;
         public string loggerFile;
         public string outputPath;
         public string inputPath;
         public string DatabasePassword;
+        public int precision;
+        public bool skipDeleted;
 
         /// <summary>
         /// One row per option: member, the .Name of the window control bound to it, and its
@@ -78,7 +80,9 @@ namespace Options
             { "DatabasePassword", "", "-password=" },
             { "outputFolder", "", "" },
             { "onDupFile", "", "" },
-            { "optsDoRecreateAccessTable", "", "" }
+            { "optsDoRecreateAccessTable", "", "" },
+            { "precision", "precision", "-precision=" },
+            { "skipDeleted", "", "-skipdel=" }
         };
 
         /// <summary>
@@ -101,8 +105,8 @@ namespace Options
             fieldTypes = new string[0];
             allowedExtensions = new List<string>();
             filesList = new List<string>();
-            onDupFile = ExistingFileAction.overwriteType;
-            optsDoRecreateAccessTable = ExistingFileAction.overwriteType;
+            onDupFile = FileActions.ExistingFileAction.overwriteType;
+            optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
         }
 
         /// <summary>
