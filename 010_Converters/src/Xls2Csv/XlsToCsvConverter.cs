@@ -3,18 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Text;
-using ae;
-using ai;
-using au;
-using av;
-using aw;
-using az;
-using bb;
-using c;
-using d;
-using e;
-using r;
-using CsvOptions = bb.CsvSettings.CsvOptions;
+using Spreadsheet;
+using Progress;
+using Conversion;
+using Shared;
 
 namespace Xls2Csv
 {
@@ -31,17 +23,17 @@ namespace Xls2Csv
 
 		StreamWriter writer;
 
-		public override string Version()
+		public override string GetVersion()
 		{
 			return "3.50";
 		}
 
-		public override string Name()
+		public override string GetProductCode()
 		{
 			return "xls2csv";
 		}
 
-		public override string Description()
+		public override string GetConverterName()
 		{
 			return "XLS to CSV Converter";
 		}
@@ -51,7 +43,7 @@ namespace Xls2Csv
 		/// requested, loads the file again. Any failure yields whatever names were collected,
 		/// possibly none.
 		/// </summary>
-		public override List<string> ListSheets(string file, bool useOpened)
+		public override List<string> ListSourceItems(string file, bool useOpened)
 		{
 			List<string> list = new List<string>();
 			Workbook reader;
@@ -68,7 +60,7 @@ namespace Xls2Csv
 
 					return list;
 				}
-				catch (CellReadException)
+				catch (WorkbookException)
 				{
 				}
 			}
@@ -107,7 +99,7 @@ namespace Xls2Csv
 						list.Add(current.GetName());
 					}
 				}
-				catch (CellReadException)
+				catch (WorkbookException)
 				{
 					reader = null;
 				}
@@ -119,12 +111,12 @@ namespace Xls2Csv
 			return list;
 		}
 
-		public override bool Open(BackgroundWorker o)
+		public override bool OpenSource(BackgroundWorker o)
 		{
 			string text;
 			try
 			{
-				text = Path.GetExtension(InputFile).ToLower();
+				text = Path.GetExtension(SourceFile).ToLower();
 				if (text == ".xls")
 				{
 					workbook = new XlsWorkbook();
@@ -138,17 +130,17 @@ namespace Xls2Csv
 				workbook.SetConversion(ConverterDefaults.convert_date_time, ConverterDefaults.convert_raw_numbers);
 				try
 				{
-					o.ReportProgress(0, new ProgressInfo(ProgressKind.working, 0, InputFile, ""));
+					o.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, SourceFile, ""));
 					if (IntPtr.Size == 4)
 					{
-						workbook.LoadWithTempFile(InputFile, Path.GetTempFileName());
+						workbook.LoadWithTempFile(SourceFile, Path.GetTempFileName());
 					}
 					else
 					{
-						workbook.Load(InputFile);
+						workbook.Load(SourceFile);
 					}
 				}
-				catch (CellReadException)
+				catch (WorkbookException)
 				{
 					workbook = null;
 					sheet = null;
@@ -165,7 +157,7 @@ namespace Xls2Csv
 			return true;
 		}
 
-		public override bool Close()
+		public override bool CloseSource()
 		{
 			workbook = null;
 			sheet = null;
@@ -174,12 +166,10 @@ namespace Xls2Csv
 
 		private bool OpenOutput(BackgroundWorker o)
 		{
-			EncodingInfo encodingInfo;
 			Encoding encoding;
 			try
 			{
-				encodingInfo = CsvOptions.encoding_by_name(CsvOptions.output_encoding);
-				encoding = encodingInfo.GetEncoding();
+				encoding = SharedState.Options.GetEncoding(SharedState.Options.OutputEncoding);
 				// Code page 65001 is UTF-8; it is replaced with an encoder that writes no
 				// byte-order mark.
 				if (encoding.CodePage == 65001)
@@ -218,12 +208,12 @@ namespace Xls2Csv
 			return true;
 		}
 
-		public override string NormalizeInput(string o)
+		public override string ResolveOutputPath(string o)
 		{
 			return o;
 		}
 
-		public override bool Convert(BackgroundWorker o)
+		public override bool ReportOutputReady(BackgroundWorker o)
 		{
 			int num;
 			int num2;
@@ -240,11 +230,11 @@ namespace Xls2Csv
 				return false;
 			}
 
-			TabSize = 100;
-			o.ReportProgress(0, new ProgressInfo(ProgressKind.tab_size, TabSize, "", ""));
+			ProgressTotal = 100;
+			o.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
 			if (!OpenOutput(o))
 			{
-				o.ReportProgress(0, new ProgressInfo(ProgressKind.access_file_error, 0, OutputFile, ""));
+				o.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
 				return false;
 			}
 
@@ -252,12 +242,12 @@ namespace Xls2Csv
 			num2 = -1;
 			// "TAB" and "PIPE" are keywords for tab and '|'; any other value is used literally as
 			// the separator.
-			text = ((CsvOptions.output_field_separator == "TAB") ? "\t" : ((!(CsvOptions.output_field_separator == "PIPE")) ? CsvOptions.output_field_separator : "|"));
+			text = ((SharedState.Options.FieldDelimiter == "TAB") ? "\t" : ((!(SharedState.Options.FieldDelimiter == "PIPE")) ? SharedState.Options.FieldDelimiter : "|"));
 			// The row limit is the sheet's row count capped by MaxRows.
-			num3 = Math.Min((uint)sheet.RowCount(), MaxRows);
-			RowsWritten = 0;
-			i = CsvOptions.output_rows_from;
-			while (i < num3 && !Cancelled)
+			num3 = Math.Min((uint)sheet.RowCount(), InvalidIndex);
+			RecordCount = 0;
+			i = SharedState.Options.startRow;
+			while (i < num3 && !IsCancelled)
 			{
 				// Progress is measured against the full row count, not the capped limit, so with
 				// 1000 rows capped at 500 it stops near 49%.
@@ -265,7 +255,7 @@ namespace Xls2Csv
 				// Reports only when the whole percentage changes, at most about 100 updates.
 				if (num2 != num)
 				{
-					o.ReportProgress(num, new ProgressInfo(ProgressKind.working_per, num, "", ""));
+					o.ReportProgress(num, new ProgressReport(ProgressKind.Step, num, "", ""));
 					num2 = num;
 				}
 
@@ -300,7 +290,7 @@ namespace Xls2Csv
 										int convert6 = 0;
 										int convert7 = 0;
 										workbook.DecodeDateTime(sheet.GetNumber(i, num5), ref convert, ref convert2, ref convert3, ref convert4, ref convert5, ref convert6, ref convert7);
-										text3 = BuildTimeString(convert, convert2, convert3, convert4, convert5, convert6);
+										text3 = FormatDateTime(convert, convert2, convert3, convert4, convert5, convert6);
 									}
 									else
 									{
@@ -318,25 +308,25 @@ namespace Xls2Csv
 								case CellType.type_boolean:
 									{
 										bool cellValue2 = sheet.GetBoolean(i, num5);
-										text3 = CsvOptions.literal_boolean(cellValue2);
+										text3 = SharedState.Options.FormatLogical(cellValue2);
 										break;
 									}
 							}
 
 							flag = true;
 						}
-						catch (CellReadException)
+						catch (WorkbookException)
 						{
 						}
 					}
 					else
 					{
 						// "CR" and "LF" select a single character; any other value gives CRLF.
-						if (CsvOptions.output_newline == "CR")
+						if (SharedState.Options.RecordDelimiter == "CR")
 						{
 							text2 += "\r";
 						}
-						else if (CsvOptions.output_newline == "LF")
+						else if (SharedState.Options.RecordDelimiter == "LF")
 						{
 							text2 += "\n";
 						}
@@ -346,7 +336,7 @@ namespace Xls2Csv
 						}
 
 						writer.Write(text2);
-						RowsWritten++;
+						RecordCount++;
 						i++;
 						break;
 					}
@@ -358,9 +348,9 @@ namespace Xls2Csv
 			}
 
 			CloseOutput(o);
-			if (!Cancelled)
+			if (!IsCancelled)
 			{
-				o.ReportProgress(0, new ProgressInfo(ProgressKind.done, 0, OutputFile, ""));
+				o.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
 			}
 
 			return true;
@@ -373,7 +363,7 @@ namespace Xls2Csv
 			{
 				Sheet candidate = workbook.GetSheet(i);
 				// Exact, case-sensitive name match; the first sheet with that name wins.
-				if (candidate.GetName() == SheetName)
+				if (candidate.GetName() == CurrentTable)
 				{
 					sheet = workbook.GetSheet(i);
 					break;
@@ -389,20 +379,20 @@ namespace Xls2Csv
 		/// </summary>
 		private string FormatField(string o, CellType cellType)
 		{
-			o = CsvOptions.literal_escaping(o);
-			o = CsvOptions.literal_newlining(o);
-			if (CsvOptions.output_field_escape.Length > 0)
+			o = SharedState.Options.ConvertText(o);
+			o = SharedState.Options.CleanText(o);
+			if (SharedState.Options.BackslashEscape.Length > 0)
 			{
-				o = o.Replace("\\", CsvOptions.output_field_escape);
+				o = o.Replace("\\", SharedState.Options.BackslashEscape);
 			}
 
-			if (CsvOptions.output_field_escape_enclose.Length > 0)
+			if (SharedState.Options.QuoteEscape.Length > 0)
 			{
-				o = o.Replace("\"", CsvOptions.output_field_escape_enclose);
+				o = o.Replace("\"", SharedState.Options.QuoteEscape);
 			}
 
 			// Wrapping comes last so the enclosing quotes are never escaped.
-			if (CsvOptions.output_field_always_enclose || (CsvOptions.output_field_always_enclose_strings && cellType == CellType.type_string))
+			if (SharedState.Options.AllInQuotes || (SharedState.Options.TextInQuotes && cellType == CellType.type_string))
 			{
 				o = "\"" + o + "\"";
 			}
