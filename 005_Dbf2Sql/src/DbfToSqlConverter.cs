@@ -1,9 +1,7 @@
-using b;
-using p;
-using q;
-using r;
-using v;
-using y;
+using DbfApi;
+using Progress;
+using Conversion;
+using Shared;
 using Converters.Properties;
 using System;
 using System.CodeDom.Compiler;
@@ -22,7 +20,7 @@ namespace Dbf2Sql
 {
 	internal class DbfToSqlConverter : ConverterBase
 	{
-		private DbfReader reader;
+		private DbfTable reader;
 
 		private StreamWriter writer;
 
@@ -31,34 +29,34 @@ namespace Dbf2Sql
 			return "3.50";
 		}
 
-		public override string GetName()
+		public override string GetProductCode()
 		{
 			return "dbf2sql";
 		}
 
-		public override string GetTitle()
+		public override string GetConverterName()
 		{
 			return "DBF to SQL Converter";
 		}
 
-		public override List<string> GetSourceFiles(string path, bool recursive)
+		public override List<string> ListSourceItems(string path, bool recursive)
 		{
 			List<string> list = new List<string>();
 			return list;
 		}
 
-		public override bool Open(BackgroundWorker worker)
+		public override bool OpenSource(BackgroundWorker worker)
 		{
 			bool flag = false;
 			try
 			{
-				reader = new DbfReader();
-				if (reader.bt())
+				reader = new DbfTable();
+				if (reader.HasHandle())
 				{
-					flag = reader.bv(zv);
+					flag = reader.OpenFile(SourceFile);
 					if (flag)
 					{
-						reader.em("asis");
+						reader.ChangeDateFormat("asis");
 					}
 				}
 			}
@@ -72,11 +70,11 @@ namespace Dbf2Sql
 			return flag;
 		}
 
-		public override bool Close()
+		public override bool CloseSource()
 		{
 			if (reader != null)
 			{
-				reader.bx();
+				reader.CloseFile();
 			}
 			reader = null;
 			return true;
@@ -86,12 +84,12 @@ namespace Dbf2Sql
 		{
 			try
 			{
-				Encoding encoding = AppContext.Session.os(AppContext.Session.le);
+				Encoding encoding = SharedState.Options.GetEncoding(SharedState.Options.OutputEncoding);
 				if (encoding.CodePage == 65001)
 				{
 					encoding = new UTF8Encoding(encoderShouldEmitUTF8Identifier: false);
 				}
-				writer = new StreamWriter(aab, append: true, encoding);
+				writer = new StreamWriter(OutputFile, append: true, encoding);
 				writer.AutoFlush = true;
 			}
 			catch (Exception)
@@ -103,8 +101,8 @@ namespace Dbf2Sql
 
 		private void NextOutputFileName()
 		{
-			string extension = Path.GetExtension(aab);
-			string text = Path.GetFileNameWithoutExtension(aab);
+			string extension = Path.GetExtension(OutputFile);
+			string text = Path.GetFileNameWithoutExtension(OutputFile);
 			string s = Path.GetExtension(text);
 			text = Path.GetFileNameWithoutExtension(text);
 			if (s.StartsWith("."))
@@ -116,8 +114,8 @@ namespace Dbf2Sql
 			result++;
 			s = result.ToString();
 			string path = text + "." + s + extension;
-			string directoryName = Path.GetDirectoryName(aab);
-			aab = Path.Combine(directoryName, path);
+			string directoryName = Path.GetDirectoryName(OutputFile);
+			OutputFile = Path.Combine(directoryName, path);
 		}
 
 		private bool OpenNextOutput(BackgroundWorker worker)
@@ -140,53 +138,53 @@ namespace Dbf2Sql
 			return true;
 		}
 
-		public override bool Run(BackgroundWorker worker)
+		public override bool RunDefaultConversion(BackgroundWorker worker)
 		{
-			FileInfo fileInfo = new FileInfo(zv);
+			FileInfo fileInfo = new FileInfo(SourceFile);
 			_ = fileInfo.Length;
-			zz = 100;
-			worker.ReportProgress(0, new ProgressUpdate(ProgressCode.formatProgress, zz, "", ""));
-			Encoding encoding = AppContext.Session.os(AppContext.Session.ld);
-			reader.el(encoding);
-			aam.Clear();
-			aan.Clear();
-			for (int i = 0; i < reader.ca(); i++)
+			ProgressTotal = 100;
+			worker.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
+			Encoding encoding = SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
+			reader.UseEncoding(encoding);
+			RecordRows.Clear();
+			RecordValues.Clear();
+			for (int i = 0; i < reader.GetFieldCount(); i++)
 			{
-				acd(i, reader.dy(i));
+				AddRecord(i, reader.GetFieldName(i));
 			}
 			if (!OpenOutput(worker))
 			{
-				worker.ReportProgress(0, new ProgressUpdate(ProgressCode.errOpeningOutputFile, 0, aab, ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
 				return false;
 			}
 			int num = 0;
 			int num2 = -1;
 			int num3 = 0;
-			string text = Path.GetFileNameWithoutExtension(zv).Replace(" ", "_");
+			string text = Path.GetFileNameWithoutExtension(SourceFile).Replace(" ", "_");
 			text = QuoteIdentifier(text);
 			try
 			{
 				ConfigureDateFormat();
-				writer.Write("-- source file --" + Environment.NewLine + "-- {0}" + Environment.NewLine + Environment.NewLine, zv);
-				if (AppContext.Session.lk)
+				writer.Write("-- source file --" + Environment.NewLine + "-- {0}" + Environment.NewLine + Environment.NewLine, SourceFile);
+				if (SharedState.Options.header)
 				{
 					string text2 = "";
-					string text3 = ((AppContext.Session.lp == 5) ? "" : "IF EXISTS ");
-					string text4 = ((AppContext.Session.lp == 5) ? "" : "IF NOT EXISTS ");
-					if (AppContext.Session.mn)
+					string text3 = ((SharedState.Options.outputType == 5) ? "" : "IF EXISTS ");
+					string text4 = ((SharedState.Options.outputType == 5) ? "" : "IF NOT EXISTS ");
+					if (SharedState.Options.drop)
 					{
 						text2 = text2 + "DROP TABLE " + text3 + text + ";" + Environment.NewLine;
 					}
 					text2 = text2 + "CREATE TABLE " + text4 + text + " (" + Environment.NewLine;
 					bool flag = false;
-					for (int j = 0; j < reader.ca(); j++)
+					for (int j = 0; j < reader.GetFieldCount(); j++)
 					{
-						string text5 = reader.dy(j);
+						string text5 = reader.GetFieldName(j);
 						string text6 = null;
 						string sqlType = null;
-						if (aam.Count > 0)
+						if (RecordRows.Count > 0)
 						{
-							int num4 = acc(text5, out text6, out sqlType);
+							int num4 = ReadMapping(text5, out text6, out sqlType);
 							if (num4 == -1)
 							{
 								continue;
@@ -202,18 +200,18 @@ namespace Dbf2Sql
 						}
 						flag = true;
 						text5 = QuoteIdentifier(text5);
-						char c = reader.ea(j);
+						char c = reader.GetFieldType(j);
 						text2 = text2 + "\t" + text5 + "\t" + ((sqlType != null) ? sqlType : GetSqlType(j));
-						if (AppContext.Session.lp != 4 && sqlType == null && ((c == 'N' || c == 'F') && reader.ec(j) > 0))
+						if (SharedState.Options.outputType != 4 && sqlType == null && ((c == 'N' || c == 'F') && reader.GetFieldDecimal(j) > 0))
 						{
-							text2 += $"({reader.eb(j)},{reader.ec(j)})";
+							text2 += $"({reader.GetFieldLength(j)},{reader.GetFieldDecimal(j)})";
 						}
-						else if ((c == 'N' || c == 'F' || c == 'C') && AppContext.Session.lp != 4 && sqlType == null)
+						else if ((c == 'N' || c == 'F' || c == 'C') && SharedState.Options.outputType != 4 && sqlType == null)
 						{
-							text2 += $"({reader.eb(j)})";
+							text2 += $"({reader.GetFieldLength(j)})";
 						}
 					}
-					if (AppContext.Session.mh)
+					if (SharedState.Options.delmark)
 					{
 						if (flag)
 						{
@@ -224,55 +222,55 @@ namespace Dbf2Sql
 					text2 = text2 + Environment.NewLine + "\t);" + Environment.NewLine + Environment.NewLine;
 					writer.Write(text2);
 				}
-				if (AppContext.Session.mp)
+				if (SharedState.Options.deleteFrom)
 				{
 					writer.Write("DELETE FROM " + text + ";" + Environment.NewLine);
 				}
-				if (AppContext.Session.ll)
+				if (SharedState.Options.body)
 				{
-					for (num3 = 0; num3 < reader.bz(); num3++)
+					for (num3 = 0; num3 < reader.RecordCount(); num3++)
 					{
-						if (num3 > (long)aak || aal)
+						if (num3 > (long)InvalidIndex || IsCancelled)
 						{
 							break;
 						}
-						num = (int)(100.0 * num3 / reader.bz());
+						num = (int)(100.0 * num3 / reader.RecordCount());
 						if (num2 != num)
 						{
-							worker.ReportProgress(num, new ProgressUpdate(ProgressCode.formatRecordCount, num, "", ""));
+							worker.ReportProgress(num, new ProgressReport(ProgressKind.Step, num, "", ""));
 							num2 = num;
 						}
-						if (AppContext.Session.mz > 0 && writer.BaseStream.Length > AppContext.Session.mz)
+						if (SharedState.Options.maxfilesize > 0 && writer.BaseStream.Length > SharedState.Options.maxfilesize)
 						{
 							CloseOutput(worker);
-							worker.ReportProgress(0, new ProgressUpdate(ProgressCode.errFileLimit, 0, aab, ""));
+							worker.ReportProgress(0, new ProgressReport(ProgressKind.FileLimit, 0, OutputFile, ""));
 							if (!OpenNextOutput(worker))
 							{
 								return false;
 							}
 						}
-						reader.cc(num3);
-						if (AppContext.Session.me && reader.cr())
+						reader.LoadRecord(num3);
+						if (SharedState.Options.skipDeleted && reader.IsCurrentRecordDeleted())
 						{
 							continue;
 						}
 						string text7 = "";
 						text7 = text7 + "INSERT INTO " + text + " ";
-						if (AppContext.Session.ml)
+						if (SharedState.Options.names)
 						{
 							text7 += "(";
 							bool flag2 = false;
-							for (int k = 0; k < reader.ca(); k++)
+							for (int k = 0; k < reader.GetFieldCount(); k++)
 							{
-								string columnName = reader.dy(k);
-								if (aam.Count > 0)
+								string columnName = reader.GetFieldName(k);
+								if (RecordRows.Count > 0)
 								{
-									int num5 = aam.IndexOf(k);
+									int num5 = RecordRows.IndexOf(k);
 									if (num5 == -1)
 									{
 										continue;
 									}
-									columnName = aan[num5];
+									columnName = RecordValues[num5];
 								}
 								if (flag2)
 								{
@@ -282,7 +280,7 @@ namespace Dbf2Sql
 								columnName = QuoteIdentifier(columnName);
 								text7 += columnName;
 							}
-							if (AppContext.Session.mh)
+							if (SharedState.Options.delmark)
 							{
 								if (flag2)
 								{
@@ -294,9 +292,9 @@ namespace Dbf2Sql
 						}
 						text7 += " VALUES (";
 						bool flag3 = false;
-						for (int l = 0; l < reader.ca(); l++)
+						for (int l = 0; l < reader.GetFieldCount(); l++)
 						{
-							if (aam.Count > 0 && aam.IndexOf(l) == -1)
+							if (RecordRows.Count > 0 && RecordRows.IndexOf(l) == -1)
 							{
 								continue;
 							}
@@ -305,8 +303,8 @@ namespace Dbf2Sql
 								text7 += ", ";
 							}
 							flag3 = true;
-							char c2 = reader.ea(l);
-							string text8 = reader.ci(l);
+							char c2 = reader.GetFieldType(l);
+							string text8 = reader.GetText(l);
 							if (text8 == null)
 							{
 								text8 = "";
@@ -314,7 +312,7 @@ namespace Dbf2Sql
 							if (c2 == 'L')
 							{
 								bool flag4 = text8.Length > 0 && "TY1".IndexOf(text8[0]) != -1;
-								text8 = AppContext.Session.ol(flag4);
+								text8 = SharedState.Options.FormatLogical(flag4);
 							}
 							if (c2 == 'D' || c2 == 'T')
 							{
@@ -333,13 +331,13 @@ namespace Dbf2Sql
 								text7 += QuoteValue(text8, c2);
 							}
 						}
-						if (AppContext.Session.mh)
+						if (SharedState.Options.delmark)
 						{
 							if (flag3)
 							{
 								text7 += ", ";
 							}
-							if (reader.dd(num3))
+							if (reader.IsRecordDeleted(num3))
 							{
 								text7 += QuoteValue("*", 'C');
 							}
@@ -349,36 +347,36 @@ namespace Dbf2Sql
 							}
 						}
 						text7 = text7 + ");" + Environment.NewLine;
-						if (AppContext.Session.mm > 0 && num3 > 0 && num3 % AppContext.Session.mm == 0)
+						if (SharedState.Options.addgo > 0 && num3 > 0 && num3 % SharedState.Options.addgo == 0)
 						{
 							text7 = text7 + "GO;" + Environment.NewLine + Environment.NewLine;
 						}
 						writer.Write(text7);
-						aaa++;
+						RecordCount++;
 					}
 				}
 				writer.Write(Environment.NewLine + Environment.NewLine);
 			}
 			catch (Exception)
 			{
-				aal = true;
-				worker.ReportProgress(0, new ProgressUpdate(ProgressCode.errWrittingOutputFile, 0, num3.ToString(), ""));
+				IsCancelled = true;
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, num3.ToString(), ""));
 			}
 			CloseOutput(worker);
-			if (!aal)
+			if (!IsCancelled)
 			{
-				worker.ReportProgress(0, new ProgressUpdate(ProgressCode.completedWrittingOutputFile, 0, aab, ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
 			}
 			return true;
 		}
 
 		private string QuoteIdentifier(string name)
 		{
-			if (AppContext.Session.mj)
+			if (SharedState.Options.brackets)
 			{
 				name = "[" + name + "]";
 			}
-			else if (AppContext.Session.mk)
+			else if (SharedState.Options.backticks)
 			{
 				name = "`" + name + "`";
 			}
@@ -391,13 +389,13 @@ namespace Dbf2Sql
 			{
 				return value;
 			}
-			if (AppContext.Session.ly)
+			if (SharedState.Options.nulldate)
 			{
 				return "NULL";
 			}
 			string text = "";
 			string text2 = "00010101";
-			switch (AppContext.Session.lx)
+			switch (SharedState.Options.dateType)
 			{
 			case 0:
 			case 1:
@@ -415,7 +413,7 @@ namespace Dbf2Sql
 				text = "/";
 				break;
 			}
-			switch (AppContext.Session.lx)
+			switch (SharedState.Options.dateType)
 			{
 			case 0:
 			case 1:
@@ -448,7 +446,7 @@ namespace Dbf2Sql
 
 		private string DeletionMarkType()
 		{
-			switch ((int)AppContext.Session.lp)
+			switch ((int)SharedState.Options.outputType)
 			{
 			case 2:
 				return "varchar(1)";
@@ -463,10 +461,10 @@ namespace Dbf2Sql
 
 		private string GetSqlType(int index)
 		{
-			char c = reader.ea(index);
-			int num = reader.eb(index);
-			int num2 = reader.ec(index);
-			switch ((FieldTypeCode)AppContext.Session.lp)
+			char c = reader.GetFieldType(index);
+			int num = reader.GetFieldLength(index);
+			int num2 = reader.GetFieldDecimal(index);
+			switch ((FieldTypeCode)SharedState.Options.outputType)
 			{
 			case FieldTypeCode.Access:
 				switch (c)
@@ -663,53 +661,53 @@ namespace Dbf2Sql
 
 		private void ConfigureDateFormat()
 		{
-			switch (AppContext.Session.lx)
+			switch (SharedState.Options.dateType)
 			{
 			case 0:
 			case 1:
 			case 2:
-				reader.en('.');
+				reader.ChangeDateDelimiter('.');
 				break;
 			case 3:
 			case 4:
 			case 5:
-				reader.en('-');
+				reader.ChangeDateDelimiter('-');
 				break;
 			case 6:
 			case 7:
 			case 8:
-				reader.en('/');
+				reader.ChangeDateDelimiter('/');
 				break;
 			}
-			switch (AppContext.Session.lx)
+			switch (SharedState.Options.dateType)
 			{
 			case 0:
 			case 3:
 			case 6:
-				reader.em("dmy");
+				reader.ChangeDateFormat("dmy");
 				break;
 			case 1:
 			case 4:
 			case 7:
-				reader.em("mdy");
+				reader.ChangeDateFormat("mdy");
 				break;
 			case 2:
 			case 5:
 			case 8:
-				reader.em("ymd");
+				reader.ChangeDateFormat("ymd");
 				break;
 			}
 		}
 
 		private string QuoteValue(string value, char fieldType)
 		{
-			value = AppContext.Session.ox(value);
-			value = AppContext.Session.ow(value);
-			if (AppContext.Session.ls.Length > 0)
+			value = SharedState.Options.ConvertText(value);
+			value = SharedState.Options.CleanText(value);
+			if (SharedState.Options.BackslashEscape.Length > 0)
 			{
-				value = value.Replace("\\", AppContext.Session.ls);
+				value = value.Replace("\\", SharedState.Options.BackslashEscape);
 			}
-			switch (AppContext.Session.mo)
+			switch (SharedState.Options.quoteStyle)
 			{
 			default:
 				value = value.Replace("\"", "\"\"");

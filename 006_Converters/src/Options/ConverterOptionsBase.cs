@@ -51,6 +51,19 @@ namespace Options
         public string outputPath;
         public string inputPath;
         public string DatabasePassword;
+        public bool header;
+        public bool body;
+        public bool drop;
+        public bool delmark;
+        public bool deleteFrom;
+        public bool names;
+        public int addgo;
+        public bool brackets;
+        public bool backticks;
+        public int quoteStyle;
+        public bool nulldate;
+        public long maxfilesize;
+        public bool skipDeleted;
 
         /// <summary>
         /// One row per option: member, the .Name of the window control bound to it, and its
@@ -78,7 +91,20 @@ namespace Options
             { "DatabasePassword", "", "-password=" },
             { "outputFolder", "", "" },
             { "onDupFile", "", "" },
-            { "optsDoRecreateAccessTable", "", "" }
+            { "optsDoRecreateAccessTable", "", "" },
+            { "header", "", "-header=" },
+            { "body", "", "-body=" },
+            { "drop", "", "-drop=" },
+            { "delmark", "", "-delmark=" },
+            { "deleteFrom", "", "" },
+            { "names", "", "-names=" },
+            { "addgo", "", "-addgo=" },
+            { "brackets", "", "-brackets=" },
+            { "backticks", "", "-backticks=" },
+            { "quoteStyle", "", "" },
+            { "nulldate", "", "-nulldate=" },
+            { "maxfilesize", "", "-maxfilesize=" },
+            { "skipDeleted", "", "-skipdel=" }
         };
 
         /// <summary>
