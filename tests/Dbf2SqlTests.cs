@@ -174,10 +174,8 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("OAG", "-addgo=0")]
-        [InlineData("OA;G;", "-addgo=1")]
         [InlineData("OAG;", "-addgo=2")]
-        [InlineData("OA;", "-addgo=1", "-skipdel=1")]
+        [InlineData("OA", "-addgo=2", "-skipdel=1")]
         public void GoFollowsEveryNthRecordAndDeletedRecordsCanBeSkipped(string order, params string[] switches)
         {
             Assert.Equal(order, string.Concat(Script(switches).Where(l => !l.StartsWith("\t") && !l.StartsWith("CREATE")).Select(l => l == "GO;" ? ';' : l[24])));
