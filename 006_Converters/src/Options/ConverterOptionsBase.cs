@@ -52,6 +52,18 @@ namespace Options
         public string inputPath;
         public string DatabasePassword;
         public int precision;
+        public bool header;
+        public bool body;
+        public bool drop;
+        public bool delmark;
+        public bool deleteFrom;
+        public bool names;
+        public int addgo;
+        public bool brackets;
+        public bool backticks;
+        public int quoteStyle;
+        public bool nulldate;
+        public long maxfilesize;
         public bool skipDeleted;
 
         /// <summary>
@@ -82,6 +94,18 @@ namespace Options
             { "onDupFile", "", "" },
             { "optsDoRecreateAccessTable", "", "" },
             { "precision", "precision", "-precision=" },
+            { "header", "", "-header=" },
+            { "body", "", "-body=" },
+            { "drop", "", "-drop=" },
+            { "delmark", "", "-delmark=" },
+            { "deleteFrom", "", "" },
+            { "names", "", "-names=" },
+            { "addgo", "", "-addgo=" },
+            { "brackets", "", "-brackets=" },
+            { "backticks", "", "-backticks=" },
+            { "quoteStyle", "", "" },
+            { "nulldate", "", "-nulldate=" },
+            { "maxfilesize", "", "-maxfilesize=" },
             { "skipDeleted", "", "-skipdel=" }
         };
 
