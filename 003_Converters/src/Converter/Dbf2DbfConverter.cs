@@ -5,12 +5,11 @@ using System.Text;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using b;
-using j;
-using p;
-using q;
-using r;
-using v;
+using DbfApi;
+using NumberUtils;
+using Progress;
+using Conversion;
+using Shared;
 
 namespace Converter {
     class Dbf2DbfConverter:ConverterBase {
@@ -21,13 +20,13 @@ namespace Converter {
 		public override string GetVersion() {
 			return "3.46";
 		}
-		public override string GetName() {
+		public override string GetProductCode() {
 			return "dbf2dbf";
 		}
-		public override string GetTitle() {
+		public override string GetConverterName() {
 			return "DBF to DBF Converter";
 		}
-		public override List<string> GetExtraFiles(string sInputPath, bool bIncludeType) {
+		public override List<string> ListSourceItems(string sInputPath, bool bIncludeType) {
 			List<string> al=new List<string>();
 			return al;
 		}
@@ -35,9 +34,9 @@ namespace Converter {
 			bool rv=false;
 			try {
 				inputTable=new DbfTable();
-				if(inputTable.init()) {
-					if(rv=inputTable.open(inputPath)) {
-						inputTable.setTranslation("asis");
+				if(inputTable.HasHandle()) {
+					if(rv=inputTable.OpenFile(SourceFile)) {
+						inputTable.ChangeDateFormat("asis");
 					}
 				}
 			}
@@ -51,7 +50,7 @@ namespace Converter {
 		}
 		public override bool CloseSource() {
 			if(inputTable!=null) {
-				inputTable.close();
+				inputTable.CloseFile();
 			}
 			inputTable=null;
 			return true;
@@ -63,7 +62,7 @@ namespace Converter {
 			try {
 
 				// Create output DBF
-				if(!File.Exists(outputPath)) {
+				if(!File.Exists(OutputFile)) {
 					try {
 						if(!createOutputTable()) {
 							return false;
@@ -76,24 +75,24 @@ namespace Converter {
 				}
 
 				outputTable=new DbfTable();
-				if(outputTable.init()) {
-					outputTable.setDefaults(TableDefaults.tableType,TableDefaults.memoBlockSize);
-					bWrRv=outputTable.open(outputPath);
+				if(outputTable.HasHandle()) {
+					outputTable.Initialize(NumericHelpers.ContactCode,NumericHelpers.SupportEmail);
+					bWrRv=outputTable.OpenFile(OutputFile);
 				}
 				if(!bWrRv) {
 					outputTable=null;
 					return bWrRv;
 				}
-				outputTable.setTranslation("asis");
+				outputTable.ChangeDateFormat("asis");
 			
 				// Header bytes are copied only when this run created the file; byte 0 is kept only
 				// when the output type is Auto.
 				if(rv) {
-					if(AppState.the.outputType==0) {
-						outputTable.setHeaderByte(0,inputTable.getHeaderByte(0));
+					if(SharedState.Options.outputType==0) {
+						outputTable.SetByteAt(0,inputTable.GetByteAt(0));
 					}
-					outputTable.setHeaderByte(28,inputTable.getHeaderByte(28));
-					outputTable.setHeaderByte(29,inputTable.getHeaderByte(29));
+					outputTable.SetByteAt(28,inputTable.GetByteAt(28));
+					outputTable.SetByteAt(29,inputTable.GetByteAt(29));
 				}
 			}
 			catch(Exception e) {
@@ -104,7 +103,7 @@ namespace Converter {
 		bool createOutputTable() {
 			bool rv=false;
 			DbfTable dbfout=new DbfTable();
-			int nTypeOut=AppState.the.outputType;
+			int nTypeOut=SharedState.Options.outputType;
 			if(nTypeOut>0) {
 				nTypeOut--;
 				// After the decrement, SMT (list position 5) maps to table type 7, so SMT output
@@ -115,50 +114,50 @@ namespace Converter {
 			}
 			else {
 				// Auto (0) keeps the input's own table type.
-				nTypeOut=inputTable.getTableType();
+				nTypeOut=inputTable.GetFileType();
 			}
-			string sDriverNameOut=inputTable.getDriverName();
-			if(AppState.the.driverName!=null&&AppState.the.driverName.Length>0) {
-				sDriverNameOut=AppState.the.driverName;
+			string sDriverNameOut=inputTable.GetDriverName();
+			if(SharedState.Options.driverName!=null&&SharedState.Options.driverName.Length>0) {
+				sDriverNameOut=SharedState.Options.driverName;
 			}
-			dbfout.defineTable(nTypeOut,AppState.the.blockSize,sDriverNameOut);
+			dbfout.BeginNewTableWith(nTypeOut,SharedState.Options.blockSize,sDriverNameOut);
 
-			for(int i=0;i<inputTable.fieldCount();i++) {
-				string sFieldName=inputTable.fieldName(i);
+			for(int i=0;i<inputTable.GetFieldCount();i++) {
+				string sFieldName=inputTable.GetFieldName(i);
 				int ix;
 				// With a field mapping in place, fields absent from fieldIndexes are dropped and
 				// the rest take the mapped name.
-				if(fieldIndexes.Count>0) {
-					ix=fieldIndexes.IndexOf(i);
+				if(RecordRows.Count>0) {
+					ix=RecordRows.IndexOf(i);
 					//Deleted?
 					if(ix==-1) {
 						continue;
 					}
-					sFieldName=fieldNames[ix];
+					sFieldName=RecordValues[ix];
 				}
-				char cType=inputTable.fieldType(i);
-				int nLength=inputTable.fieldLength(i);
-				int nDec=inputTable.fieldDecimals(i);
+				char cType=inputTable.GetFieldType(i);
+				int nLength=inputTable.GetFieldLength(i);
+				int nDec=inputTable.GetFieldDecimal(i);
 
-				if(AppState.the.allCharacter&&
+				if(SharedState.Options.allCharacter&&
 					cType!='M'&&cType!='G')
 				{
 					cType='C';
 				}
 				// Runs after the allCharacter step, so memo and general fields are handled only
 				// here; a non-positive maxCharLen falls back to 255.
-				if(AppState.the.memoCharacter) {
+				if(SharedState.Options.memoCharacter) {
 					if(cType=='M'||cType=='G') {
 						cType='C';
-						nLength=AppState.the.maxCharLen>0?AppState.the.maxCharLen:255;
+						nLength=SharedState.Options.maxCharLen>0?SharedState.Options.maxCharLen:255;
 					}
 				}
 
 				string[] s=null;
 				// Overrides look like "NAME=T(len.dec)", matched case-insensitively; only the
 				// first match applies, and an entry without "=" is ignored.
-				for(int j=0;j<AppState.the.fieldTypes.Count();j++) {
-					string[] sp=AppState.the.fieldTypes[j].Split('=');
+				for(int j=0;j<SharedState.Options.fieldTypes.Count();j++) {
+					string[] sp=SharedState.Options.fieldTypes[j].Split('=');
 					if(sp.Length>1&&sFieldName.ToUpper()==sp[0].ToUpper()) {
 						s=sp;
 						break;
@@ -189,19 +188,19 @@ namespace Converter {
 				}
 				// Character fields never carry decimals, even if an override gives them.
 				if(nDec>0&&cType!='C') {
-					dbfout.addDecimalField(sFieldName,cType,nLength,nDec);
+					dbfout.AddFieldDef(sFieldName,cType,nLength,nDec);
 				}
 				else {
-					dbfout.addField(sFieldName,cType,nLength);
+					dbfout.AddFieldDef(sFieldName,cType,nLength);
 				}
 			}
-			rv=dbfout.create(outputPath);
+			rv=dbfout.CreateNewTable(OutputFile);
 			dbfout=null;
 			return rv;
 		}
 		bool closeOutput(BackgroundWorker oWorker) {
 			try {
-				outputTable.close();
+				outputTable.CloseFile();
 				outputTable=null;
 			}
 			catch(Exception e) {
@@ -209,123 +208,123 @@ namespace Converter {
 			}
 			return true;
 		}
-		public override bool ConvertRecords(BackgroundWorker oWorker) {
-			FileInfo fi=new FileInfo(inputPath);
+		public override bool RunDefaultConversion(BackgroundWorker oWorker) {
+			FileInfo fi=new FileInfo(SourceFile);
 			// Total is unused; progress is measured in records against a fixed scale of 100.
 			long Total=fi.Length;
-			sTotal=100;
-			oWorker.ReportProgress(0,new ProgressReport(ProgressKind.Started,sTotal,"",""));
+			ProgressTotal=100;
+			oWorker.ReportProgress(0,new ProgressReport(ProgressKind.SetMaximum,ProgressTotal,"",""));
 
-			Encoding encIn=AppState.the.getEncoding(AppState.the.codePageIn);
-			inputTable.setEncoding(encIn);
+			Encoding encIn=SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
+			inputTable.UseEncoding(encIn);
 
-			fieldIndexes.Clear();
-			fieldNames.Clear();
-			for(int i=0;i<inputTable.fieldCount();i++) {
-				addFieldMapping(i,inputTable.fieldName(i));
+			RecordRows.Clear();
+			RecordValues.Clear();
+			for(int i=0;i<inputTable.GetFieldCount();i++) {
+				AddRecord(i,inputTable.GetFieldName(i));
 			}
 
 			// Create result DBF
 			if(!createOutput(oWorker)) {
-				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.CreateFailed,0,outputPath,""));
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.CannotCreate,0,OutputFile,""));
 				return false;
 			}
 
 			int nPercentOld=0;
 			int nPercentNew=-1;			
-			Encoding enc=AppState.the.getEncoding(AppState.the.codePageOut);
-			outputTable.setEncoding(enc);
+			Encoding enc=SharedState.Options.GetEncoding(SharedState.Options.OutputEncoding);
+			outputTable.UseEncoding(enc);
 			int l=0;
 			try {
-				for(l=0;l<inputTable.recordCount();l++) {
+				for(l=0;l<inputTable.RecordCount();l++) {
 					// The check is l>maxRecords, so at most maxRecords+1 records are read.
-					if(l>maxRecords||abort) {
+					if(l>InvalidIndex||IsCancelled) {
 						break;
 					}
 
 					// Percent
-					nPercentOld=(int)(((double)100)*l/inputTable.recordCount());
+					nPercentOld=(int)(((double)100)*l/inputTable.RecordCount());
 					if(nPercentNew!=nPercentOld) {
-						oWorker.ReportProgress(nPercentOld,new ProgressReport(ProgressKind.Percent,nPercentOld,"",""));
+						oWorker.ReportProgress(nPercentOld,new ProgressReport(ProgressKind.Step,nPercentOld,"",""));
 						nPercentNew=nPercentOld;
 					}
 
-					inputTable.goTo(l);
+					inputTable.LoadRecord(l);
 					// Skipped deleted records still count toward progress but not convertedCount.
-					if(!AppState.the.skipDeleted||!inputTable.isDeleted()) {
-						for(int i=0;i<inputTable.fieldCount();i++) {
-							string sName=inputTable.fieldName(i);
-							if(fieldIndexes.Count>0) {
-								int ix=fieldIndexes.IndexOf(i);
+					if(!SharedState.Options.skipDeleted||!inputTable.IsCurrentRecordDeleted()) {
+						for(int i=0;i<inputTable.GetFieldCount();i++) {
+							string sName=inputTable.GetFieldName(i);
+							if(RecordRows.Count>0) {
+								int ix=RecordRows.IndexOf(i);
 								//Deleted?
 								if(ix==-1) {
 									continue;
 								}
-								sName=fieldNames[ix];
+								sName=RecordValues[ix];
 							}
-							char cType=inputTable.fieldType(i);
-							if(inputTable.isMemo(i)) {
+							char cType=inputTable.GetFieldType(i);
+							if(inputTable.IsMemo(i)) {
 								//Memo
-								int nIx=outputTable.fieldIndex(sName);
+								int nIx=outputTable.FindFieldIndex(sName);
 								if(nIx>=0) {
 									int nLen=0;
-									byte[] bb=inputTable.getMemo(i,out nLen);
+									byte[] bb=inputTable.GetMemo(i,out nLen);
 									// Empty memos are not written, so the output memo stays unset.
 									if(nLen>0) {
-										outputTable.putMemo(nIx,bb,nLen);
+										outputTable.SetMemo(nIx,bb,nLen);
 									}
 								}
 							}
 							else {
-								string sCharValue=inputTable.getString(i);
+								string sCharValue=inputTable.GetText(i);
 								if(sCharValue==null) {
 									sCharValue="";
 								}
 								double nNumValue=0;
-								if(inputTable.isNumeric(i)) {
-									nNumValue=inputTable.getNumber(i);
+								if(inputTable.IsNumeric(i)) {
+									nNumValue=inputTable.GetNumber(i);
 								}
 								else {
 									// Non-numeric fields also get a parsed number so putValue can
 									// fill numeric output columns.
-									parseNumber(sCharValue,out nNumValue);
+									TryParseNumber(sCharValue,out nNumValue);
 								}
-								int nIx=outputTable.fieldIndex(sName);
+								int nIx=outputTable.FindFieldIndex(sName);
 								if(nIx>=0) {
-									outputTable.putValue(nIx,sCharValue,nNumValue);
+									outputTable.SetTextAndNumber(nIx,sCharValue,nNumValue);
 								}
 							}
 						}
-						convertedCount++;
+						RecordCount++;
 
 						// Header overrides go in only when the last input record is written; a
 						// skipped last record or an early stop leaves them out.
-						if(l==inputTable.recordCount()-1) {
+						if(l==inputTable.RecordCount()-1) {
 							applyHeaderBytes();
 						}
 
-						outputTable.writeRecord(false);
+						outputTable.AddRecord(false);
 					}
 				}
 			}
 			catch(Exception e) {
 				// After a failure the output is still closed, but Finished is not reported.
-				abort=true;
-				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.RecordFailed,0,l.ToString(),""));
+				IsCancelled=true;
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.RecordError,0,l.ToString(),""));
 			}
 
 			closeOutput(oWorker);
 
 
 
-			if(!abort) {
-				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.Finished,0,outputPath,""));
+			if(!IsCancelled) {
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.Done,0,OutputFile,""));
 			}
 			return true;
 		}
 		void applyHeaderBytes() {
-			for(int i=0;i<AppState.the.headerBytes.Count();i++) {
-				string[] s=AppState.the.headerBytes[i].Split('=');
+			for(int i=0;i<SharedState.Options.headerBytes.Count();i++) {
+				string[] s=SharedState.Options.headerBytes[i].Split('=');
 				if(s.Length>1) {
 					int n1=0;
 					int n2=0;
@@ -333,7 +332,7 @@ namespace Converter {
 					// low byte.
 					if(int.TryParse(s[0],System.Globalization.NumberStyles.HexNumber,null,out n1)&&
 						int.TryParse(s[1],System.Globalization.NumberStyles.HexNumber,null,out n2)) {
-						outputTable.setHeaderByte(n1,(byte)n2);
+						outputTable.SetByteAt(n1,(byte)n2);
 					}
 				}
 			}

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using v;
+using Shared;
 using Views;
 
 namespace Launch {
@@ -11,22 +11,22 @@ namespace Launch {
    static class Program {
       [STAThread]
 		static int Main(string[] argv) {
-			AppState.the.initDefaults();
-			AppState.the.loadSettings();
-			AppState.the.evaluateCommandLine(argv);
+			SharedState.Options.LoadDefaults();
+			SharedState.Options.LoadSettings();
+			SharedState.Options.ApplyCommandLine(argv);
 			
 			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			
 			Dbf2DbfForm appForm=new Dbf2DbfForm();
 			
-			if(AppState.the.runConsole) {
-				if(appForm.startConsole()) {
+			if(SharedState.Options.CommandLineMode) {
+				if(appForm.RunCommandLine()) {
 					Application.Run();
 					return 0;
 				}
-				AppState.the.runConsole=false;
-				AppState.the.showProgress=false;
+				SharedState.Options.CommandLineMode=false;
+				SharedState.Options.AutoRun=false;
 			}
 			Application.Run(appForm);
 			return 0;

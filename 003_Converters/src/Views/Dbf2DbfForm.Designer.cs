@@ -5,11 +5,11 @@ namespace Views {
     using System.ComponentModel;
     using System.Windows.Forms;
     using System.Drawing;
-    using m;
-    using k;
-    using v;
+    using Forms;
+    using DbfViewer;
+    using Shared;
     
-    public class Dbf2DbfForm:ConverterFormBase
+    public class Dbf2DbfForm:MainFormBase
     {
         private IContainer components=null;        
         private GroupBox groupBox3;
@@ -27,17 +27,17 @@ namespace Views {
 
         public Dbf2DbfForm() {
             InitializeComponent();
-            if(AppState.the.maxCharLen<=0) {
-                AppState.the.maxCharLen=255;
+            if(SharedState.Options.maxCharLen<=0) {
+                SharedState.Options.maxCharLen=255;
             }
-            loadOptions();
-            applyOptions();
+            Init1();
+            Init5();
         }
         public override bool showDBFPreview(string s) {
             string ls=Path.GetExtension(s).ToLower();
             if(ls==".dbf") {
-                DbfPreviewForm fm=new DbfPreviewForm();
-                fm.openFile(s);
+                PreviewForm fm=new PreviewForm();
+                fm.LoadFile(s);
                 fm.Show();
                 return true;
             }
@@ -62,15 +62,15 @@ namespace Views {
             this.maxCharLen=new System.Windows.Forms.NumericUpDown();
             this.memoCharacter=new System.Windows.Forms.CheckBox();
             this.allCharacter=new System.Windows.Forms.CheckBox();
-            this.pnlMain.SuspendLayout();
+            this.optionsPanel.SuspendLayout();
             this.groupBox3.SuspendLayout();
             this.groupBox1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.maxCharLen)).BeginInit();
             this.SuspendLayout();
-            this.pnlMain.Controls.Add(this.groupBox1);
-            this.pnlMain.Controls.Add(this.groupBox3);
-            this.pnlMain.Controls.SetChildIndex(this.groupBox3, 0);
-            this.pnlMain.Controls.SetChildIndex(this.groupBox1, 0);
+            this.optionsPanel.Controls.Add(this.groupBox1);
+            this.optionsPanel.Controls.Add(this.groupBox3);
+            this.optionsPanel.Controls.SetChildIndex(this.groupBox3, 0);
+            this.optionsPanel.Controls.SetChildIndex(this.groupBox1, 0);
             this.groupBox3.Anchor=AnchorStyles.Top|AnchorStyles.Left|AnchorStyles.Right;
             this.groupBox3.Controls.Add(this.driverName);
             this.groupBox3.Controls.Add(this.label4);
@@ -192,7 +192,7 @@ namespace Views {
             this.ClientSize=new System.Drawing.Size(524,462);
             this.Name="dbf2dbfForm";
             this.Text="Form1";
-            this.pnlMain.ResumeLayout(false);
+            this.optionsPanel.ResumeLayout(false);
             this.groupBox3.ResumeLayout(false);
             this.groupBox3.PerformLayout();
             this.groupBox1.ResumeLayout(false);

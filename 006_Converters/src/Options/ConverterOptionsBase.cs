@@ -51,6 +51,10 @@ namespace Options
         public string outputPath;
         public string inputPath;
         public string DatabasePassword;
+        public bool memoCharacter;
+        public int maxCharLen;
+        public bool skipDeleted;
+        public string[] headerBytes;
 
         /// <summary>
         /// One row per option: member, the .Name of the window control bound to it, and its
@@ -78,7 +82,10 @@ namespace Options
             { "DatabasePassword", "", "-password=" },
             { "outputFolder", "", "" },
             { "onDupFile", "", "" },
-            { "optsDoRecreateAccessTable", "", "" }
+            { "optsDoRecreateAccessTable", "", "" },
+            { "memoCharacter", "memoCharacter", "-memochar=" },
+            { "maxCharLen", "maxCharLen", "" },
+            { "skipDeleted", "", "-skipdel=" }
         };
 
         /// <summary>
@@ -99,6 +106,7 @@ namespace Options
             firstLine = true;
             driverName = "";
             fieldTypes = new string[0];
+            headerBytes = new string[0];
             allowedExtensions = new List<string>();
             filesList = new List<string>();
             onDupFile = ExistingFileAction.overwriteType;
