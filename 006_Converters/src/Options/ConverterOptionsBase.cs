@@ -64,7 +64,10 @@ namespace Options
         public int quoteStyle;
         public bool nulldate;
         public long maxfilesize;
+        public bool memoCharacter;
+        public int maxCharLen;
         public bool skipDeleted;
+        public string[] headerBytes;
 
         /// <summary>
         /// One row per option: member, the .Name of the window control bound to it, and its
@@ -106,6 +109,8 @@ namespace Options
             { "quoteStyle", "", "" },
             { "nulldate", "", "-nulldate=" },
             { "maxfilesize", "", "-maxfilesize=" },
+            { "memoCharacter", "memoCharacter", "-memochar=" },
+            { "maxCharLen", "maxCharLen", "" },
             { "skipDeleted", "", "-skipdel=" }
         };
 
@@ -127,6 +132,7 @@ namespace Options
             firstLine = true;
             driverName = "";
             fieldTypes = new string[0];
+            headerBytes = new string[0];
             allowedExtensions = new List<string>();
             filesList = new List<string>();
             onDupFile = FileActions.ExistingFileAction.overwriteType;
