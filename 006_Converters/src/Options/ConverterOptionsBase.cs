@@ -51,6 +51,7 @@ namespace Options
         public string outputPath;
         public string inputPath;
         public string DatabasePassword;
+        public int precision;
 
         /// <summary>
         /// One row per option: member, the .Name of the window control bound to it, and its
@@ -78,7 +79,8 @@ namespace Options
             { "DatabasePassword", "", "-password=" },
             { "outputFolder", "", "" },
             { "onDupFile", "", "" },
-            { "optsDoRecreateAccessTable", "", "" }
+            { "optsDoRecreateAccessTable", "", "" },
+            { "precision", "precision", "-precision=" }
         };
 
         /// <summary>

@@ -345,6 +345,7 @@ namespace Database
                 case 200:
                 case 201:
                 case 202:
+                case 203:
                 case 204:
                 case 205:
                     return 'M';
@@ -353,7 +354,6 @@ namespace Database
                 case 12:
                 case 15:
                 case 13:
-                case 203:
                 default:
                     return 'C';
             }

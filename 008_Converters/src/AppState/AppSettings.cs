@@ -2,18 +2,18 @@ using Mdb2DbfEngine;
 using System;
 using DbfOptions;
 
-namespace AppState
+namespace Shared
 {
     /// <summary>
     /// Process-wide single option set and converter, built once on first use of the class.
     /// </summary>
-    internal class AppSettings
+    internal class SharedState
     {
         public static DbfConverterOptions Options;
 
         public static Mdb2DbfConverter Converter;
 
-        static AppSettings()
+        static SharedState()
         {
             Options = new DbfConverterOptions();
             Converter = new Mdb2DbfConverter();

@@ -7,33 +7,33 @@ namespace DbfOptions
     /// Options for the MDB to DBF converter: Access files in, DBF files out, with the command-line
     /// switches it accepts.
     /// </summary>
-    internal class DbfConverterOptions : h.ConverterCommandBase
+    internal class DbfConverterOptions : Options.ConverterOptionsBase
     {
         public DbfConverterOptions()
         {
-            lk = f.CollisionPolicy.overwriteType;
-            ll = f.CollisionPolicy.overwriteType;
-            nv.Add("mdb");
-            nv.Add("accdb");
-            nx = "Access files|*.mdb;*.accdb|";
-            nw = "dbf";
-            ny = "DBF (dBase, FoxPro) files|*.dbf|";
+            onDupFile = FileActions.ExistingFileAction.overwriteType;
+            optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
+            allowedExtensions.Add("mdb");
+            allowedExtensions.Add("accdb");
+            fileFilterSrc = "Access files|*.mdb;*.accdb|";
+            toExtension = "dbf";
+            fileFilterDst = "DBF (dBase, FoxPro) files|*.dbf|";
             // Zero leaves precision on Auto; AdjustFieldTypes only forces decimals when this is
             // above 0.
-            mw = 0;
+            precision = 0;
             // 1251 is the default output code page passed to ou in ExportRecords.
-            lg = 1251;
+            OutputEncoding = 1251;
         }
 
-        public override string BuildCommandLine(string input)
+        public override string BuildArguments(string input)
         {
-            return ol(input, "MDB2DBF", 3, 1, 1, 0);
+            return ComposeArguments(input, "MDB2DBF", 3, 1, 1, 0);
         }
 
         /// <summary>
         /// Each switch ends in '=' so the value follows with no space.
         /// </summary>
-        public override List<string> GetOptionSwitches()
+        public override List<string> GetSwitches()
         {
             return new List<string>
             {
@@ -71,7 +71,7 @@ namespace DbfOptions
 
         public override ListViewItem CreateListItem()
         {
-            return new ListViewItem("-type=" + pq())
+            return new ListViewItem("-type=" + GetOutputType())
             {
                 Checked = true
             };

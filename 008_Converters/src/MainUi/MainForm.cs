@@ -10,7 +10,7 @@ namespace MainUi
     /// Main options window; the controls set DBF type, memo block size, logical and decimal output,
     /// and field naming.
     /// </summary>
-    public class MainForm : m.PreviewPluginBase
+    public class MainForm : Forms.MainFormBase
     {
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.GroupBox formatGroupBox;
@@ -35,12 +35,12 @@ namespace MainUi
             InitializeComponent();
             // These set-up calls run after InitializeComponent, as they may touch the controls it
             // creates.
-            wc();
-            wd();
-            we();
-            wg();
-            vr.Show();
-            vq.Show();
+            Init1();
+            Init2();
+            Init3();
+            Init5();
+            fadeIn.Show();
+            fadeOut.Show();
         }
 
         /// <summary>
@@ -53,8 +53,8 @@ namespace MainUi
             string extension = Path.GetExtension(fileName).ToLower();
             if (extension == ".dbf")
             {
-                k.DbfPreviewForm form = new k.DbfPreviewForm();
-                form.sk(fileName);
+                DbfViewer.PreviewForm form = new DbfViewer.PreviewForm();
+                form.LoadFile(fileName);
                 form.Show();
                 return true;
             }
@@ -69,8 +69,8 @@ namespace MainUi
             {
                 return false;
             }
-            t.AccessPreviewForm form = new t.AccessPreviewForm();
-            form.adj(fileName);
+            AccessViewer.AccessPreviewForm form = new AccessViewer.AccessPreviewForm();
+            form.LoadFile(fileName);
             form.Show();
             return true;
         }
@@ -102,17 +102,17 @@ namespace MainUi
             this.namesGroupBox = new System.Windows.Forms.GroupBox();
             this.upperNamesCheckBox = new System.Windows.Forms.CheckBox();
             this.allCharacterCheckBox = new System.Windows.Forms.CheckBox();
-            this.uf.SuspendLayout();
+            this.optionsPanel.SuspendLayout();
             this.formatGroupBox.SuspendLayout();
             this.optionsTableLayout.SuspendLayout();
             this.valuesGroupBox.SuspendLayout();
             this.namesGroupBox.SuspendLayout();
             this.SuspendLayout();
 
-            this.uf.Controls.Add(this.optionsTableLayout);
-            this.uf.Controls.Add(this.formatGroupBox);
-            this.uf.Controls.SetChildIndex(this.formatGroupBox, 0);
-            this.uf.Controls.SetChildIndex(this.optionsTableLayout, 0);
+            this.optionsPanel.Controls.Add(this.optionsTableLayout);
+            this.optionsPanel.Controls.Add(this.formatGroupBox);
+            this.optionsPanel.Controls.SetChildIndex(this.formatGroupBox, 0);
+            this.optionsPanel.Controls.SetChildIndex(this.optionsTableLayout, 0);
 
             this.formatGroupBox.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left)
                         | System.Windows.Forms.AnchorStyles.Right)));
@@ -293,7 +293,7 @@ namespace MainUi
             this.Name = "mdb2dbfForm";
             this.Text = "Form1";
 
-            this.uf.ResumeLayout(false);
+            this.optionsPanel.ResumeLayout(false);
             this.formatGroupBox.ResumeLayout(false);
             this.formatGroupBox.PerformLayout();
             this.optionsTableLayout.ResumeLayout(false);

@@ -6,30 +6,30 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using AppState;
+using Shared;
 
 namespace Mdb2DbfEngine
 {
     /// <summary>
     /// Reads Access tables and writes each one to a DBF file, one row per record.
     /// </summary>
-    internal class Mdb2DbfConverter : r.ConverterPluginBase
+    internal class Mdb2DbfConverter : Conversion.ConverterBase
     {
-        private b.DbfWriter writer;
-        private s.AccessReader reader;
-        private List<i.FieldDefinition> fields;
+        private DbfApi.DbfTable writer;
+        private Database.AccessDatabase reader;
+        private List<DbfFields.FieldDescriptor> fields;
 
         public override string GetVersion()
         {
             return "3.45";
         }
 
-        public override string GetConverterId()
+        public override string GetProductCode()
         {
             return "mdb2dbf";
         }
 
-        public override string GetDescription()
+        public override string GetConverterName()
         {
             return "MDB to DBF Converter";
         }
@@ -38,29 +38,29 @@ namespace Mdb2DbfEngine
         /// An empty list is returned when the file can't be opened, so the caller gets no tables
         /// rather than an error.
         /// </summary>
-        public override List<string> GetTableNames(string fileName, bool refresh)
+        public override List<string> ListSourceItems(string fileName, bool refresh)
         {
             List<string> tables = new List<string>();
-            s.AccessReader tableReader = new s.AccessReader();
-            if (tableReader.acn(fileName, AppSettings.Options.nl))
+            Database.AccessDatabase tableReader = new Database.AccessDatabase();
+            if (tableReader.OpenDatabase(fileName, SharedState.Options.DatabasePassword))
             {
-                tables = tableReader.acp();
+                tables = tableReader.GetTableNames();
             }
             return tables;
         }
 
-        public override bool OpenDatabase(BackgroundWorker worker)
+        public override bool OpenSource(BackgroundWorker worker)
         {
             try
             {
                 // The result is thrown away; the call only throws if zx is not a valid path, which
                 // the outer catch turns into false.
-                Path.GetExtension(zx).ToLower();
-                reader = new s.AccessReader();
+                Path.GetExtension(SourceFile).ToLower();
+                reader = new Database.AccessDatabase();
                 try
                 {
-                    worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.initialize, 0, zx, ""));
-                    return reader.acn(zx, AppSettings.Options.nl);
+                    worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, SourceFile, ""));
+                    return reader.OpenDatabase(SourceFile, SharedState.Options.DatabasePassword);
                 }
                 catch (Exception ex)
                 {
@@ -74,7 +74,7 @@ namespace Mdb2DbfEngine
             }
         }
 
-        public override bool CloseDatabase()
+        public override bool CloseSource()
         {
             reader = null;
             return true;
@@ -87,7 +87,7 @@ namespace Mdb2DbfEngine
             {
                 // The DBF file is made with the field list only when it does not exist yet; an
                 // existing file is opened and appended to as it is.
-                if (!File.Exists(aad))
+                if (!File.Exists(OutputFile))
                 {
                     try
                     {
@@ -103,11 +103,11 @@ namespace Mdb2DbfEngine
                         MessageBox.Show(ex.ToString());
                     }
                 }
-                writer = new b.DbfWriter();
-                if (writer.bv())
+                writer = new DbfApi.DbfTable();
+                if (writer.HasHandle())
                 {
-                    writer.bx(j.DbfConstants.rz, j.DbfConstants.sa);
-                    opened = writer.bz(aad);
+                    writer.Initialize(NumberUtils.NumericHelpers.ContactCode, NumberUtils.NumericHelpers.SupportEmail);
+                    opened = writer.OpenFile(OutputFile);
                 }
                 // A failed open sets writer to null so later code can't use a half-opened writer.
                 if (!opened)
@@ -116,7 +116,7 @@ namespace Mdb2DbfEngine
                 }
                 else
                 {
-                    writer.eo("asis");
+                    writer.ChangeDateFormat("asis");
                 }
             }
             catch (Exception)
@@ -129,10 +129,10 @@ namespace Mdb2DbfEngine
         private bool CreateDbfFile()
         {
             bool created = false;
-            b.DbfWriter creator = new b.DbfWriter();
+            DbfApi.DbfTable creator = new DbfApi.DbfTable();
             // Combo index 0 is Auto and stays 0; other entries shift down one, so "dBase Level 7"
             // (index 6) becomes 5 and is then set to 7.
-            int fileType = AppSettings.Options.lr;
+            int fileType = SharedState.Options.outputType;
             if (fileType > 0)
             {
                 fileType--;
@@ -141,21 +141,21 @@ namespace Mdb2DbfEngine
             {
                 fileType = 7;
             }
-            creator.eg(fileType, AppSettings.Options.me, AppSettings.Options.mf);
-            foreach (i.FieldDefinition field in fields)
+            creator.BeginNewTableWith(fileType, SharedState.Options.blockSize, SharedState.Options.driverName);
+            foreach (DbfFields.FieldDescriptor field in fields)
             {
                 // Fields with decimals use the four-argument form; others are added with name,
                 // type and length only.
-                if (field.rr > 0)
+                if (field.Decimals > 0)
                 {
-                    creator.ei(field.rt, field.rp, field.rq, field.rr);
+                    creator.AddFieldDef(field.Caption, field.Type, field.Length, field.Decimals);
                 }
                 else
                 {
-                    creator.eh(field.rt, field.rp, field.rq);
+                    creator.AddFieldDef(field.Caption, field.Type, field.Length);
                 }
             }
-            created = creator.el(aad);
+            created = creator.CreateNewTable(OutputFile);
             creator = null;
             return created;
         }
@@ -168,7 +168,7 @@ namespace Mdb2DbfEngine
         {
             try
             {
-                writer.ca();
+                writer.CloseFile();
                 writer = null;
             }
             catch (Exception)
@@ -177,37 +177,37 @@ namespace Mdb2DbfEngine
             return true;
         }
 
-        public override string GetFinalPath(string path)
+        public override string ResolveOutputPath(string path)
         {
             return path;
         }
 
-        public override bool PostProcess(BackgroundWorker worker)
+        public override bool RunDefaultConversion(BackgroundWorker worker)
         {
             return true;
         }
 
-        public override bool ExportRecords(BackgroundWorker worker)
+        public override bool ReportOutputReady(BackgroundWorker worker)
         {
             // fields must be filled and adjusted before OpenWriter, as CreateDbfFile builds the
             // file header from them.
-            fields = reader.acq(zz);
+            fields = reader.GetColumnInfos(CurrentTable);
             AdjustFieldTypes();
-            aab = 100;
-            worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.convert, aab, "", ""));
+            ProgressTotal = 100;
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
             if (!OpenWriter(worker))
             {
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.failed, 0, aad, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
             int percent = 0;
             int lastPercent = -1;
-            Encoding encoding = AppSettings.Options.ou(AppSettings.Options.lg);
-            writer.en(encoding);
-            aac = 0;
-            DataTable table = reader.acr(zz);
+            Encoding encoding = SharedState.Options.GetEncoding(SharedState.Options.OutputEncoding);
+            writer.UseEncoding(encoding);
+            RecordCount = 0;
+            DataTable table = reader.LoadTable(CurrentTable);
             // The row limit is the smaller of the table's row count and aam.
-            uint limit = Math.Min((uint)table.Rows.Count, aam);
+            uint limit = Math.Min((uint)table.Rows.Count, InvalidIndex);
             int index = 0;
             int column;
             string fieldName;
@@ -220,7 +220,7 @@ namespace Mdb2DbfEngine
             {
                 // The test is index > limit, so one row past the limit can still be written; aan
                 // stops the loop at the next row.
-                if (aan || index > limit)
+                if (IsCancelled || index > limit)
                 {
                     break;
                 }
@@ -229,15 +229,15 @@ namespace Mdb2DbfEngine
                 percent = (int)((double)(100f * index) / table.Rows.Count);
                 if (lastPercent != percent)
                 {
-                    worker.ReportProgress(percent, new q.ProgressReport(p.ProgressKind.progress, percent, "", ""));
+                    worker.ReportProgress(percent, new Progress.ProgressReport(Progress.ProgressKind.Step, percent, "", ""));
                     lastPercent = percent;
                 }
-                writer.cv();
+                writer.ClearCurrentRecord();
                 // Columns are matched to fields by position, so the reader must return them in the
                 // same order as acq.
                 for (column = 0; column < Enumerable.Count(row.ItemArray); column++)
                 {
-                    fieldName = fields[column].rt;
+                    fieldName = fields[column].Caption;
                     number = 0.0;
                     text = "";
                     // Each value is sent both as text and as a number; the writer picks the one
@@ -256,7 +256,7 @@ namespace Mdb2DbfEngine
                     else if (value is bool)
                     {
                         flag = (bool)value;
-                        text = AppSettings.Options.oo(flag);
+                        text = SharedState.Options.FormatLogical(flag);
                         if (flag)
                         {
                             // False leaves number at 0.0, so logicals also go out as 1 or 0.
@@ -276,19 +276,19 @@ namespace Mdb2DbfEngine
                         text = value.ToString();
                         // Other values are parsed for a number by acg; a failed parse should leave
                         // number at 0.
-                        acg(text, out number);
+                        TryParseNumber(text, out number);
                     }
-                    fieldIndex = writer.ci(fieldName);
-                    writer.db(fieldIndex, ConvertText(text), number);
+                    fieldIndex = writer.FindFieldIndex(fieldName);
+                    writer.SetTextAndNumber(fieldIndex, ConvertText(text), number);
                 }
-                writer.di(false);
-                aac++;
+                writer.AddRecord(false);
+                RecordCount++;
                 index++;
             }
             CloseWriter(worker);
-            if (!aan)
+            if (!IsCancelled)
             {
-                worker.ReportProgress(0, new q.ProgressReport(p.ProgressKind.saved, 0, aad, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
             }
             return true;
         }
@@ -331,8 +331,8 @@ namespace Mdb2DbfEngine
         /// </summary>
         private string ConvertText(string text)
         {
-            text = AppSettings.Options.oz(text);
-            text = AppSettings.Options.oy(text);
+            text = SharedState.Options.ConvertText(text);
+            text = SharedState.Options.CleanText(text);
             return text;
         }
 
@@ -344,61 +344,61 @@ namespace Mdb2DbfEngine
         {
             for (int i = 0; i < fields.Count; i++)
             {
-                if (fields[i].rp == 'Y' || fields[i].rp == 'B')
+                if (fields[i].Type == 'Y' || fields[i].Type == 'B')
                 {
                     // When lr is not 4 (Visual FoxPro in the list), Y and B become N(20) with at
                     // most 15 decimals.
-                    if (AppSettings.Options.lr != 4)
+                    if (SharedState.Options.outputType != 4)
                     {
-                        fields[i].rp = 'N';
-                        fields[i].rq = 20;
-                        fields[i].rr = Math.Min(15, fields[i].rr);
+                        fields[i].Type = 'N';
+                        fields[i].Length = 20;
+                        fields[i].Decimals = Math.Min(15, fields[i].Decimals);
                     }
                 }
-                if (fields[i].rr > 0 && AppSettings.Options.mw > 0)
+                if (fields[i].Decimals > 0 && SharedState.Options.precision > 0)
                 {
                     // A precision of n in the list means n-1 decimals: "0.00" (index 3) gives 2.
-                    fields[i].rr = AppSettings.Options.mw - 1;
+                    fields[i].Decimals = SharedState.Options.precision - 1;
                 }
-                if (fields[i].rp == 'T')
+                if (fields[i].Type == 'T')
                 {
-                    if (AppSettings.Options.lr == 1 || AppSettings.Options.mt)
+                    if (SharedState.Options.outputType == 1 || SharedState.Options.allCharacter)
                     {
-                        fields[i].rp = 'C';
-                        fields[i].rq = 14;
+                        fields[i].Type = 'C';
+                        fields[i].Length = 14;
                     }
                 }
-                if (fields[i].rp == 'D' && AppSettings.Options.mt)
+                if (fields[i].Type == 'D' && SharedState.Options.allCharacter)
                 {
-                    fields[i].rp = 'C';
-                    fields[i].rq = 10;
+                    fields[i].Type = 'C';
+                    fields[i].Length = 10;
                 }
                 // With mt set (all fields Character) or with no type, every field becomes C with
                 // no decimals.
-                if (fields[i].rp == 0 || AppSettings.Options.mt)
+                if (fields[i].Type == 0 || SharedState.Options.allCharacter)
                 {
-                    fields[i].rp = 'C';
-                    fields[i].rr = 0;
+                    fields[i].Type = 'C';
+                    fields[i].Decimals = 0;
                 }
                 // A zero length becomes 10 so no field is written with width 0.
-                if (fields[i].rq == 0)
+                if (fields[i].Length == 0)
                 {
-                    fields[i].rq = 10;
+                    fields[i].Length = 10;
                 }
             }
             // Positional overrides such as "N(12.2)" apply to fields in order; extra entries past
             // the field count are ignored.
-            if (AppSettings.Options.na != null)
+            if (SharedState.Options.columnTypes != null)
             {
-                for (int i = 0; i < Math.Min(Enumerable.Count(AppSettings.Options.na), fields.Count); i++)
+                for (int i = 0; i < Math.Min(Enumerable.Count(SharedState.Options.columnTypes), fields.Count); i++)
                 {
-                    string[] typeParts = AppSettings.Options.na[i].Split(new char[]
+                    string[] typeParts = SharedState.Options.columnTypes[i].Split(new char[]
                     {
                         '('
                     });
                     if (Enumerable.Count(typeParts) != 0 && typeParts[0].Length != 0)
                     {
-                        fields[i].rp = typeParts[0][0];
+                        fields[i].Type = typeParts[0][0];
                         if (Enumerable.Count(typeParts) > 1)
                         {
                             string[] sizeParts = typeParts[1].Split(new char[]
@@ -419,8 +419,8 @@ namespace Mdb2DbfEngine
                             // otherwise only the type letter changes.
                             if (length > 0)
                             {
-                                fields[i].rq = length;
-                                fields[i].rr = decimals;
+                                fields[i].Length = length;
+                                fields[i].Decimals = decimals;
                             }
                         }
                     }
@@ -428,16 +428,16 @@ namespace Mdb2DbfEngine
             }
             // Named overrides "name=N(12.2)" match ro exactly; unknown names and entries with no
             // '=' are skipped.
-            for (int i = 0; i < Enumerable.Count(AppSettings.Options.np); i++)
+            for (int i = 0; i < Enumerable.Count(SharedState.Options.fieldTypes); i++)
             {
-                string[] pair = AppSettings.Options.np[i].Split(new char[]
+                string[] pair = SharedState.Options.fieldTypes[i].Split(new char[]
                 {
                     '='
                 });
                 if (Enumerable.Count(pair) > 1)
                 {
                     int fieldIndex = 0;
-                    while (fieldIndex < fields.Count && fields[fieldIndex].ro != pair[0])
+                    while (fieldIndex < fields.Count && fields[fieldIndex].Name != pair[0])
                     {
                         fieldIndex++;
                     }
@@ -453,7 +453,7 @@ namespace Mdb2DbfEngine
                     {
                         continue;
                     }
-                    fields[fieldIndex].rp = typeParts[0][0];
+                    fields[fieldIndex].Type = typeParts[0][0];
                     if (Enumerable.Count(typeParts) > 1)
                     {
                         string[] sizeParts = typeParts[1].Split(new char[]
@@ -472,8 +472,8 @@ namespace Mdb2DbfEngine
                         }
                         if (length > 0)
                         {
-                            fields[fieldIndex].rq = length;
-                            fields[fieldIndex].rr = decimals;
+                            fields[fieldIndex].Length = length;
+                            fields[fieldIndex].Decimals = decimals;
                         }
                     }
                 }

@@ -12,7 +12,7 @@ namespace TextPreview
     /// </summary>
     public class TextPreviewForm : Form
     {
-        public int encodingIndex;
+        public int EncodingIndex;
         private string filePath;
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Panel controlPanel;
@@ -27,8 +27,8 @@ namespace TextPreview
             wordWrapCheckBox.Checked = textBox.WordWrap;
             // The encoding list is filled before the saved index is read, so ShowFile can select
             // an entry that exists.
-            AppState.AppSettings.Options.op(encodingsComboBox);
-            encodingIndex = AppState.AppSettings.Options.lf;
+            Shared.SharedState.Options.FillEncodings(encodingsComboBox);
+            EncodingIndex = Shared.SharedState.Options.InputEncoding;
         }
 
         private void WordWrapCheckedChanged(object sender, EventArgs e)
@@ -36,12 +36,12 @@ namespace TextPreview
             textBox.WordWrap = wordWrapCheckBox.Checked;
         }
 
-        public void ShowFile(string path)
+        public void SetFile(string path)
         {
             filePath = path;
             // Setting SelectedIndex fires EncodingChanged, which loads the file; if the index is
             // unchanged the event may not fire and nothing loads.
-            encodingsComboBox.SelectedIndex = AppState.AppSettings.Options.ov(encodingIndex);
+            encodingsComboBox.SelectedIndex = Shared.SharedState.Options.GetEncodingItemIndex(EncodingIndex);
         }
 
         private void LoadFile()
@@ -50,7 +50,7 @@ namespace TextPreview
             try
             {
                 FileInfo info = new FileInfo(filePath);
-                Encoding encoding = AppState.AppSettings.Options.ou(encodingIndex);
+                Encoding encoding = Shared.SharedState.Options.GetEncoding(EncodingIndex);
                 using (StreamReader reader = new StreamReader(filePath, encoding))
                 {
                     // Files over 1 MiB (1048576 bytes) are cut to the first 1048576 chars; the
@@ -84,7 +84,7 @@ namespace TextPreview
         {
             // The combo index is mapped back to the stored encoding index before the reload, which
             // reads it.
-            encodingIndex = AppState.AppSettings.Options.ow(encodingsComboBox.SelectedIndex);
+            EncodingIndex = Shared.SharedState.Options.GetEncodingAt(encodingsComboBox.SelectedIndex);
             LoadFile();
         }
 
