@@ -265,6 +265,8 @@ namespace Forms
         {
             n.Node.Nodes.Clear();
             n.Node.Checked = true;
+            // A missing file lists no tables: opening it would stop a command-line run at the database's message box.
+            if (!File.Exists(n.FilePath)) { return; }
             foreach (string t in SharedState.Converter.ListSourceItems(n.FilePath, false)) { n.Node.Nodes.Add(t).Checked = true; }
             n.Node.Expand();
         }
