@@ -84,6 +84,8 @@ namespace Forms
             Controls.Add(fadeOut);
             ClientSize = new Size(524, 462);
             // The pages get their size only when shown; the subclass lays out its options against it.
+            // The tab headers take their height when the handle is made, so it is made here.
+            IntPtr tabsHandle = tabs.Handle;
             foreach (TabPage page in tabs.TabPages) { page.Size = tabs.DisplayRectangle.Size; }
             optionsPanel.Size = tabs.DisplayRectangle.Size;
             FormClosing += (s, e) => { if (!SharedState.Options.CommandLineMode) { SharedState.Options.SaveSettings(); } };
