@@ -87,7 +87,8 @@ namespace Spreadsheet
 
         /// <summary>
         /// With useTempFile the workbook is written to a temporary file first and then copied
-        /// over path, so a failed write leaves an existing file as it was.
+        /// over path, so a failed write leaves an existing file as it was. Only the bytes are
+        /// copied: path does not take the temporary file's owner-only mode.
         /// </summary>
         public bool Save(string path, bool useTempFile)
         {
@@ -95,7 +96,7 @@ namespace Spreadsheet
             {
                 string file = useTempFile ? Path.GetTempFileName() : path;
                 using (FileStream s = File.Create(file)) { book.Write(s); }
-                if (useTempFile) { File.Copy(file, path, true); File.Delete(file); }
+                if (useTempFile) { File.WriteAllBytes(path, File.ReadAllBytes(file)); File.Delete(file); }
                 return true;
             });
         }

@@ -4,15 +4,14 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using ae;
-using ah;
+using Spreadsheet;
 
 namespace MdbConverter {
-  class MdbToXlsConverter : aw.ConverterBase {
-    private ax.MdbDatabase database;
-    private List<ap.ColumnInfo> columns;
-    private c.WorkbookWriter writer;
-    private ai.Worksheet sheet;
+  class MdbToXlsConverter : Conversion.ConverterBase {
+    private Database.AccessDatabase database;
+    private List<DbfFields.FieldDescriptor> columns;
+    private Workbook writer;
+    private Sheet sheet;
     private bool tempSheetAdded;
     private int sheetRow;
     private int maxRows;
@@ -20,27 +19,27 @@ namespace MdbConverter {
     public override string GetVersion() { 
       return "3.45"; 
     }
-    public override string GetName() { 
+    public override string GetProductCode() { 
       return "mdb2xls"; 
     }
-    public override string GetDescription() { 
+    public override string GetConverterName() { 
       return "MDB to XLS Converter"; 
     }
-    public override List<string> ReadTableNames(string fileName, bool flag) {
+    public override List<string> ListSourceItems(string fileName, bool flag) {
       List<string> tableNames = new List<string>();
-      ax.MdbDatabase db = new ax.MdbDatabase();
-      if (db.awj(fileName, be.AppContext.bag.aia)) {
-        tableNames = db.awl();
+      Database.AccessDatabase db = new Database.AccessDatabase();
+      if (db.OpenDatabase(fileName, Shared.SharedState.Options.DatabasePassword)) {
+        tableNames = db.GetTableNames();
       }
       return tableNames;
     }
-    public override bool OpenDatabase(System.ComponentModel.BackgroundWorker worker) {
+    public override bool OpenSource(System.ComponentModel.BackgroundWorker worker) {
       try {
-        string extension = Path.GetExtension(att).ToLower();
-        database = new ax.MdbDatabase();
+        string extension = Path.GetExtension(SourceFile).ToLower();
+        database = new Database.AccessDatabase();
         try {
-          worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bef, 0, att, ""));
-          return database.awj(att, be.AppContext.bag.aia);
+          worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, SourceFile, ""));
+          return database.OpenDatabase(SourceFile, Shared.SharedState.Options.DatabasePassword);
         } catch (Exception e) {
           MessageBox.Show(e.ToString());
           return false;
@@ -49,32 +48,32 @@ namespace MdbConverter {
         return false;
       }
     }
-    public override bool CloseDatabase() {
+    public override bool CloseSource() {
       database = null;
       return true;
     }
     private bool OpenWorkbook(System.ComponentModel.BackgroundWorker worker) {
       try {
-        if (be.AppContext.bag.agg == 0) {
-          writer = new d.XlsWriter();
+        if (Shared.SharedState.Options.outputType == 0) {
+          writer = new XlsWorkbook();
 					// Row limits per sheet for the old and new formats; reaching them starts a new
 					// sheet.
 					maxRows = 65535;
         } else {
-          writer = new e.XlsxWriter();
+          writer = new XlsxWorkbook();
 					maxRows = 1048572;
         }
-        writer.gy(bb.ExcelSettings.azo, bb.ExcelSettings.azp);
+        writer.SetConversion(ConverterDefaults.convert_date_time, ConverterDefaults.convert_raw_numbers);
         // An existing output file is opened so the table is added to it instead of replacing it.
-        if (File.Exists(atz)) {
-          worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bef, 0, atz, ""));
+        if (File.Exists(OutputFile)) {
+          worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, OutputFile, ""));
           try {
             // A 32-bit process opens the existing workbook through a temporary file, a 64-bit one
             // opens it directly.
             if (IntPtr.Size == 4) {
-              writer.fd(atz, Path.GetTempFileName());
+              writer.LoadWithTempFile(OutputFile, Path.GetTempFileName());
             } else {
-              writer.fc(atz);
+              writer.Load(OutputFile);
             }
           } catch (WorkbookException) {
             writer = null;
@@ -104,9 +103,9 @@ namespace MdbConverter {
         number++;
         suffix = number.ToString();
         name = baseName + "." + suffix;
-        for (int index = 0; index < writer.fw(); index++) {
-          ai.Worksheet existing = writer.fs(index);
-          if (existing.wd() == name) {
+        for (int index = 0; index < writer.SheetCount(); index++) {
+          Sheet existing = writer.GetSheet(index);
+          if (existing.GetName() == name) {
             found = true;
             break;
           }
@@ -118,7 +117,7 @@ namespace MdbConverter {
       return name;
     }
     private int PrepareSheet(int sheetNumber, System.ComponentModel.BackgroundWorker worker) {
-      String sheetName = atv != null ? atv : Path.GetFileNameWithoutExtension(att);
+      String sheetName = CurrentTable != null ? CurrentTable : Path.GetFileNameWithoutExtension(SourceFile);
       // Later sheets of a split table get a number appended, e.g. "Orders1", "Orders2".
       if (sheetNumber > 0) {
         sheetName += sheetNumber.ToString();
@@ -126,39 +125,39 @@ namespace MdbConverter {
       sheet = null;
       tempSheetAdded = false;
       sheetRow = 0;
-      if (writer.fw() > 0) {
-        for (int index = 0; index < writer.fw(); index++) {
-          ai.Worksheet existing = writer.fs(index);
-          if (existing.wd() == sheetName) {
-            aue = be.AppContext.bag.aga;
-            if (aue == ConversionOptions.ConflictMode.askType) {
-              worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bhu, 0, att, sheetName));
+      if (writer.SheetCount() > 0) {
+        for (int index = 0; index < writer.SheetCount(); index++) {
+          Sheet existing = writer.GetSheet(index);
+          if (existing.GetName() == sheetName) {
+            PendingFileAction = Shared.SharedState.Options.optsDoRecreateAccessTable;
+            if (PendingFileAction == FileActions.ExistingFileAction.askType) {
+              worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.AskExistingTable, 0, SourceFile, sheetName));
               // Blocks until the user answers; aue is expected to hold the chosen mode afterwards.
-              auc.WaitOne();
+              UserResponse.WaitOne();
             }
-            switch (aue) {
+            switch (PendingFileAction) {
             default:
               // Deleting the only sheet would leave the workbook empty, so a placeholder sheet is
               // added first and removed again once the new sheet exists.
-              if (writer.fw() == 1) {
-                writer.fo("$$$temp$$$");
+              if (writer.SheetCount() == 1) {
+                writer.AddSheet("$$$temp$$$");
                 tempSheetAdded = true;
               }
               // Overwrite removes the clashing sheet so a fresh one of the same name is created
               // below.
-              writer.fv(index);
+              writer.DeleteSheet(index);
               break;
-            case ConversionOptions.ConflictMode.useType:
+            case FileActions.ExistingFileAction.useType:
               sheet = existing;
               // Appending continues after the rows already present in the existing sheet.
-              sheetRow = sheet.to();
+              sheetRow = sheet.RowCount();
               break;
-            case ConversionOptions.ConflictMode.skipType:
+            case FileActions.ExistingFileAction.skipType:
               return 0;
-            case ConversionOptions.ConflictMode.uniqueType:
+            case FileActions.ExistingFileAction.uniqueType:
               sheetName = MakeUniqueName(sheetName);
               break;
-            case ConversionOptions.ConflictMode.askType:
+            case FileActions.ExistingFileAction.askType:
               return -1;
             }
             // Only the first sheet with a clashing name is handled.
@@ -167,13 +166,13 @@ namespace MdbConverter {
         }
       }
       if (sheet == null) {
-        sheet = writer.fo(sheetName);
+        sheet = writer.AddSheet(sheetName);
       }
       if (tempSheetAdded) {
-        for (int index = 0; index < writer.fw(); index++) {
-          ai.Worksheet existing = writer.fs(index);
-          if (existing.wd() == "$$$temp$$$") {
-            writer.fv(index);
+        for (int index = 0; index < writer.SheetCount(); index++) {
+          Sheet existing = writer.GetSheet(index);
+          if (existing.GetName() == "$$$temp$$$") {
+            writer.DeleteSheet(index);
             break;
           }
         }
@@ -183,20 +182,20 @@ namespace MdbConverter {
     private bool SaveWorkbook(System.ComponentModel.BackgroundWorker worker) {
       try {
         // A failed save is reported, yet the method still returns true and the writer is released.
-        writer.fj(atz, true);
+        writer.Save(OutputFile, true);
       } catch (WorkbookException) {
-        worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bhx, 0, writer.hj(), ""));
+        worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, writer.GetLastError(), ""));
       }
       sheet = null;
       writer = null;
       return true;
     }
-    public override string GetOutputPath(string path) {
+    public override string ResolveOutputPath(string path) {
       // Unless afy is set and afw is an existing folder, the output goes next to the source file.
-      if (!be.AppContext.bag.afy && Directory.Exists(be.AppContext.bag.afw)) {
-        path = att;
+      if (!Shared.SharedState.Options.outputUseFolder && Directory.Exists(Shared.SharedState.Options.outputFolder)) {
+        path = SourceFile;
       }
-      switch (be.AppContext.bag.agg) {
+      switch (Shared.SharedState.Options.outputType) {
       default:
         return path;
       case 0:
@@ -205,25 +204,25 @@ namespace MdbConverter {
         return Path.ChangeExtension(path, "xlsx");
       }
     }
-    public override bool Prepare(System.ComponentModel.BackgroundWorker worker) {
+    public override bool RunDefaultConversion(System.ComponentModel.BackgroundWorker worker) {
       return true;
     }
     // Export
-    public override bool ConvertData(System.ComponentModel.BackgroundWorker worker) {
-      columns = database.awm(atv);
-      atx = 100;
-      worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bee, atx, "", ""));
+    public override bool ReportOutputReady(System.ComponentModel.BackgroundWorker worker) {
+      columns = database.GetColumnInfos(CurrentTable);
+      ProgressTotal = 100;
+      worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
       if (!OpenWorkbook(worker)) {
-        worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bem, 0, atz, ""));
+        worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, OutputFile, ""));
         return false;
       }
       int percent = 0;
       int lastPercent = -1;
-      aty = 0;
-      DataTable table = database.awn(atv);
-      uint rowLimit = Math.Min((uint)table.Rows.Count, aui);
-      SheetFormatter formatter = writer.fx();
-      formatter.md(g.FormatCode.DateTime);
+      RecordCount = 0;
+      DataTable table = database.LoadTable(CurrentTable);
+      uint rowLimit = Math.Min((uint)table.Rows.Count, InvalidIndex);
+      SheetFormatter formatter = writer.AddFormat();
+      formatter.SetNumberFormat(FormatCode.DateTime);
       int sheetNumber = 0;
       int column = 0;
       int rowIndex = 0;
@@ -245,10 +244,10 @@ namespace MdbConverter {
           // -1 means the user must choose how to resolve a name clash; the workbook is saved as it
           // is and the conversion stops.
           if (result == -1) {
-            auj = true; SaveWorkbook(worker);
+            IsCancelled = true; SaveWorkbook(worker);
             return false;
           } else if (result == 0) {
-            worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bhm, 0, atv, ""));
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.TableSkipped, 0, CurrentTable, ""));
             SaveWorkbook(worker);
             return true;
           }
@@ -258,34 +257,34 @@ namespace MdbConverter {
             // Header 
             column = 0;
             for (int columnIndex = 0; columnIndex < columns.Count; columnIndex++) {
-              string header = columns[columnIndex].amb;
+              string header = columns[columnIndex].Caption;
               // When a column selection exists, only listed columns are written, under the
               // replacement name at the same position in aul.
-              if (auk.Count > 0) {
-                int position = auk.IndexOf(columnIndex);
+              if (RecordRows.Count > 0) {
+                int position = RecordRows.IndexOf(columnIndex);
                 if (position == -1) {
                   continue;
                 }
-                header = aul[position];
+                header = RecordValues[position];
               }
-              sheet.qh(sheetRow, column, PrepareText(header));
+              sheet.WriteString(sheetRow, column, PrepareText(header));
               column++;
             }
             sheetRow++;
           }
         }
         // Stops at the row limit or when auj is set; rowIndex also never passes aui.
-        if (rowIndex <= aui && !auj && rowIndex < rowLimit) {
+        if (rowIndex <= InvalidIndex && !IsCancelled && rowIndex < rowLimit) {
           // Example: row 250 of 1000 gives 25; progress is only reported when the percent changes.
           percent = (int)((double)(100f * rowIndex) / table.Rows.Count);
           if (lastPercent != percent) {
-            worker.ReportProgress(percent, new av.ProgressInfo(au.ProgressKind.beg, percent, "", ""));
+            worker.ReportProgress(percent, new Progress.ProgressReport(Progress.ProgressKind.Step, percent, "", ""));
             lastPercent = percent;
           }
           column = 0;
           for (int columnIndex = 0; columnIndex < row.ItemArray.Count(); columnIndex++) {
-            if (auk.Count > 0) {
-              int position = auk.IndexOf(columnIndex);
+            if (RecordRows.Count > 0) {
+              int position = RecordRows.IndexOf(columnIndex);
               if (position == -1) {
                 continue;
               }
@@ -295,33 +294,33 @@ namespace MdbConverter {
             object value = row[columnIndex];
             if (value is double) {
               number = (double)value;
-              if (be.AppContext.bag.ahi) {
+              if (Shared.SharedState.Options.allCharacter) {
                 text = number.ToString();
               } else {
-                sheet.ql(sheetRow, column, number);
+                sheet.WriteNumber(sheetRow, column, number);
               }
             } else if (value is int) {
               number = (int)value;
-              if (be.AppContext.bag.ahi) {
+              if (Shared.SharedState.Options.allCharacter) {
                 text = number.ToString();
               } else {
-                sheet.ql(sheetRow, column, number);
+                sheet.WriteNumber(sheetRow, column, number);
               }
             } else if (value is bool) {
               bool flag = (bool)value;
-              if (be.AppContext.bag.agq > 0 || be.AppContext.bag.ahi) {
-                text = be.AppContext.bag.ajc(flag);
+              if (Shared.SharedState.Options.logical > 0 || Shared.SharedState.Options.allCharacter) {
+                text = Shared.SharedState.Options.FormatLogical(flag);
               } else {
-                sheet.qp(sheetRow, column, flag);
+                sheet.WriteBoolean(sheetRow, column, flag);
               }
             } else if (value is DateTime) {
-              if (be.AppContext.bag.ahi) {
+              if (Shared.SharedState.Options.allCharacter) {
                 text = FormatDate((DateTime)value);
               } else {
                 // Dates are stored as OLE Automation serial numbers with the date-time format
                 // applied.
                 double oaDate = ((DateTime)value).ToOADate();
-                sheet.qm(sheetRow, column, oaDate, formatter);
+                sheet.WriteNumber(sheetRow, column, oaDate, formatter);
               }
             } else if (value is Guid) {
               text = value.ToString();
@@ -329,11 +328,11 @@ namespace MdbConverter {
               text = value.ToString();
             }
             if (text != null) {
-              sheet.qh(sheetRow, column, PrepareText(text));
+              sheet.WriteString(sheetRow, column, PrepareText(text));
             }
             column++;
           }
-          aty++;
+          RecordCount++;
           sheetRow++;
         } else {
           break;
@@ -341,8 +340,8 @@ namespace MdbConverter {
         rowIndex++;
       }
       SaveWorkbook(worker);
-      if (!auj) {
-        worker.ReportProgress(0, new av.ProgressInfo(au.ProgressKind.bej, 0, atz, ""));
+      if (!IsCancelled) {
+        worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
       }
       return true;
     }
@@ -360,8 +359,8 @@ namespace MdbConverter {
       return result;
     }
     private string PrepareText(string text) {
-      text = be.AppContext.bag.ajm(text);
-      text = be.AppContext.bag.ajl(text);
+      text = Shared.SharedState.Options.ConvertText(text);
+      text = Shared.SharedState.Options.CleanText(text);
       return text;
     }
   }
