@@ -213,7 +213,10 @@ namespace Spreadsheet
 
         public double GetNumber(int row, int col) { return owner.Call(() => cell(row, col).NumericCellValue); }
 
-        public string GetString(int row, int col) { return owner.Call(() => cell(row, col).StringCellValue); }
+        /// <summary>
+        /// A cell that is not there reads as "", as xls2json's names from the first row expect.
+        /// </summary>
+        public string GetString(int row, int col) { return owner.Call(() => cell(row, col) == null ? "" : cell(row, col).StringCellValue); }
 
         public bool GetBoolean(int row, int col) { return owner.Call(() => cell(row, col).BooleanCellValue); }
 

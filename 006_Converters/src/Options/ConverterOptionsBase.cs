@@ -32,6 +32,8 @@ namespace Options
         public bool firstLine;
         public bool types;
         public int startRow;
+        public int spacing;
+        public bool skipZeroes;
         public int outputType;
         public int blockSize;
         public string driverName;
@@ -74,6 +76,8 @@ namespace Options
             { "firstLine", "firstLine", "-fieldnames=" },
             { "types", "", "-types=" },
             { "startRow", "startRow", "-startrow=" },
+            { "spacing", "spacing", "-spacing=" },
+            { "skipZeroes", "skipZeroes", "-skipzero=" },
             { "outputType", "typeOfFile", "-type=" },
             { "blockSize", "blockSize", "-blocksize=" },
             { "driverName", "driverName", "-driver=" },

@@ -1,47 +1,47 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
-namespace XlsConversion { using ai;
+namespace XlsConversion {
 
 /// <summary>
 /// JSON output settings for xls, xlsx and xlsm input; both the output file and directory use
 /// overwriteType mode.
 /// </summary>
-internal class XlsJsonConverter : ao.ConverterBase
+internal class XlsJsonConverter : Options.ConverterOptionsBase
 {
   // Constructor
   public XlsJsonConverter()
     : base()
   {
-    this.outputFileRootOverwrite = OutputOptions.OverwriteMode.overwriteType;
-    this.outputDirOverwrite = OutputOptions.OverwriteMode.overwriteType;
-    this.inputFileAccept.Add("xls");
-    this.inputFileAccept.Add("xlsx");
-    this.inputFileAccept.Add("xlsm");
-    this.inputFileMask = "XLS files|*.xls;*.xlsx;*.xlsm|";
-    this.outputExtension = "json";
-    this.outputFileMask = "JSON files|*.json|";
-    this.outputSeparator1 = ",";
-    this.outputSeparator2 = "CRLF";
-    this.outputSeparatorHTML1 = true;
-    this.outputSeparatorHTML2 = false;
-    this.outputTypeNumber = 0;
-    this.outputSeparatorN = "\\";
-    this.outputSeparatorNE = "";
-    this.iCount = 4;
+    this.onDupFile = FileActions.ExistingFileAction.overwriteType;
+    this.optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
+    this.allowedExtensions.Add("xls");
+    this.allowedExtensions.Add("xlsx");
+    this.allowedExtensions.Add("xlsm");
+    this.fileFilterSrc = "XLS files|*.xls;*.xlsx;*.xlsm|";
+    this.toExtension = "json";
+    this.fileFilterDst = "JSON files|*.json|";
+    this.FieldDelimiter = ",";
+    this.RecordDelimiter = "CRLF";
+    this.TextInQuotes = true;
+    this.AllInQuotes = false;
+    this.outputType = 0;
+    this.BackslashEscape = "\\";
+    this.QuoteEscape = "";
+    this.spacing = 4;
   }
 
-  public override string ConvertFile(string inputFilename)
+  public override string BuildArguments(string inputFilename)
   {
     // Section name and numeric arguments are passed through unchanged to the base converter.
-    return this.ConvertWithSection(inputFilename, "XLS2JSN", 2, 0, 1, 2);
+    return this.ComposeArguments(inputFilename, "XLS2JSN", 2, 0, 1, 2);
   }
 
   /// <summary>
   /// Command line option prefixes offered for this converter; each ends in "=" so a value can
   /// follow.
   /// </summary>
-  public override System.Collections.Generic.List<string> GetOptionTemplates()
+  public override System.Collections.Generic.List<string> GetSwitches()
   {
     return new System.Collections.Generic.List<string>() {"-incharset=", "-tables=", "-header=", 
                 "-body=", "-types=", "-fields=", "-quotes=", "-beforeslash=", "-beforequotes=", 
@@ -50,30 +50,30 @@ internal class XlsJsonConverter : ao.ConverterBase
                 "-memochar=", "-precision=", "-maxfilesize=", "-skipdel=", "-password="};
   }
 
-  public override ListViewItem CreateTypeItem()
+  public override ListViewItem CreateListItem()
   {
     return new ListViewItem("-type=" + this.GetOutputType()) {Checked = true};
   }
 }
 } // ----------  end of namespace XlsConversion  ----------
 
-namespace AppState {
+namespace Shared {
 using System;
 using System.ComponentModel;
 /// <summary>
 /// Process-wide converter instances, created once on first use of this class, shared by the
 /// settings form, preview and Main.
 /// </summary>
-internal class AppServices {
-  public static XlsConversion.XlsJsonConverter XlsConverter;
-  public static XlsToJson.XlsToJsonConverter Exporter;
-static AppServices() { XlsConverter=new XlsConversion.XlsJsonConverter(); Exporter=new XlsToJson.XlsToJsonConverter(); }
+internal class SharedState {
+  public static XlsConversion.XlsJsonConverter Options;
+  public static XlsToJson.XlsToJsonConverter Converter;
+static SharedState() { Options=new XlsConversion.XlsJsonConverter(); Converter=new XlsToJson.XlsToJsonConverter(); }
 } // ----------  end of class AppServices  ----------
 } // ----------  end of namespace AppState  ----------
 
 namespace Forms2 {
 
-public class ConversionSettingsForm : ar.SettingsFormBase
+public class ConversionSettingsForm : Forms.MainFormBase
 {
   // Components
   System.ComponentModel.IContainer components;
@@ -104,17 +104,17 @@ public class ConversionSettingsForm : ar.SettingsFormBase
     this.InitializeComponent();
     // Order matters: options must exist before they are loaded, and be loaded before they are
     // shown in the controls and the control state is updated.
-    this.InitializeOptions();
-    this.LoadOptions();
-    this.ShowOptions();
-    this.UpdateState();
+    this.Init1();
+    this.Init2();
+    this.Init3();
+    this.Init5();
   }
 
   public override void showTxtPreview(string path)
   {
-    var txtPreview = new ay.TextPreviewForm();
-    txtPreview.encoding = AppState.AppServices.XlsConverter.encoding;
-    txtPreview.loadTxt(path);
+    var txtPreview = new TextPreview.TextPreviewForm();
+    txtPreview.EncodingIndex = Shared.SharedState.Options.OutputEncoding;
+    txtPreview.SetFile(path);
     txtPreview.Show();
   }
 
@@ -167,7 +167,7 @@ public class ConversionSettingsForm : ar.SettingsFormBase
     this.dateFormat = new ComboBox();
     this.label4 = new Label();
     this.startRow = new NumericUpDown();
-    this.groupBox_process.SuspendLayout();
+    this.optionsPanel.SuspendLayout();
     this.groupBox2.SuspendLayout();
     this.groupBox3.SuspendLayout();
     this.groupBox1.SuspendLayout();
@@ -177,12 +177,12 @@ public class ConversionSettingsForm : ar.SettingsFormBase
     // 
     // groupBox_process
     // 
-    this.groupBox_process.Controls.Add(this.groupBox3);
-    this.groupBox_process.Controls.Add(this.groupBox1);
-    this.groupBox_process.Controls.Add(this.groupBox2);
-    this.groupBox_process.Controls.SetChildIndex(this.groupBox2, 0);
-    this.groupBox_process.Controls.SetChildIndex(this.groupBox1, 0);
-    this.groupBox_process.Controls.SetChildIndex(this.groupBox3, 0);
+    this.optionsPanel.Controls.Add(this.groupBox3);
+    this.optionsPanel.Controls.Add(this.groupBox1);
+    this.optionsPanel.Controls.Add(this.groupBox2);
+    this.optionsPanel.Controls.SetChildIndex(this.groupBox2, 0);
+    this.optionsPanel.Controls.SetChildIndex(this.groupBox1, 0);
+    this.optionsPanel.Controls.SetChildIndex(this.groupBox3, 0);
     // 
     // groupBox2
     // 
@@ -371,7 +371,7 @@ public class ConversionSettingsForm : ar.SettingsFormBase
     this.ClientSize = new System.Drawing.Size(524, 462);
     this.Name = "xls2jsonForm";
     this.Text = "Form1";
-    this.groupBox_process.ResumeLayout(false);
+    this.optionsPanel.ResumeLayout(false);
     this.groupBox2.ResumeLayout(false);
     this.groupBox2.PerformLayout();
     this.groupBox3.ResumeLayout(false);
@@ -383,7 +383,7 @@ public class ConversionSettingsForm : ar.SettingsFormBase
 }
 }
 
-namespace Startup { using AppState; using System;
+namespace Startup { using Shared; using System;
 
 static class Program
 {
@@ -392,26 +392,26 @@ static class Program
   {
     // Settings are loaded before arguments are parsed, so command line values take precedence over
     // saved ones.
-    AppServices.XlsConverter.Initialize();
-    AppServices.XlsConverter.LoadSettings();
-    AppServices.XlsConverter.ParseArguments(args);
+    SharedState.Options.LoadDefaults();
+    SharedState.Options.LoadSettings();
+    SharedState.Options.ApplyCommandLine(args);
     System.Windows.Forms.Application.EnableVisualStyles();
     System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
     var form = new Forms2.ConversionSettingsForm();
     // In auto-run mode a successful conversion keeps the message loop running without showing the
     // settings form. On failure auto-run and silent mode are cleared and the form is shown
     // normally.
-    if( AppServices.XlsConverter.autoRun )
+    if( SharedState.Options.CommandLineMode )
     {
-      if( form.RunConversion() )
+      if( form.RunCommandLine() )
       {
         System.Windows.Forms.Application.Run();
         return 0;
       }
       else
       {
-        AppServices.XlsConverter.autoRun = false;
-        AppServices.XlsConverter.silentMode = false;
+        SharedState.Options.CommandLineMode = false;
+        SharedState.Options.AutoRun = false;
       }
     }
     System.Windows.Forms.Application.Run(form);

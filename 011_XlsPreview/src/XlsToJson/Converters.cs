@@ -1,9 +1,9 @@
 namespace XlsToJson
 {
-    class XlsToJsonConverter : aw.ConverterBase
+    class XlsToJsonConverter : Conversion.ConverterBase
     {
-        c.IWorkbookReader workbook;
-        ai.Sheet sheet;
+        Spreadsheet.Workbook workbook;
+        Spreadsheet.Sheet sheet;
         System.IO.StreamWriter writer;
 
         public override string GetVersion()
@@ -11,65 +11,65 @@ namespace XlsToJson
             return "3.45";
         }
 
-        public override string GetConverterName()
+        public override string GetProductCode()
         {
             return "xls2jsn";
         }
 
-        public override string GetDescription()
+        public override string GetConverterName()
         {
             return "XLS to JSON Converter";
         }
 
-        public override System.Collections.Generic.List<string> GetSheetNames(string path, bool useLoaded)
+        public override System.Collections.Generic.List<string> ListSourceItems(string path, bool useLoaded)
         {
             System.Collections.Generic.List<string> names = new System.Collections.Generic.List<string>();
             if (useLoaded)
             {
                 try
                 {
-                    for (int index = 0; index < workbook.fs(); index++)
+                    for (int index = 0; index < workbook.SheetCount(); index++)
                     {
-                        ai.Sheet loadedSheet = workbook.fo(index);
-                        names.Add(loadedSheet.vz());
+                        Spreadsheet.Sheet loadedSheet = workbook.GetSheet(index);
+                        names.Add(loadedSheet.GetName());
                     }
                     return names;
                 }
-                catch (ae.ConversionException)
+                catch (Spreadsheet.WorkbookException)
                 {
                 }
             }
 
-            c.IWorkbookReader reader = null;
+            Spreadsheet.Workbook reader = null;
             try
             {
                 string extension = System.IO.Path.GetExtension(path).ToLower();
                 if (extension == ".xls")
                 {
-                    reader = new d.XlsWorkbook();
+                    reader = new Spreadsheet.XlsWorkbook();
                 }
                 else
                 {
-                    reader = new e.XlsxWorkbook();
+                    reader = new Spreadsheet.XlsxWorkbook();
                 }
                 try
                 {
                     if (System.IntPtr.Size == 4)
                     {
-                        reader.ez(path, System.IO.Path.GetTempFileName());
+                        reader.LoadWithTempFile(path, System.IO.Path.GetTempFileName());
                     }
                     else
                     {
-                        reader.ey(path);
+                        reader.Load(path);
                     }
 
-                    for (int index = 0; index < reader.fs(); index++)
+                    for (int index = 0; index < reader.SheetCount(); index++)
                     {
-                        ai.Sheet readSheet = reader.fo(index);
-                        names.Add(readSheet.vz());
+                        Spreadsheet.Sheet readSheet = reader.GetSheet(index);
+                        names.Add(readSheet.GetName());
                     }
                 }
-                catch (ae.ConversionException)
+                catch (Spreadsheet.WorkbookException)
                 {
                     reader = null;
                 }
@@ -81,34 +81,34 @@ namespace XlsToJson
             return names;
         }
 
-        public override bool LoadWorkbook(System.ComponentModel.BackgroundWorker worker)
+        public override bool OpenSource(System.ComponentModel.BackgroundWorker worker)
         {
             try
             {
-                string extension = System.IO.Path.GetExtension(atp).ToLower();
+                string extension = System.IO.Path.GetExtension(SourceFile).ToLower();
                 if (extension == ".xls")
                 {
-                    workbook = new d.XlsWorkbook();
+                    workbook = new Spreadsheet.XlsWorkbook();
                 }
                 else
                 {
-                    workbook = new e.XlsxWorkbook();
+                    workbook = new Spreadsheet.XlsxWorkbook();
                 }
 
-                workbook.gu(az.Defaults.ayh, az.Defaults.ayi);
+                workbook.SetConversion(Spreadsheet.ConverterDefaults.convert_date_time, Spreadsheet.ConverterDefaults.convert_raw_numbers);
                 try
                 {
-                    worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.auk, 0, atp, ""));
+                    worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Loading, 0, SourceFile, ""));
                     if (System.IntPtr.Size == 4)
                     {
-                        workbook.ez(atp, System.IO.Path.GetTempFileName());
+                        workbook.LoadWithTempFile(SourceFile, System.IO.Path.GetTempFileName());
                     }
                     else
                     {
-                        workbook.ey(atp);
+                        workbook.Load(SourceFile);
                     }
                 }
-                catch (ae.ConversionException)
+                catch (Spreadsheet.WorkbookException)
                 {
                     workbook = null;
                     sheet = null;
@@ -125,7 +125,7 @@ namespace XlsToJson
             return true;
         }
 
-        public override bool Release()
+        public override bool CloseSource()
         {
             workbook = null;
             sheet = null;
@@ -136,13 +136,13 @@ namespace XlsToJson
         {
             try
             {
-                var encoding = bc.AppServices.XlsConverter.ajd(bc.AppServices.XlsConverter.afr);
+                var encoding = Shared.SharedState.Options.GetEncoding(Shared.SharedState.Options.OutputEncoding);
                 if (encoding.CodePage == 65001)
                 {
                     encoding = new System.Text.UTF8Encoding(false);
                 }
 
-                writer = new System.IO.StreamWriter(atv, true, encoding);
+                writer = new System.IO.StreamWriter(OutputFile, true, encoding);
                 writer.AutoFlush = true;
             }
             catch (System.Exception)
@@ -168,83 +168,83 @@ namespace XlsToJson
             return true;
         }
 
-        public override string PassThroughName(string name)
+        public override string ResolveOutputPath(string name)
         {
             return name;
         }
 
-        public override bool WriteEmptyFile(System.ComponentModel.BackgroundWorker worker)
+        public override bool RunDefaultConversion(System.ComponentModel.BackgroundWorker worker)
         {
-            System.IO.FileInfo inputFile = new System.IO.FileInfo(atp);
+            System.IO.FileInfo inputFile = new System.IO.FileInfo(SourceFile);
             long inputLength = inputFile.Length;
-            att = 100;
-            worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.auo, att, "", ""));
+            ProgressTotal = 100;
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
             if (!OpenWriter(worker))
             {
-                worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.auh, 0, atv, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
 
-            worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.aup, 0, "", ""));
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Step, 0, "", ""));
             CloseWriter(worker);
-            if (!auf)
+            if (!IsCancelled)
             {
-                worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.aut, 0, atv, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
             }
 
             return true;
         }
 
-        public override bool WriteJson(System.ComponentModel.BackgroundWorker worker)
+        public override bool ReportOutputReady(System.ComponentModel.BackgroundWorker worker)
         {
             if (!SelectSheet())
             {
                 return false;
             }
 
-            att = 100;
-            worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.auo, att, "", ""));
+            ProgressTotal = 100;
+            worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
             if (!OpenWriter(worker))
             {
-                worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.auh, 0, atv, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
 
             int percent = 0;
             int lastPercent = -1;
-            uint rowCount = System.Math.Min((uint)sheet.tk(), aue);
-            atu = 0;
-            switch (bc.AppServices.XlsConverter.agc)
+            uint rowCount = System.Math.Min((uint)sheet.RowCount(), InvalidIndex);
+            RecordCount = 0;
+            switch (Shared.SharedState.Options.outputType)
             {
                 default:
                     writer.Write("{");
-                    writer.Write("\"" + atr + "\":[");
+                    writer.Write("\"" + CurrentTable + "\":[");
                     break;
                 case 1:
                     writer.Write("{");
                     writer.Write(NewLine());
-                    writer.Write("\"" + atr + "\":[");
+                    writer.Write("\"" + CurrentTable + "\":[");
                     writer.Write(NewLine());
                     break;
                 case 2:
                     writer.Write("{");
                     writer.Write(NewLine());
                     writer.Write(Indent(1));
-                    writer.Write("\"" + atr + "\":[");
+                    writer.Write("\"" + CurrentTable + "\":[");
                     writer.Write(NewLine());
                     break;
             }
 
-            for (int row = bc.AppServices.XlsConverter.ahn; row < rowCount && !auf; row++)
+            for (int row = Shared.SharedState.Options.startRow; row < rowCount && !IsCancelled; row++)
             {
-                percent = (int)(100d * row / sheet.tk());
+                percent = (int)(100d * row / sheet.RowCount());
                 if (lastPercent != percent)
                 {
-                    worker.ReportProgress(percent, new av.ProgressReport(au.ProgressKind.aup, percent, "", ""));
+                    worker.ReportProgress(percent, new Progress.ProgressReport(Progress.ProgressKind.Step, percent, "", ""));
                     lastPercent = percent;
                 }
 
-                switch (bc.AppServices.XlsConverter.agc)
+                switch (Shared.SharedState.Options.outputType)
                 {
                     default:
                         writer.Write("{");
@@ -260,19 +260,19 @@ namespace XlsToJson
                 }
 
                 string line = "";
-                for (int column = 0; column < sheet.tm(); column++)
+                for (int column = 0; column < sheet.ColumnCount(); column++)
                 {
                     string value = "";
-                    r.CellType cellType = sheet.px(row, column);
-                    bool quoted = cellType == r.CellType.Text;
+                    Spreadsheet.CellType cellType = sheet.GetCellType(row, column);
+                    bool quoted = cellType == Spreadsheet.CellType.type_string;
 
                     try
                     {
                         switch (cellType)
                         {
-                            case r.CellType.Number:
+                            case Spreadsheet.CellType.type_number:
 
-                                if (sheet.rc(row, column))
+                                if (sheet.IsDateCell(row, column))
                                 {
                                     quoted = true;
                                     int year = 0;
@@ -282,13 +282,13 @@ namespace XlsToJson
                                     int minute = 0;
                                     int second = 0;
                                     int millisecond = 0;
-                                    workbook.gi(sheet.qf(row, column), ref year, ref month, ref day, ref hour, ref minute, ref second, ref millisecond);
-                                    value = avv(year, month, day, hour, minute, second);
+                                    workbook.DecodeDateTime(sheet.GetNumber(row, column), ref year, ref month, ref day, ref hour, ref minute, ref second, ref millisecond);
+                                    value = FormatDateTime(year, month, day, hour, minute, second);
                                 }
                                 else
                                 {
-                                    double number = sheet.qf(row, column);
-                                    if (number == 0.0)
+                                    double number = sheet.GetNumber(row, column);
+                                    if (number == 0.0 && Shared.SharedState.Options.skipZeroes)
                                     {
                                         continue;
                                     }
@@ -297,19 +297,19 @@ namespace XlsToJson
                                 }
 
                                 break;
-                            case r.CellType.Text:
+                            case Spreadsheet.CellType.type_string:
 
-                                string text = sheet.qb(row, column);
+                                string text = sheet.GetString(row, column);
                                 value = text;
                                 break;
-                            case r.CellType.Boolean:
+                            case Spreadsheet.CellType.type_boolean:
 
-                                bool flag = sheet.qj(row, column);
-                                value = bc.AppServices.XlsConverter.aiy(flag);
+                                bool flag = sheet.GetBoolean(row, column);
+                                value = Shared.SharedState.Options.FormatLogical(flag);
                                 break;
                         }
                     }
-                    catch (ae.ConversionException)
+                    catch (Spreadsheet.WorkbookException)
                     {
                     }
 
@@ -326,10 +326,10 @@ namespace XlsToJson
 
                     if (line != "")
                     {
-                        line = line + auc;
+                        line = line + Separator;
                     }
 
-                    switch (bc.AppServices.XlsConverter.agc)
+                    switch (Shared.SharedState.Options.outputType)
                     {
                         default:
                             line = line + "\"" + ColumnName(column) + "\":" + value;
@@ -351,7 +351,7 @@ namespace XlsToJson
                 }
 
                 writer.Write(line);
-                switch (bc.AppServices.XlsConverter.agc)
+                switch (Shared.SharedState.Options.outputType)
                 {
                     default:
                         writer.Write("}");
@@ -383,10 +383,10 @@ namespace XlsToJson
                         break;
                 }
 
-                atu = atu + 1;
+                RecordCount = RecordCount + 1;
             }
 
-            switch (bc.AppServices.XlsConverter.agc)
+            switch (Shared.SharedState.Options.outputType)
             {
                 default:
                     writer.Write("]");
@@ -404,9 +404,9 @@ namespace XlsToJson
 
             writer.Write("}");
             CloseWriter(worker);
-            if (!auf)
+            if (!IsCancelled)
             {
-                worker.ReportProgress(0, new av.ProgressReport(au.ProgressKind.aut, 0, atv, ""));
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
             }
 
             return true;
@@ -415,15 +415,15 @@ namespace XlsToJson
         string NewLine()
         {
             string lineBreak = "";
-            if (bc.AppServices.XlsConverter.aga == "CR")
+            if (Shared.SharedState.Options.RecordDelimiter == "CR")
             {
                 lineBreak += "\r";
             }
-            else if (bc.AppServices.XlsConverter.aga == "LF")
+            else if (Shared.SharedState.Options.RecordDelimiter == "LF")
             {
                 lineBreak += "\n";
             }
-            else if (bc.AppServices.XlsConverter.aga == "CRLF")
+            else if (Shared.SharedState.Options.RecordDelimiter == "CRLF")
             {
                 lineBreak += "\r\n";
             }
@@ -434,7 +434,7 @@ namespace XlsToJson
         string Indent(int level)
         {
             string spaces = "";
-            for (int index = 0; index < level * bc.AppServices.XlsConverter.ahi; index++)
+            for (int index = 0; index < level * Shared.SharedState.Options.spacing; index++)
             {
                 spaces += " ";
             }
@@ -444,9 +444,9 @@ namespace XlsToJson
 
         string ColumnName(int column)
         {
-            if (bc.AppServices.XlsConverter.ahd)
+            if (Shared.SharedState.Options.firstLine)
             {
-                string header = sheet.qb(0, column);
+                string header = sheet.GetString(0, column);
                 if (header != "")
                 {
                     return header;
@@ -460,12 +460,12 @@ namespace XlsToJson
         {
             sheet = null;
             int index;
-            for (index = 0; index < workbook.fs(); index++)
+            for (index = 0; index < workbook.SheetCount(); index++)
             {
-                ai.Sheet candidate = workbook.fo(index);
-                if (candidate.vz() == atr)
+                Spreadsheet.Sheet candidate = workbook.GetSheet(index);
+                if (candidate.GetName() == CurrentTable)
                 {
-                    sheet = workbook.fo(index);
+                    sheet = workbook.GetSheet(index);
                     break;
                 }
             }
@@ -475,14 +475,14 @@ namespace XlsToJson
 
         string FormatValue(string value, bool quoted)
         {
-            value = bc.AppServices.XlsConverter.aji(value);
-            value = bc.AppServices.XlsConverter.ajh(value);
-            if (bc.AppServices.XlsConverter.agg.Length > 0)
+            value = Shared.SharedState.Options.ConvertText(value);
+            value = Shared.SharedState.Options.CleanText(value);
+            if (Shared.SharedState.Options.QuoteEscape.Length > 0)
             {
-                value = value.Replace("\"", bc.AppServices.XlsConverter.agg);
+                value = value.Replace("\"", Shared.SharedState.Options.QuoteEscape);
             }
 
-            if (bc.AppServices.XlsConverter.age || quoted)
+            if (Shared.SharedState.Options.AllInQuotes || quoted)
             {
                 value = "\"" + value + "\"";
             }
