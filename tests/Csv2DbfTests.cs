@@ -2,7 +2,6 @@ extern alias csv2dbf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -90,24 +89,9 @@ namespace Tests
         {
             string memo = new string('x', 300);
             string csv = Csv("Name,Qty,Price,Born,Active,Notes", "\"Smith, John\",3,12.25,07.03.1990,T," + memo, "Ann,42,0.5,24.12.1981,F,short");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "csv2dbf.exe \"" + csv + "\" \"" + dir + "/out/\" -type=2");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Csv2DbfTests).Assembly.Location), "..", "csv2dbf");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                Assert.Contains("Finished!", p.StandardOutput.ReadToEnd());
-                p.WaitForExit();
-            }
+            Assert.Contains("Finished!", Mdb2CsvTests.RunProgram("csv2dbf", dir, "\"" + csv + "\" \"" + dir + "/out/\" -type=2"));
             string script = "import dbfread,json,sys\nt=dbfread.DBF(sys.argv[1])\nprint(json.dumps([[f.name,f.type,f.length,f.decimal_count] for f in t.fields]))\nfor r in t: print(json.dumps(list(r.values()),default=str))";
-            ProcessStartInfo py = new ProcessStartInfo("/usr/bin/python3", "-c \"" + script.Replace("\"", "\\\"") + "\" \"" + dir + "/out/in.dbf\"") { UseShellExecute = false, RedirectStandardOutput = true };
-            string[] read;
-            using (Process p = Process.Start(py))
-            {
-                read = p.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                p.WaitForExit();
-            }
+            string[] read = Mdb2CsvTests.RunPython(script, "\"" + dir + "/out/in.dbf\"");
             Assert.Equal(new[] {
                 "[[\"Name\", \"C\", 11, 0], [\"Qty\", \"N\", 2, 0], [\"Price\", \"N\", 5, 2], [\"Born\", \"D\", 8, 0], [\"Active\", \"L\", 1, 0], [\"Notes\", \"M\", 10, 0]]",
                 "[\"Smith, John\", 3, 12.25, \"1990-03-07\", true, \"" + memo + "\"]",

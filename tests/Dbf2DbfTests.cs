@@ -2,7 +2,6 @@ extern alias dbf2dbf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -108,28 +107,11 @@ namespace Tests
         public void ProgramConvertsATableThatAnotherReaderReadsAndLogsAMissingOne()
         {
             File.WriteAllText(Path.Combine(dir, "converters.ini"), "[dbf2dbf]\nskipDeleted=1\n");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "dbf2dbf.exe \"" + dir + "/none.dbf\" \"" + source + "\" \"" + dir + "/out/\" -type=2 -incharset=1251 -outcharset=1251");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Dbf2DbfTests).Assembly.Location), "..", "dbf2dbf");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            string log;
-            using (Process p = Process.Start(psi))
-            {
-                log = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(60000));
-            }
+            string log = Mdb2CsvTests.RunProgram("dbf2dbf", dir, "\"" + dir + "/none.dbf\" \"" + source + "\" \"" + dir + "/out/\" -type=2 -incharset=1251 -outcharset=1251");
             Assert.Contains("Cannot open: " + dir + "/none.dbf", log);
             Assert.Contains("Finished!", log);
             string script = "import dbfread,json,sys\nt=dbfread.DBF(sys.argv[1],encoding='cp1251')\nprint(hex(t.header.dbversion))\nprint(json.dumps([[f.name,f.type,f.length,f.decimal_count] for f in t.fields]))\nfor r in t: print(json.dumps(list(r.values()),default=str,ensure_ascii=False))";
-            ProcessStartInfo py = new ProcessStartInfo("/usr/bin/python3", "-c \"" + script.Replace("\"", "\\\"") + "\" \"" + dir + "/out/in.dbf\"") { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 };
-            py.EnvironmentVariables["PYTHONIOENCODING"] = "utf-8";
-            string[] read;
-            using (Process p = Process.Start(py))
-            {
-                read = p.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                p.WaitForExit();
-            }
+            string[] read = Mdb2CsvTests.RunPython(script, "\"" + dir + "/out/in.dbf\"");
             Assert.Equal(new[] { "0xf5",
                 "[[\"NAME\", \"C\", 12, 0], [\"QTY\", \"N\", 5, 0], [\"PRICE\", \"N\", 8, 3], [\"BORN\", \"D\", 8, 0], [\"OK\", \"L\", 1, 0], [\"NOTES\", \"M\", 10, 0]]",
                 "[\"Иван\", 3, 12.25, \"1990-03-07\", true, \"" + Memo + "\"]",

@@ -1,7 +1,6 @@
 extern alias dbf2sql;
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -92,18 +91,9 @@ namespace Tests
         [Fact]
         public void ProgramLogsAMissingFileAndConvertsTheNext()
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "dbf2sql.exe \"" + dir + "/missing.dbf\" \"" + dbf + "\" \"" + dir + "/out/\" -type=4");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Dbf2SqlTests).Assembly.Location), "..", "dbf2sql");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                string log = p.StandardOutput.ReadToEnd();
-                Assert.True(p.WaitForExit(60000));
-                Assert.Contains("Cannot open: " + dir + "/missing.dbf", log);
-                Assert.Contains("Finished!", log);
-            }
+            string log = Mdb2CsvTests.RunProgram("dbf2sql", dir, "\"" + dir + "/missing.dbf\" \"" + dbf + "\" \"" + dir + "/out/\" -type=4");
+            Assert.Contains("Cannot open: " + dir + "/missing.dbf", log);
+            Assert.Contains("Finished!", log);
             Assert.Equal(3, File.ReadAllLines(Path.Combine(dir, "out", "t.sql")).Count(l => l.StartsWith("INSERT INTO t ")));
         }
 

@@ -101,8 +101,17 @@ namespace Tests
 
         string RunProgram(string args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "mdb2csv.exe " + args);
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Mdb2CsvTests).Assembly.Location), "..", "mdb2csv");
+            return RunProgram("mdb2csv", dir, args);
+        }
+
+        /// <summary>
+        /// Starts a built program on the command line with its settings in dir, and returns its
+        /// log once it has ended by itself (it must not wait at a box).
+        /// </summary>
+        internal static string RunProgram(string program, string dir, string args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("mono", program + ".exe " + args);
+            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Mdb2CsvTests).Assembly.Location), "..", program);
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             psi.RedirectStandardError = true;
@@ -114,6 +123,21 @@ namespace Tests
                 if (!ended) { p.Kill(); }
                 Assert.True(ended);
                 return p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Runs a Python script (Debian's, with python3-dbfread) and returns its output lines.
+        /// </summary>
+        internal static string[] RunPython(string script, string args)
+        {
+            ProcessStartInfo py = new ProcessStartInfo("/usr/bin/python3", "-c \"" + script.Replace("\"", "\\\"") + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
+            py.EnvironmentVariables["PYTHONIOENCODING"] = "utf-8";
+            using (Process p = Process.Start(py))
+            {
+                string[] read = p.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                p.WaitForExit();
+                return read;
             }
         }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -109,29 +108,12 @@ namespace Tests
         [Fact]
         public void ProgramConvertsEveryTableThatAnotherReaderReads()
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "mdb2dbf.exe \"" + db + "\" \"" + dir + "/none.mdb\" \"" + dir + "/out/\" -type=2 -uppercase=1 -precision=3");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Mdb2DbfTests).Assembly.Location), "..", "mdb2dbf");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                // A missing input must be logged, not stop the run at a message box.
-                bool ended = p.WaitForExit(60000);
-                if (!ended) { p.Kill(); }
-                Assert.True(ended);
-                string log = p.StandardOutput.ReadToEnd();
-                Assert.Contains("Cannot open: " + dir + "/none.mdb", log);
-                Assert.Contains("Finished!", log);
-            }
+            // A missing input must be logged, not stop the run at a message box.
+            string log = Mdb2CsvTests.RunProgram("mdb2dbf", dir, "\"" + db + "\" \"" + dir + "/none.mdb\" \"" + dir + "/out/\" -type=2 -uppercase=1 -precision=3");
+            Assert.Contains("Cannot open: " + dir + "/none.mdb", log);
+            Assert.Contains("Finished!", log);
             string script = "import dbfread,json,sys\nfor n in sys.argv[1:]:\n t=dbfread.DBF(n)\n print(json.dumps([hex(t.header.dbversion)]+[[f.name,f.type,f.length,f.decimal_count] for f in t.fields]))\n for r in t: print(json.dumps(list(r.values()),default=str))";
-            ProcessStartInfo py = new ProcessStartInfo("/usr/bin/python3", "-c \"" + script + "\" " + dir + "/out/People.dbf " + dir + "/out/Items.dbf") { UseShellExecute = false, RedirectStandardOutput = true };
-            string[] read;
-            using (Process p = Process.Start(py))
-            {
-                read = p.StandardOutput.ReadToEnd().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-                p.WaitForExit();
-            }
+            string[] read = Mdb2CsvTests.RunPython(script, dir + "/out/People.dbf " + dir + "/out/Items.dbf");
             Assert.Equal(new[] {
                 "[\"0xf5\", [\"NAME\", \"C\", 20, 0], [\"NOTES\", \"M\", 10, 0], [\"AGE\", \"N\", 10, 0], [\"SCORE\", \"N\", 20, 2], [\"PRICE\", \"N\", 20, 2], [\"BORN\", \"D\", 8, 0], [\"ACTIVE\", \"L\", 1, 0]]",
                 "[\"Ann\", \"" + memo + "\", 31, 2.5, 3.25, \"1990-03-07\", true]",

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -143,20 +142,9 @@ namespace Tests
         [Fact]
         public void ProgramLogsAMissingInputAndWritesATypedWorkbookPerTableIntoAFolder()
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "mdb2xls.exe \"" + dir + "/none.mdb\" \"" + db + "\" \"" + dir + "/out/\" -type=1 -logical=2");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Mdb2XlsTests).Assembly.Location), "..", "mdb2xls");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                bool ended = p.WaitForExit(60000);
-                if (!ended) { p.Kill(); }
-                Assert.True(ended);
-                string log = p.StandardOutput.ReadToEnd();
-                Assert.Contains("Cannot open: " + dir + "/none.mdb", log);
-                Assert.Contains("Finished!", log);
-            }
+            string log = Mdb2CsvTests.RunProgram("mdb2xls", dir, "\"" + dir + "/none.mdb\" \"" + db + "\" \"" + dir + "/out/\" -type=1 -logical=2");
+            Assert.Contains("Cannot open: " + dir + "/none.mdb", log);
+            Assert.Contains("Finished!", log);
             Assert.Equal(new[] { "Items.xlsx", "People.xlsx" }, Directory.GetFiles(dir + "/out").Select(Path.GetFileName).OrderBy(f => f));
             Workbook b = Open(dir + "/out/People.xlsx");
             Assert.Equal("'Bob|'x|#42|#10.25|D1981-12-24 13:05:09|'False", Row(b, b.GetSheet(0), 2));

@@ -2,7 +2,6 @@ extern alias xls2json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -101,18 +100,7 @@ namespace Tests
         [Fact]
         public void ProgramAndApiConvertEverySheet()
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "xls2json.exe \"" + Book(".xlsx") + "\" \"" + dir + "/out/\" -type=1 -records=LF -startrow=1 -logical=1 -date=5");
-            psi.WorkingDirectory = Path.Combine(Path.GetDirectoryName(typeof(Xls2JsonTests).Assembly.Location), "..", "xls2json");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.EnvironmentVariables["XDG_CONFIG_HOME"] = dir;
-            using (Process p = Process.Start(psi))
-            {
-                bool ended = p.WaitForExit(60000);
-                if (!ended) { p.Kill(); }
-                Assert.True(ended);
-                Assert.Contains("Finished!", p.StandardOutput.ReadToEnd());
-            }
+            Assert.Contains("Finished!", Mdb2CsvTests.RunProgram("xls2json", dir, "\"" + Book(".xlsx") + "\" \"" + dir + "/out/\" -type=1 -records=LF -startrow=1 -logical=1 -date=5"));
             Assert.EndsWith("\n{\"Name\":\"Bob\",\"Count\":0,\"Price\":10.25,\"Born\":\"1981-12-24 13:05:09\",\"Active\":0,\"A6\":\"x\"}\n]\n}", Read("People.json"));
             Assert.Equal("{\n\"Items\":[\n{\"Code\":\"X1\",\"Qty\":5},\n{\"Code\":\"Y2\",\"Qty\":7}\n]\n}", Read("Items.json"));
 

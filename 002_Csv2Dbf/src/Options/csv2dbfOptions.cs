@@ -13,10 +13,6 @@ namespace Options
         public Csv2DbfOptions()
             : base()
         {
-            //Defaults
-            this.onDupFile = FileActions.ExistingFileAction.overwriteType;
-            this.optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
-
             this.allowedExtensions.Add("csv");
             this.allowedExtensions.Add("txt");
 

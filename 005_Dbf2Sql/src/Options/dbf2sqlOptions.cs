@@ -14,10 +14,6 @@ namespace Options
         public Dbf2SqlOptions()
             : base()
         {
-            //Defaults
-            this.onDupFile = FileActions.ExistingFileAction.overwriteType;
-            this.optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
-
             this.allowedExtensions.Add("dbf");
 
             // Filters end with a trailing bar, so more entries can be appended after them.

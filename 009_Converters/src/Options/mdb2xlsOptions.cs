@@ -15,7 +15,6 @@ namespace Options
             : base()
         {
             this.onDupFile = FileActions.ExistingFileAction.useType;
-            this.optsDoRecreateAccessTable = FileActions.ExistingFileAction.overwriteType;
 
             this.allowedExtensions.Add("mdb");
             this.allowedExtensions.Add("accdb");
