@@ -258,7 +258,7 @@ namespace Tests
         [Fact]
         public void WindowSettingsAreKeptForTheNextStart()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "config"));
             State.Options.dateType = 5;
             State.Options.FieldDelimiter = "TAB";
             State.Options.onDupFile = Action.skipType;

@@ -156,6 +156,7 @@ namespace Options
         IniIO.IniFile settingsFile()
         {
             string folder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            Directory.CreateDirectory(folder);
             return new IniIO.IniFile(Path.Combine(folder, "converters.ini"), Shared.SharedState.Converter.GetProductCode());
         }
 
