@@ -168,6 +168,21 @@ namespace Tests
             Assert.Equal(bob, Row(b, s, 2));
         }
 
+        [Fact]
+        public void ARunPutsEveryTableIntoTheWorkbookItMadeOrNamedAnew()
+        {
+            State.Options.onDupFile = Action.skipType;
+            Run(dir + "/out/shop.xls");
+            Assert.Equal("People 'Name 'Ann 'Bob|Items 'Code 'X1", Sheets(dir + "/out/shop.xls"));
+            byte[] first = File.ReadAllBytes(dir + "/out/shop.xls");
+            Assert.Equal(2, Run(dir + "/out/shop.xls").Count(r => r == "Skipped " + dir + "/out/shop.xls"));
+            Assert.Equal(first, File.ReadAllBytes(dir + "/out/shop.xls"));
+            State.Options.onDupFile = Action.uniqueType;
+            Run(dir + "/out/shop.xls");
+            Assert.Equal(new[] { "shop.1.xls", "shop.xls" }, Directory.GetFiles(dir + "/out").Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Equal("People 'Name 'Ann 'Bob|Items 'Code 'X1", Sheets(dir + "/out/shop.1.xls"));
+        }
+
         [Theory]
         [InlineData(Action.overwriteType, Action.askType, "People 'Name 'Ann 'Bob|Items 'Code 'X1", false)]
         [InlineData(Action.useType, Action.askType, "People 'Name 'Ann 'Ann 'Bob|Items 'Code 'X1 'X1", false)]

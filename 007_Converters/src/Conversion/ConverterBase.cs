@@ -29,6 +29,7 @@ namespace Conversion
         public int RecordCount;
         public string OutputFile;
         public string LastOutputFile;
+        public string RunOutputFile;
         public bool IsPrepared;
         public AutoResetEvent UserResponse;
         public ExistingFileAction CurrentFileAction;
@@ -75,6 +76,7 @@ namespace Conversion
             RecordCount = 0;
             OutputFile = null;
             LastOutputFile = null;
+            RunOutputFile = null;
             OpenPassword = null;
             IsPrepared = true;
             // "PIPE" and "TAB" are keywords. Any other value is used literally as the separator,
@@ -248,6 +250,15 @@ namespace Conversion
                 }
             }
             OutputFile = ResolveOutputPath(o_folder);
+            if (OutputFile == RunOutputFile)
+            {
+                // The run's later tables for this path follow the action taken for its first: they
+                // go into the file it chose, or are skipped with it.
+                if (LastOutputFile == null) { EmptyFileName = OutputFile; return 0; }
+                OutputFile = LastOutputFile;
+                return 1;
+            }
+            RunOutputFile = OutputFile;
 
             if (File.Exists(OutputFile))
             {
@@ -265,6 +276,7 @@ namespace Conversion
                         break;
                     case ExistingFileAction.skipType:
                         EmptyFileName = OutputFile;
+                        LastOutputFile = null;
                         return 0;
                     case ExistingFileAction.uniqueType:
                         OutputFile = getUniqueName(OutputFile);
@@ -297,6 +309,7 @@ namespace Conversion
             {
                 LastOutputFile = OutputFile;
             }
+            LastOutputFile = OutputFile;
             return 1;
         }
         public virtual string ResolveOutputPath(string o) { return o; }
