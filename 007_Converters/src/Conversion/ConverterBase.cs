@@ -63,7 +63,7 @@ namespace Conversion
             BaseUrl = "http://www.obtelix.com/";
         }
         /// <summary>
-        /// Call before every run. Clearing LastOutputFile lets an output file left by an earlier
+        /// Call before every run. Clearing RunOutputFile lets an output file left by an earlier
         /// run be deleted once again.
         /// </summary>
         public void PrepareRun()
@@ -285,29 +285,19 @@ namespace Conversion
                         IsCancelled = true;
                         return -1;
                     default:
-                        // Any other action overwrites. The file is deleted only once per path, so
-                        // several tables written to the same fixed path do not wipe each other's
-                        // output.
-                        if ((LastOutputFile == null) || (LastOutputFile != OutputFile))
+                        // Any other action overwrites. The file is deleted only once per path (see
+                        // RunOutputFile above), so several tables written to the same fixed path
+                        // do not wipe each other's output.
+                        try
                         {
-                            try
-                            {
-                                // Set before the delete, so a failed delete is reported once and
-                                // not retried for this path.
-                                LastOutputFile = OutputFile;
-                                File.Delete(OutputFile);
-                            }
-                            catch (Exception)
-                            {
-                                worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotRemove, 0, OutputFile, ""));
-                            }
+                            File.Delete(OutputFile);
+                        }
+                        catch (Exception)
+                        {
+                            worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotRemove, 0, OutputFile, ""));
                         }
                         break;
                 }
-            }
-            else
-            {
-                LastOutputFile = OutputFile;
             }
             LastOutputFile = OutputFile;
             return 1;
