@@ -14,10 +14,8 @@
  *  - record numbers and field numbers are 0-based; a bad number is ignored;
  *  - table types: 0 dBase III (.dbt), 1 FoxPro (.fpt), 2 dBase IV (.dbt),
  *    3 Visual FoxPro (.fpt), 4 SMT (.smt), 7 dBase Level 7 (.dbt);
- *  - byte[] arguments (setField, indexOfField) arrive as a bare pointer with
- *    no terminating zero.  Mono passes the array's own storage, whose element
- *    count sits in the 8 bytes just before the data; that count is used when it
- *    is consistent, otherwise the text ends at the first zero byte;
+ *  - byte[] arguments (setField, indexOfField) arrive as a bare pointer to
+ *    text that ends with a zero byte;
  *  - createTable writes the empty table (and memo file) and closes it again;
  *    callers open it with openDBFfile.  appendRecord appends the current
  *    record buffer (filled by clearRecord/setField/setMemoData) and then
@@ -75,20 +73,10 @@ static void put_le16(unsigned char *p, unsigned v) { p[0] = v; p[1] = v >> 8; }
 static void put_le32(unsigned char *p, uint32_t v) { p[0] = v; p[1] = v >> 8; p[2] = v >> 16; p[3] = v >> 24; }
 static void put_be32(unsigned char *p, uint32_t v) { p[3] = v; p[2] = v >> 8; p[1] = v >> 16; p[0] = v >> 24; }
 
-/* Length of a byte[] handed over by Mono (see the header comment). */
+/* Length of the zero-terminated text of a byte[] argument (see the header comment). */
 static size_t arrlen(const void *pv, size_t cap)
 {
-    const unsigned char *p = pv;
-    if (!p) return 0;
-#if UINTPTR_MAX > 0xffffffffu
-    if (((uintptr_t)p & 7) == 0) {
-        uint64_t n, bounds;
-        memcpy(&n, p - 8, 8);
-        memcpy(&bounds, p - 16, 8);
-        if (bounds == 0 && n < ((uint64_t)1 << 31) && !memchr(p, 0, (size_t)n)) return (size_t)n;
-    }
-#endif
-    return strnlen((const char *)p, cap);
+    return pv ? strnlen((const char *)pv, cap) : 0;
 }
 
 static char *need(DBF *d, size_t n)
@@ -739,7 +727,6 @@ int appendRecord(DBF *d, int overwriteEndMarker)
 
 char *driverName(DBF *d) { static char e[1]; return d ? d->driver : e; }
 char *fieldName(DBF *d, int fno) { static char e[1]; Fld *f = field(d, fno); return f ? f->name : e; }
-int fieldData(DBF *d, int fno, char **out) { *out = fieldName(d, fno); return (int)strlen(*out); }
 char fieldType(DBF *d, int fno) { Fld *f = field(d, fno); return f ? f->type : 0; }
 int fieldLength(DBF *d, int fno) { Fld *f = field(d, fno); return f ? f->len : 0; }
 int fieldDecimal(DBF *d, int fno) { Fld *f = field(d, fno); return f ? f->dec : 0; }

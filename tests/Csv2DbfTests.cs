@@ -136,6 +136,41 @@ namespace Tests
             Assert.Equal(new[] { "A C 5.0", "B N 8.3", "12|1.500" }, read);
         }
 
+        /// <summary>
+        /// A zero keeps a column numeric, a tiny number keeps its decimals, and text after
+        /// decimals keeps its whole length.
+        /// </summary>
+        [Fact]
+        public void ColumnTypesFollowEverySampledValue()
+        {
+            string text = "a text of thirty characters..";
+            List<string> read = Read(Run(Csv("A,B,C", "12.50,1.5,0.00001", "0," + text + ",2")));
+            Assert.Equal(new[] { "A N 4.1", "B C 29.0", "C N 7.5", "12.5|1.5|0.00001", "0.0|" + text + "|2.00000" }, read);
+        }
+
+        /// <summary>
+        /// Past the hundred sampled lines every line still converts, in order, and a quoted field
+        /// holds its separators and doubled quotes.
+        /// </summary>
+        [Fact]
+        public void EveryLineConvertsAndQuotedFieldsStayWhole()
+        {
+            string[] lines = new[] { "N,T", "\"say \"\"hi\"\", ok\",x" }.Concat(Enumerable.Range(2, 149).Select(i => i + ",x")).ToArray();
+            List<string> read = Read(Run(Csv(lines)));
+            Assert.Equal(152, read.Count);
+            Assert.Equal("say \"hi\", ok|x", read[2]);
+            Assert.Equal(Enumerable.Range(2, 149).Select(i => i + "|x"), read.Skip(3));
+        }
+
+        /// <summary>
+        /// Text handed to the library ends with a zero, where the native side stops reading.
+        /// </summary>
+        [Fact]
+        public void TextForTheLibraryEndsWithAZero()
+        {
+            Assert.Equal(new byte[] { 97, 98, 0 }, new DbfTable().EncodeText("ab", Encoding.ASCII));
+        }
+
         [Theory]
         [InlineData(0, "05.03.2020")]
         [InlineData(5, "2020-03-05")]

@@ -191,6 +191,31 @@ namespace Tests
             Assert.Equal(byte29, File.ReadAllBytes(output)[29]);
         }
 
+        /// <summary>
+        /// A run left cancelled by the last one's existing-file question still converts.
+        /// </summary>
+        [Fact]
+        public void RunAfterACancelledOneConvertsEveryRecord()
+        {
+            State.Converter.IsCancelled = true;
+            Assert.Equal(9, Read(Run(source, "out")).Count);
+        }
+
+        /// <summary>
+        /// The DBF preview shows a table, and then nothing once another file fails to open.
+        /// </summary>
+        [Fact]
+        public void PreviewEmptiesItsGridWhenTheNextFileFails()
+        {
+            var preview = new dbf2dbf::DbfViewer.PreviewForm();
+            var grid = (System.Windows.Forms.DataGridView)typeof(dbf2dbf::DbfViewer.PreviewForm).GetField("viewGrid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(preview);
+            preview.LoadFile(source);
+            Assert.Equal(new[] { 3, 6 }, new[] { grid.RowCount, grid.ColumnCount });
+            preview.LoadFile(dir + "/none.dbf");
+            Assert.Equal(new[] { 0, 0 }, new[] { grid.RowCount, grid.ColumnCount });
+            preview.Dispose();
+        }
+
         [Fact]
         public void TextIsRecodedToTheOutputCodePage()
         {

@@ -140,6 +140,7 @@ namespace Tests
             Assert.Equal(new[] { "NAME", "QTY", "PRICE", "BIG", "BORN", "OK", "NOTE" }, db.GetColumnInfos("people").Select(c => c.Name));
             Assert.Equal(new[] { "Ann|3|12.5|1234567890|1999-12-31|True|" + Memo.Replace("\r\n", " "), "Bob|-4|0.25|7||False|" }, db.LoadTable("people").Rows.Cast<DataRow>().Select(Row));
             Assert.Equal(new[] { "Pen|1|2|3|2003-02-01|False|" }, db.LoadTable("items").Rows.Cast<DataRow>().Select(Row));
+            Assert.Throws<DataException>(() => db.LoadTable("none"));
         }
 
         [Theory]

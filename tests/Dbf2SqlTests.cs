@@ -20,7 +20,7 @@ namespace Tests
     public class Dbf2SqlTests : IDisposable
     {
         readonly string dir;
-        readonly string dbf;
+        string dbf;
 
         public Dbf2SqlTests()
         {
@@ -77,7 +77,7 @@ namespace Tests
             Assert.True(State.Converter.TryOpenSource(w));
             State.Converter.RunConversion(w);
             State.Converter.CloseSource();
-            return File.ReadAllLines(Path.Combine(dir, "out", "t.sql")).Skip(3).Where(l => l != "").ToArray();
+            return File.ReadAllLines(Path.Combine(dir, "out", Path.GetFileNameWithoutExtension(dbf) + ".sql")).Skip(3).Where(l => l != "").ToArray();
         }
 
         /// <summary>
@@ -178,6 +178,20 @@ namespace Tests
             Assert.Equal(new[] { "t.1.sql", "t.2.sql", "t.3.sql", "t.sql" }, Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName).OrderBy(f => f));
             Assert.DoesNotContain("INSERT", File.ReadAllText(Path.Combine(dir, "out", "t.sql")));
             Assert.Equal(new[] { "'O", "'A", "'G" }, new[] { "t.1.sql", "t.2.sql", "t.3.sql" }.Select(f => Values(File.ReadAllLines(Path.Combine(dir, "out", f))).Single()[0].Substring(0, 2)));
+        }
+
+        /// <summary>
+        /// A dotted name stays whole in the split files and in a new name for an existing script.
+        /// </summary>
+        [Fact]
+        public void NumberedFilesKeepADottedNameWhole()
+        {
+            foreach (string f in Directory.GetFiles(dir, "t.*")) { File.Move(f, Path.Combine(dir, "my." + Path.GetFileName(f))); }
+            dbf = Path.Combine(dir, "my.t.dbf");
+            Script("-maxfilesize=1");
+            State.Options.onDupFile = dbf2sql::FileActions.ExistingFileAction.uniqueType;
+            Script("-maxfilesize=0");
+            Assert.Equal(new[] { "my.t.1.sql", "my.t.2.sql", "my.t.3.sql", "my.t.4.sql", "my.t.sql" }, Directory.GetFiles(Path.Combine(dir, "out")).Select(Path.GetFileName).OrderBy(f => f));
         }
     }
 }

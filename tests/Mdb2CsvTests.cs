@@ -163,6 +163,9 @@ namespace Tests
             Assert.Equal(new[] { dir + "/out/People.csv", dir + "/out/Items.csv" }, outputs);
             Assert.Equal(100, last);
             Assert.Equal("Code|Price\nX1|3.75\n", Read("Items.csv"));
+            done.Reset();
+            Assert.Equal(1, api.StartConversion(new[] { db, dir + "/out/" }));
+            Assert.True(Wait(done));
         }
 
         [Fact]

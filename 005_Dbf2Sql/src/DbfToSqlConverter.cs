@@ -104,7 +104,7 @@ namespace Dbf2Sql
 			string extension = Path.GetExtension(OutputFile);
 			string text = Path.GetFileNameWithoutExtension(OutputFile);
 			string s = Path.GetExtension(text);
-			text = Path.GetFileNameWithoutExtension(text);
+			text = int.TryParse(s.TrimStart('.'), out _) ? Path.GetFileNameWithoutExtension(text) : text;
 			if (s.StartsWith("."))
 			{
 				s = s.Substring(1);
@@ -134,6 +134,9 @@ namespace Dbf2Sql
 			}
 			catch (Exception)
 			{
+				IsCancelled = true;
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
+				return false;
 			}
 			return true;
 		}

@@ -204,7 +204,9 @@ namespace Converter {
 				outputTable=null;
 			}
 			catch(Exception e) {
-				
+				IsCancelled=true;
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.CannotSave,0,OutputFile,""));
+				return false;
 			}
 			return true;
 		}

@@ -69,10 +69,9 @@ namespace TextPreview
                     if (fi.Length > 1048576)
                     {
                         char[] chars = new char[1048576];
-                        // Read may return fewer characters than requested; the rest of the array
-                        // stays as '\0' and is still shown.
-                        sr.Read(chars, 0, 1048576);
-                        txt.Text = new String(chars);
+                        // Read may return fewer characters than requested; only those are shown.
+                        int read = sr.Read(chars, 0, 1048576);
+                        txt.Text = new String(chars, 0, read);
                         // The size shown is in bytes while the cutoff is in characters, so with
                         // multi-byte encodings the shown part can be more than one megabyte of the
                         // file.

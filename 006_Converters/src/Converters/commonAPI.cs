@@ -33,8 +33,8 @@ namespace Converters {
 
 		/// <summary>
 		/// Returns 1 once a background run starts, and 0 if one is already running or the settings
-		/// are incomplete. A second call before the first run completes is ignored, because bw is
-		/// never cleared.
+		/// are incomplete. A second call before the first run completes is ignored; bw is cleared
+		/// when the run completes, so a later call starts a new run.
 		/// </summary>
 		public int StartConversion (string[] parameters) {
 			if (bw != null)
@@ -69,7 +69,7 @@ namespace Converters {
 			bw.WorkerReportsProgress = true;
 
 			// This runs on a pool thread, so it must not touch logWindow or any other control. Log
-			// output goes through ProgressChanged instead.
+			// output goes through ProgressChanged instead, and a failure through RunWorkerCompleted.
 			bw.DoWork += (object o, DoWorkEventArgs args) => {
 				var worker = o as BackgroundWorker;
 
@@ -102,8 +102,7 @@ namespace Converters {
 						}
 					}
 				} catch (Exception) {
-					if (conversionDidFail != null)
-						conversionDidFail (20);
+					args.Result = 20;
 				}
 			};
 
@@ -234,6 +233,9 @@ namespace Converters {
 			};
 
 			bw.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) => {
+				if (args.Result != null && conversionDidFail != null)
+					conversionDidFail ((int)args.Result);
+
 				if (Shared.SharedState.Converter.IsCancelled == true)
 					Shared.SharedState.Converter.LogCancelled (logWindow);
 				else {
@@ -247,6 +249,8 @@ namespace Converters {
 				Shared.SharedState.Converter.IsCancelled = false;
 
 				Shared.SharedState.Converter.AppendLog (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
+
+				bw = null;
 
 				if (conversionComplete != null)
 					conversionComplete (outputFiles.ToArray ());

@@ -878,14 +878,14 @@ namespace DbfApi
 
 
         /// <summary>
-        /// This works like GetText, but with no 'V' length adjustment, and null is returned for
-        /// zero length.
+        /// The name is read up to its terminating zero, and null is returned for an empty name.
         /// </summary>
         public string GetFieldName(int fieldPosition, System.Text.Encoding encoding)
         {
-            System.IntPtr dataPtr = System.IntPtr.Zero;
+            System.IntPtr dataPtr = FieldName(this.handle, fieldPosition);
 
-            int length = FieldData(this.handle, fieldPosition, out dataPtr);
+            int length = 0;
+            while (System.Runtime.InteropServices.Marshal.ReadByte(dataPtr, length) != 0) { length++; }
             if (length == 0)
             {
                 return null;
@@ -1123,8 +1123,8 @@ namespace DbfApi
 
             // Decides which byte conversion has to be made.
             byte[] converted = System.Text.Encoding.Convert(System.Text.Encoding.UTF8, targetEncoding, utf8Bytes);
-            // No terminating zero is appended. The returned array holds only the encoded
-            // characters.
+            // A terminating zero is appended, since the native side reads the text up to it.
+            System.Array.Resize(ref converted, converted.Length + 1);
             return converted;
 
 

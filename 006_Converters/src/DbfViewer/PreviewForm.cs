@@ -38,10 +38,13 @@ namespace DbfViewer {
 
 				System.Text.Encoding e = Shared.SharedState.Options.GetEncoding(EncodingIndex);
 
+				if (localProcessor != null)
+					localProcessor.CloseFile();
+
 				localProcessor = new DbfApi.DbfTable();
 
-				// If the handle or the open fails, nothing is reset, so the grid keeps the columns
-				// and rows of the previous file.
+				// If the handle or the open fails, the error branch below empties the grid, so no
+				// columns or rows of the previous file are left.
 				if (localProcessor.HasHandle() && localProcessor.OpenFile(currentFileName)) {
 					localProcessor.UseEncoding(e);
 
@@ -65,6 +68,8 @@ namespace DbfViewer {
 					viewGrid.RowCount = localProcessor.RecordCount();
 
 					fileInfo.Text = localProcessor.RecordCount().ToString() + " Rows | " + localProcessor.GetFieldCount().ToString() + " Columns";
+				} else {
+					throw new System.IO.IOException("Cannot open " + currentFileName);
 				}
 			} catch (Exception) {
 				fileInfo.Text = @"Error: cannot load file " + currentFileName;
@@ -72,6 +77,9 @@ namespace DbfViewer {
 
 				viewGrid.RowCount = 0;
 				viewGrid.Columns.Clear();
+
+				if (localProcessor != null && localProcessor.HasHandle())
+					localProcessor.CloseFile();
 
 				localProcessor = null;
 
@@ -135,6 +143,8 @@ namespace DbfViewer {
 				System.Drawing.SystemBrushes.ControlText,
 				r,
 				strFormat);
+
+			strFormat.Dispose();
 		}
 
 		private void parameters_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e) {

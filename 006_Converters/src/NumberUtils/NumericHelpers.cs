@@ -9,13 +9,14 @@ namespace NumberUtils {
 		/// <summary>
 		/// Returns (digits before the separator, digits after it) as they appear in the
 		/// current-culture text of val. For example, 123.45 gives (3, 2), 42 gives (2, 0), and 0
-		/// gives (0, 0). A leading minus sign is counted as a digit.
+		/// gives (0, 0). A leading minus sign is counted as a digit. The text has no exponent, so
+		/// 0.00001 gives (1, 5).
 		/// </summary>
 		public static KeyValuePair<int, int> GetPrecisionAndScale(double val) {
 			if (val == 0)
 				return new KeyValuePair<int, int>(0, 0);
 
-			string s = val.ToString();
+			string s = val.ToString("0.###############");
 
 			if (s == null)
 				return new KeyValuePair<int, int>(0, 0);

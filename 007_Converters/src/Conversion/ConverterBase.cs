@@ -78,6 +78,7 @@ namespace Conversion
             LastOutputFile = null;
             RunOutputFile = null;
             OpenPassword = null;
+            IsCancelled = false;
             IsPrepared = true;
             // "PIPE" and "TAB" are keywords. Any other value is used literally as the separator,
             // for example ";".
@@ -176,7 +177,7 @@ namespace Conversion
         /// <summary>
         /// Inserts or raises a numeric counter before the extension until the name is unused.
         /// "a.csv" becomes "a.1.csv", and "a.1.csv" becomes "a.2.csv". A non-numeric inner part
-        /// parses as 0 and is replaced, so "a.b.csv" becomes "a.1.csv".
+        /// stays in the name, so "a.b.csv" becomes "a.b.1.csv".
         /// </summary>
         private string getUniqueName(string fileName)
         {
@@ -193,7 +194,7 @@ namespace Conversion
                 {
                     rn = rn.Substring(1);
                 }
-                if (rn.Length > 0)
+                if (int.TryParse(rn, out _))
                 {
                     fn = Path.GetFileNameWithoutExtension(fn);
                 }

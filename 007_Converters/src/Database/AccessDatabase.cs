@@ -198,8 +198,8 @@ namespace Database
             return L;
         }
         /// <summary>
-        /// The table name is bracketed. Fill errors are swallowed, so an empty or partly filled
-        /// table can come back.
+        /// The table name is bracketed. A fill error is passed on to the caller, so no empty or
+        /// partly filled table comes back as if it were whole.
         /// </summary>
         public DataTable LoadTable(string tableName)
         {
@@ -212,7 +212,7 @@ namespace Database
             }
             catch (Exception erx)
             {
-                if (erx != null) { erx = null; }
+                throw new DataException("Cannot load table " + tableName + ": " + erx.Message, erx);
             }
             return dtAutoNumbers;
         }
@@ -281,7 +281,7 @@ namespace Database
                 if (sql_fn != "") { sql_fn += ", "; }
                 if (sql_fv != "") { sql_fv += ", "; }
                 sql_fn += "[" + so + "]";
-                sql_fv += "@" + so;
+                sql_fv += "?";
             }
             string sql = "INSERT INTO [" + newTable + "] (" + sql_fn + ") VALUES (" + sql_fv + ");";
             ai.CommandText = sql;
@@ -299,6 +299,7 @@ namespace Database
                 MessageBox.Show(er.Message + "\n" + sql, "Please send us error message.");
                 if (er != null) { er = null; }
             }
+            ai.Dispose();
         }
         #endregion
         #region Column methods

@@ -96,7 +96,7 @@ namespace Exporting
         }
 
         /// <summary>
-        /// Errors during close are swallowed and it always reports success.
+        /// A failed close is reported as Cannot save and stops the run, so no Done follows.
         /// </summary>
         private bool CloseOutput(BackgroundWorker bw)
         {
@@ -108,6 +108,9 @@ namespace Exporting
             }
             catch (Exception)
             {
+                this.IsCancelled = true;
+                bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, this.OutputFile, ""));
+                return false;
             }
             return true;
         }

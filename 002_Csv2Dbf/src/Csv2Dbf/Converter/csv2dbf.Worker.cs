@@ -306,7 +306,7 @@ namespace Csv2Dbf.Converter
                                     var dvalue = 0.0;
 
                                     //  Check for numeric
-                                    if (TryParseNumber(item, out dvalue) && dvalue != 0 && types[idx] != 'c')
+                                    if (TryParseNumber(item, out dvalue) && types[idx] != 'c')
                                     {
                                         types[idx] = 'n';
                                         // Key is the width needed and Value is the number of
@@ -324,7 +324,7 @@ namespace Csv2Dbf.Converter
                                     }
 
                                     //  Check for logical T/F/0/1
-                                    if (lenItem == 1 && item.IndexOfAny(new char[] { ' ', 'T', 'F', 'N', 'Y', '1', '0' }) >= 0)
+                                    if (lenItem == 1 && maxLen[idx] <= 1 && item.IndexOfAny(new char[] { ' ', 'T', 'F', 'N', 'Y', '1', '0' }) >= 0)
                                     {
                                         types[idx] = 'l';
                                     }
@@ -360,7 +360,7 @@ namespace Csv2Dbf.Converter
                         maxLen[i] = 10;
                     }
 
-                    if (inda[i] > 0)
+                    if (types[i] == 'N' && inda[i] > 0)
                     {
                         // Total width is the digits plus the point plus the decimals, capped at
                         // 20. For example, width 5 with 2 decimals becomes 8.
@@ -497,6 +497,9 @@ namespace Csv2Dbf.Converter
             }
             catch (Exception)
             {
+                IsCancelled = true;
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
+                return false;
             }
 
             return true;
@@ -506,6 +509,7 @@ namespace Csv2Dbf.Converter
         /// Splits on Separator and then glues pieces back together while a field opened by a quote is
         /// still unclosed. For example, with ',' the line "a,b",c gives the pieces "a / b" / c,
         /// which yield a,b and c. An unclosed quote at the end of the line keeps its leading quote.
+        /// A doubled quote inside a quoted field stands for one quote and does not close the field.
         /// </summary>
         private List<string> SplitLine(string line)
         {
@@ -536,9 +540,9 @@ namespace Csv2Dbf.Converter
                 // field.
                 if (item.Length > 0 && item.StartsWith("\""))
                 {
-                    if (item.Length > 1 && item.EndsWith("\""))
+                    if (item.Length > 1 && item.EndsWith("\"") && item.Count(c => c == '"') % 2 == 0)
                     {
-                        item = item.Substring(1, item.Length - 2);
+                        item = item.Substring(1, item.Length - 2).Replace("\"\"", "\"");
                     }
                     else
                     {
@@ -590,6 +594,7 @@ namespace Csv2Dbf.Converter
                 // Rewinds because CreateTargetFile has already consumed the head of the file. The
                 // same skips are then replayed, but the names line is skipped only when firstLine is set.
                 reader.BaseStream.Seek(0, SeekOrigin.Begin);
+                reader.DiscardBufferedData();
 
                 for (var i = 0; i < Shared.SharedState.Options.startRow; i++)
                 {
