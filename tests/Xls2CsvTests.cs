@@ -2,6 +2,7 @@ extern alias xls2csv;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -131,6 +132,16 @@ namespace Tests
             State.Options.startRow = 1;
             Run(Book(ext, false));
             Assert.Equal(rows, Read("People.csv"));
+        }
+
+        [Fact]
+        public void NumbersKeepTheirPointUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { Run(Book(".xlsx", false)); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Contains("\n\"Bob\\B\",42,10.25,", Read("People.csv"));
         }
 
         [Fact]

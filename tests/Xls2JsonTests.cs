@@ -2,6 +2,7 @@ extern alias xls2json;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -136,18 +137,22 @@ namespace Tests
 
         /// <summary>
         /// Text (its quote replaced), numbers, a zero kept or skipped as the box says, dates in
-        /// the date layout, booleans in the logical form, an empty cell left out, all in quotes.
+        /// the date layout, booleans in the logical form, an empty cell left out, all in quotes;
+        /// numbers keep their point under a culture with a decimal comma.
         /// </summary>
         [Theory]
-        [InlineData(".xls", false, false, 5, 1, "{\"People\":[{\"Name\":\"Ann \\\"A\\\"\",\"Count\":31,\"Price\":2.5,\"Born\":\"1990-03-07\",\"Active\":1},{\"Name\":\"Bob\",\"Count\":0,\"Price\":10.25,\"Born\":\"1981-12-24 13:05:09\",\"Active\":0,\"A6\":\"x\"}]}")]
-        [InlineData(".xlsx", true, true, 9, 2, "{\"People\":[{\"Name\":\"Ann \\\"A\\\"\",\"Count\":\"31\",\"Price\":\"2.5\",\"Born\":\"19900307\",\"Active\":\"True\"},{\"Name\":\"Bob\",\"Price\":\"10.25\",\"Born\":\"19811224 13:05:09\",\"Active\":\"False\",\"A6\":\"x\"}]}")]
-        public void CellTypesZeroesAndQuoting(string ext, bool skipZeroes, bool all, int date, int logical, string json)
+        [InlineData("de-DE", ".xls", false, false, 5, 1, "{\"People\":[{\"Name\":\"Ann \\\"A\\\"\",\"Count\":31,\"Price\":2.5,\"Born\":\"1990-03-07\",\"Active\":1},{\"Name\":\"Bob\",\"Count\":0,\"Price\":10.25,\"Born\":\"1981-12-24 13:05:09\",\"Active\":0,\"A6\":\"x\"}]}")]
+        [InlineData("", ".xlsx", true, true, 9, 2, "{\"People\":[{\"Name\":\"Ann \\\"A\\\"\",\"Count\":\"31\",\"Price\":\"2.5\",\"Born\":\"19900307\",\"Active\":\"True\"},{\"Name\":\"Bob\",\"Price\":\"10.25\",\"Born\":\"19811224 13:05:09\",\"Active\":\"False\",\"A6\":\"x\"}]}")]
+        public void CellTypesZeroesAndQuoting(string culture, string ext, bool skipZeroes, bool all, int date, int logical, string json)
         {
+            CultureInfo current = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
             State.Options.skipZeroes = skipZeroes;
             State.Options.AllInQuotes = all;
             State.Options.dateType = date;
             State.Options.logical = logical;
-            Run(Book(ext));
+            try { Run(Book(ext)); }
+            finally { Thread.CurrentThread.CurrentCulture = current; }
             Assert.Equal(json, Read("People.json"));
         }
     }

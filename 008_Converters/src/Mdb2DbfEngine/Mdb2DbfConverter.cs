@@ -161,8 +161,8 @@ namespace Mdb2DbfEngine
         }
 
         /// <summary>
-        /// Close errors are swallowed and true is always returned, so a failed close is never
-        /// reported.
+        /// A close error returns false, so the caller reports the file as not saved and the
+        /// export as failed.
         /// </summary>
         private bool CloseWriter(BackgroundWorker worker)
         {
@@ -173,6 +173,7 @@ namespace Mdb2DbfEngine
             }
             catch (Exception)
             {
+                return false;
             }
             return true;
         }
@@ -218,9 +219,9 @@ namespace Mdb2DbfEngine
             int fieldIndex;
             foreach (DataRow row in table.Rows)
             {
-                // The test is index > limit, so one row past the limit can still be written; aan
+                // The test is index >= limit, so no row past the limit is written; IsCancelled
                 // stops the loop at the next row.
-                if (IsCancelled || index > limit)
+                if (IsCancelled || index >= limit)
                 {
                     break;
                 }
@@ -285,7 +286,11 @@ namespace Mdb2DbfEngine
                 RecordCount++;
                 index++;
             }
-            CloseWriter(worker);
+            if (!CloseWriter(worker))
+            {
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
+                return false;
+            }
             if (!IsCancelled)
             {
                 worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));

@@ -59,10 +59,9 @@ namespace TextPreview
                     if (info.Length > 1048576L)
                     {
                         char[] buffer = new char[1048576];
-                        reader.Read(buffer, 0, 1048576);
-                        // A short read leaves the tail of the buffer as '\0' chars, which still go
-                        // into the text.
-                        textBox.Text = new string(buffer);
+                        int count = reader.Read(buffer, 0, 1048576);
+                        // Only the chars read go into the text, so a short read adds no '\0' tail.
+                        textBox.Text = new string(buffer, 0, count);
                         fileInfoLabel.Text = info.Length.ToString() + " bytes (only first megabyte is shown)";
                     }
                     else

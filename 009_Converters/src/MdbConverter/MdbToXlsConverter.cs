@@ -180,18 +180,20 @@ namespace MdbConverter {
       return 1;
     }
     private bool SaveWorkbook(System.ComponentModel.BackgroundWorker worker) {
+      bool saved = true;
       try {
-        // A failed save is reported, yet the method still returns true and the writer is released.
+        // A failed save is reported and returns false; the writer is released either way.
         writer.Save(OutputFile, true);
       } catch (WorkbookException) {
         worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, writer.GetLastError(), ""));
+        saved = false;
       }
       sheet = null;
       writer = null;
-      return true;
+      return saved;
     }
     public override string ResolveOutputPath(string path) {
-      // Unless afy is set and afw is an existing folder, the output goes next to the source file.
+      // An existing folder given while outputUseFolder is off sends the output next to the source file.
       if (!Shared.SharedState.Options.outputUseFolder && Directory.Exists(Shared.SharedState.Options.outputFolder)) {
         path = SourceFile;
       }
@@ -339,7 +341,9 @@ namespace MdbConverter {
         }
         rowIndex++;
       }
-      SaveWorkbook(worker);
+      if (!SaveWorkbook(worker)) {
+        return false;
+      }
       if (!IsCancelled) {
         worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
       }

@@ -62,6 +62,7 @@ namespace Xls2Csv
 				}
 				catch (WorkbookException)
 				{
+					list.Clear();
 				}
 			}
 
@@ -190,7 +191,7 @@ namespace Xls2Csv
 		}
 
 		/// <summary>
-		/// Always reports success, even when flushing or closing throws.
+		/// Returns false when flushing or closing throws.
 		/// </summary>
 		private bool CloseOutput(BackgroundWorker o)
 		{
@@ -205,7 +206,7 @@ namespace Xls2Csv
 			{
 			}
 
-			return true;
+			return false;
 		}
 
 		public override string ResolveOutputPath(string o)
@@ -295,7 +296,7 @@ namespace Xls2Csv
 									else
 									{
 										double cellValue = sheet.GetNumber(i, num5);
-										text3 = cellValue.ToString();
+										text3 = cellValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
 									}
 
 									break;
@@ -317,6 +318,7 @@ namespace Xls2Csv
 						}
 						catch (WorkbookException)
 						{
+							flag = true;
 						}
 					}
 					else
@@ -347,7 +349,11 @@ namespace Xls2Csv
 				}
 			}
 
-			CloseOutput(o);
+			if (!CloseOutput(o))
+			{
+				o.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
+				return false;
+			}
 			if (!IsCancelled)
 			{
 				o.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));

@@ -37,6 +37,7 @@ namespace XlsToJson
                 }
                 catch (Spreadsheet.WorkbookException)
                 {
+                    names.Clear();
                 }
             }
 
@@ -163,6 +164,7 @@ namespace XlsToJson
             }
             catch (System.Exception)
             {
+                return false;
             }
 
             return true;
@@ -186,7 +188,11 @@ namespace XlsToJson
             }
 
             worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Step, 0, "", ""));
-            CloseWriter(worker);
+            if (!CloseWriter(worker))
+            {
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
+                return false;
+            }
             if (!IsCancelled)
             {
                 worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
@@ -293,7 +299,7 @@ namespace XlsToJson
                                         continue;
                                     }
 
-                                    value = number.ToString();
+                                    value = number.ToString(System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                                 break;
@@ -403,7 +409,11 @@ namespace XlsToJson
             }
 
             writer.Write("}");
-            CloseWriter(worker);
+            if (!CloseWriter(worker))
+            {
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
+                return false;
+            }
             if (!IsCancelled)
             {
                 worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
@@ -449,6 +459,10 @@ namespace XlsToJson
                 string header = sheet.GetString(0, column);
                 if (header != "")
                 {
+                    if (Shared.SharedState.Options.QuoteEscape.Length > 0)
+                    {
+                        header = header.Replace("\"", Shared.SharedState.Options.QuoteEscape);
+                    }
                     return header;
                 }
             }
