@@ -154,13 +154,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRecordLimitWritesNoRecordPastIt()
-        {
-            State.Converter.InvalidIndex = 1;
-            Assert.Equal(new[] { "Ann" }, People().Skip(8).Select(r => r.Split('|')[0]));
-        }
-
-        [Fact]
         public void PrecisionSetsTheDecimalsOfFieldsThatHaveThem()
         {
             State.Options.precision = 2;

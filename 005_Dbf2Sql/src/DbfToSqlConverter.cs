@@ -134,8 +134,6 @@ namespace Dbf2Sql
 			}
 			catch (Exception)
 			{
-				IsCancelled = true;
-				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
 				return false;
 			}
 			return true;
@@ -245,7 +243,11 @@ namespace Dbf2Sql
 						}
 						if (SharedState.Options.maxfilesize > 0 && writer.BaseStream.Length > SharedState.Options.maxfilesize)
 						{
-							CloseOutput(worker);
+							if (!CloseOutput(worker))
+							{
+								worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
+								return false;
+							}
 							worker.ReportProgress(0, new ProgressReport(ProgressKind.FileLimit, 0, OutputFile, ""));
 							if (!OpenNextOutput(worker))
 							{
@@ -365,7 +367,11 @@ namespace Dbf2Sql
 				IsCancelled = true;
 				worker.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, num3.ToString(), ""));
 			}
-			CloseOutput(worker);
+			if (!CloseOutput(worker))
+			{
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
+				return false;
+			}
 			if (!IsCancelled)
 			{
 				worker.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));

@@ -204,8 +204,6 @@ namespace Converter {
 				outputTable=null;
 			}
 			catch(Exception e) {
-				IsCancelled=true;
-				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.CannotSave,0,OutputFile,""));
 				return false;
 			}
 			return true;
@@ -315,7 +313,10 @@ namespace Converter {
 				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.RecordError,0,l.ToString(),""));
 			}
 
-			closeOutput(oWorker);
+			if(!closeOutput(oWorker)) {
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.CannotSave,0,OutputFile,""));
+				return false;
+			}
 
 
 

@@ -96,7 +96,7 @@ namespace Exporting
         }
 
         /// <summary>
-        /// A failed close is reported as Cannot save and stops the run, so no Done follows.
+        /// Returns false when flushing or closing throws.
         /// </summary>
         private bool CloseOutput(BackgroundWorker bw)
         {
@@ -108,8 +108,6 @@ namespace Exporting
             }
             catch (Exception)
             {
-                this.IsCancelled = true;
-                bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, this.OutputFile, ""));
                 return false;
             }
             return true;
@@ -242,7 +240,11 @@ namespace Exporting
                 this.RecordCount++;
 				index++;
             }
-            this.CloseOutput(bw);
+            if (!this.CloseOutput(bw))
+            {
+                bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, this.OutputFile, ""));
+                return false;
+            }
             if (!this.IsCancelled)
             {
                 bw.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, this.OutputFile, ""));

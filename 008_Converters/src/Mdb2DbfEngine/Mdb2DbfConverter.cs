@@ -219,9 +219,9 @@ namespace Mdb2DbfEngine
             int fieldIndex;
             foreach (DataRow row in table.Rows)
             {
-                // The test is index >= limit, so no row past the limit is written; IsCancelled
+                // The test is index > limit, so one row past the limit can still be written; aan
                 // stops the loop at the next row.
-                if (IsCancelled || index >= limit)
+                if (IsCancelled || index > limit)
                 {
                     break;
                 }

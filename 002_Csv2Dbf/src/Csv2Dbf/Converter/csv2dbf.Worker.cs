@@ -497,8 +497,6 @@ namespace Csv2Dbf.Converter
             }
             catch (Exception)
             {
-                IsCancelled = true;
-                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
                 return false;
             }
 
@@ -670,7 +668,11 @@ namespace Csv2Dbf.Converter
                 worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.RecordError, 0, nRecord.ToString(), ""));
             }
 
-            FinishWriter(worker);
+            if (!FinishWriter(worker))
+            {
+                worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.CannotSave, 0, OutputFile, ""));
+                return false;
+            }
 
             if (IsCancelled == false)
                 worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.Done, 0, OutputFile, ""));
