@@ -67,6 +67,7 @@ namespace Converters {
 
 			bw = new BackgroundWorker ();
 			bw.WorkerReportsProgress = true;
+			int failure = 0;
 
 			// This runs on a pool thread, so it must not touch logWindow or any other control. Log
 			// output goes through ProgressChanged instead, and a failure through RunWorkerCompleted.
@@ -102,7 +103,7 @@ namespace Converters {
 						}
 					}
 				} catch (Exception) {
-					args.Result = 20;
+					failure = 20;
 				}
 			};
 
@@ -233,8 +234,8 @@ namespace Converters {
 			};
 
 			bw.RunWorkerCompleted += (object o, RunWorkerCompletedEventArgs args) => {
-				if (args.Result != null && conversionDidFail != null)
-					conversionDidFail ((int)args.Result);
+				if (failure != 0 && conversionDidFail != null)
+					conversionDidFail (failure);
 
 				if (Shared.SharedState.Converter.IsCancelled == true)
 					Shared.SharedState.Converter.LogCancelled (logWindow);
