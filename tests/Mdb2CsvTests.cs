@@ -232,6 +232,16 @@ namespace Tests
         }
 
         [Fact]
+        public void NumbersKeepTheirPointUnderACommaCulture()
+        {
+            System.Globalization.CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { Run(db, dir + "/out/"); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
+            Assert.Equal("Code,Price\n\"X1\",3.75\n", Read("Items.csv"));
+        }
+
+        [Fact]
         public void RecordLimitStopsTheRows()
         {
             State.Converter.InvalidIndex = 2;

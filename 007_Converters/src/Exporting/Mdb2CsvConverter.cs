@@ -195,9 +195,9 @@ namespace Exporting
                     {
                         number = (double)value;
 
-                        // Number formatting uses the current culture, so the decimal separator
-                        // follows the machine settings.
-                        text = number.ToString();
+                        // Numbers are written with a point whatever the culture, so a decimal comma
+                        // never splits a field.
+                        text = number.ToString(System.Globalization.CultureInfo.InvariantCulture);
                         valueType = 3;//double
                     }
                     else if (value is int)
@@ -225,7 +225,7 @@ namespace Exporting
                     }
                     else
                     {
-                        text = value.ToString();
+                        text = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
                         valueType = 0;//string
                     }
 
