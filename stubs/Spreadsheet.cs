@@ -1,6 +1,6 @@
 // Stand-in for the spreadsheet library that was merged into the product and cannot be had,
-// written for this project. It holds only the types and members that mdb2xls (009), xls2csv (010)
-// and xls2json (011) call, and hands the real reading and writing on to the NuGet package NPOI
+// written for this project. It holds only the types and members that mdb2xls, xls2csv
+// and xls2json call, and hands the real reading and writing on to the NuGet package NPOI
 // 2.4.1: .xls through HSSF, .xlsx and .xlsm through XSSF.
 //
 // Every failure (a file that cannot be read or written, a cell read as the wrong type) throws

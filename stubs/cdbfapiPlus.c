@@ -1,6 +1,6 @@
 /*
  * cdbfapiPlus.c - stand-in for the native DBF library "cdbfapiPlus" that
- * DbfApi.DbfTable (006_Converters/src/DbfApi/DbfTable.cs) calls through
+ * DbfApi.DbfTable (Converters/src/DbfApi/DbfTable.cs) calls through
  * DllImport("cdbfapiPlus.dll"); Mono loads it as libcdbfapiPlus.so from the
  * program folder.  Written for this project from the wrapper's calls and the
  * public DBF file format; it really reads and writes DBF tables and their memo
