@@ -71,7 +71,7 @@ static SharedState() { Options=new XlsConversion.XlsJsonConverter(); Converter=n
 } // ----------  end of class AppServices  ----------
 } // ----------  end of namespace AppState  ----------
 
-namespace Forms2 {
+namespace Forms {
 
 public class ConversionSettingsForm : Forms.MainFormBase
 {
@@ -104,10 +104,10 @@ public class ConversionSettingsForm : Forms.MainFormBase
     this.InitializeComponent();
     // Order matters: options must exist before they are loaded, and be loaded before they are
     // shown in the controls and the control state is updated.
-    this.Init1();
-    this.Init2();
-    this.Init3();
-    this.Init5();
+    this.InitializeOptions();
+    this.ShowTables();
+    this.ShowOptions();
+    this.UpdateState();
   }
 
   public override void showTxtPreview(string path)
@@ -397,7 +397,7 @@ static class Program
     SharedState.Options.ApplyCommandLine(args);
     System.Windows.Forms.Application.EnableVisualStyles();
     System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-    var form = new Forms2.ConversionSettingsForm();
+    var form = new Forms.ConversionSettingsForm();
     // In auto-run mode a successful conversion keeps the message loop running without showing the
     // settings form. On failure auto-run and silent mode are cleared and the form is shown
     // normally.

@@ -15,13 +15,13 @@ namespace Forms
     /// Main window of every converter: input files (with their tables or sheets), output, the
     /// existing-output action, encodings, the product's optionsPanel, the switch list and command
     /// line, Start and Cancel, progress, log, previews and help links. A subclass fills
-    /// optionsPanel in its InitializeComponent and then calls the Init steps it needs.
+    /// optionsPanel in its InitializeComponent and then calls the set-up steps it needs.
     /// </summary>
     public class MainFormBase : Form
     {
         public Panel optionsPanel;
-        public Label fadeIn;
-        public Label fadeOut;
+        public Label titleLabel;
+        public Label versionLabel;
         private TabControl tabs;
         private TableLayoutPanel filesTable;
         private TreeView filesTree;
@@ -75,13 +75,13 @@ namespace Forms
             links.LinkClicked += (s, e) => ((Action)e.Link.LinkData)();
             FlowLayoutPanel bottom = buttons(startButton, cancelButton, previewOutput, links);
             bottom.Dock = DockStyle.Bottom;
-            fadeIn = new Label() { Dock = DockStyle.Top, Height = 24, Visible = false, Font = new Font(Font, FontStyle.Bold), TextAlign = ContentAlignment.MiddleLeft };
-            fadeOut = new Label() { Dock = DockStyle.Bottom, Height = 18, Visible = false };
+            titleLabel = new Label() { Dock = DockStyle.Top, Height = 24, Visible = false, Font = new Font(Font, FontStyle.Bold), TextAlign = ContentAlignment.MiddleLeft };
+            versionLabel = new Label() { Dock = DockStyle.Bottom, Height = 18, Visible = false };
             Controls.Add(tabs);
-            Controls.Add(fadeIn);
+            Controls.Add(titleLabel);
             Controls.Add(progress);
             Controls.Add(bottom);
-            Controls.Add(fadeOut);
+            Controls.Add(versionLabel);
             ClientSize = new Size(524, 462);
             // The pages get their size only when shown; the subclass lays out its options against it.
             // The tab headers take their height when the handle is made, so it is made here.
@@ -130,21 +130,21 @@ namespace Forms
         /// Title, encodings and input files, and every control in optionsPanel whose .Name is
         /// that of an option (ConverterOptionsBase.Members) bound to it.
         /// </summary>
-        public void Init1()
+        public void InitializeOptions()
         {
             Text = SharedState.Converter.GetConverterName() + " " + SharedState.Converter.GetVersion();
-            fadeIn.Text = Text;
-            fadeOut.Text = "Version " + SharedState.Converter.GetVersion();
+            titleLabel.Text = Text;
+            versionLabel.Text = "Version " + SharedState.Converter.GetVersion();
             SharedState.Options.FillEncodings(inputEncoding);
             SharedState.Options.FillEncodings(outputEncoding);
             inputEncoding.SelectedIndex = SharedState.Options.GetEncodingItemIndex(SharedState.Options.InputEncoding);
             outputEncoding.SelectedIndex = SharedState.Options.GetEncodingItemIndex(SharedState.Options.OutputEncoding);
-            inputEncoding.SelectedIndexChanged += (s, e) => { SharedState.Options.InputEncoding = SharedState.Options.GetEncodingAt(inputEncoding.SelectedIndex); Init5(); };
-            outputEncoding.SelectedIndexChanged += (s, e) => { SharedState.Options.OutputEncoding = SharedState.Options.GetEncodingAt(outputEncoding.SelectedIndex); Init5(); };
+            inputEncoding.SelectedIndexChanged += (s, e) => { SharedState.Options.InputEncoding = SharedState.Options.GetEncodingAt(inputEncoding.SelectedIndex); UpdateState(); };
+            outputEncoding.SelectedIndexChanged += (s, e) => { SharedState.Options.OutputEncoding = SharedState.Options.GetEncodingAt(outputEncoding.SelectedIndex); UpdateState(); };
             existingFile.SelectedIndex = (int)SharedState.Options.onDupFile;
-            existingFile.SelectedIndexChanged += (s, e) => { SharedState.Options.onDupFile = (ExistingFileAction)existingFile.SelectedIndex; Init5(); };
+            existingFile.SelectedIndexChanged += (s, e) => { SharedState.Options.onDupFile = (ExistingFileAction)existingFile.SelectedIndex; UpdateState(); };
             outputBox.Text = SharedState.Options.outputFolder;
-            outputBox.TextChanged += (s, e) => { SharedState.Options.SetOutput(outputBox.Text); Init5(); };
+            outputBox.TextChanged += (s, e) => { SharedState.Options.SetOutput(outputBox.Text); UpdateState(); };
             for (int j = 0; j < Options.ConverterOptionsBase.Members.GetLength(0); j++)
             {
                 string name = Options.ConverterOptionsBase.Members[j, 1];
@@ -162,13 +162,13 @@ namespace Forms
             {
                 CheckBox cb = (CheckBox)c;
                 cb.Checked = (bool)o;
-                cb.CheckedChanged += (s, e) => { fi.SetValue(SharedState.Options, cb.Checked); Init5(); };
+                cb.CheckedChanged += (s, e) => { fi.SetValue(SharedState.Options, cb.Checked); UpdateState(); };
             }
             else if (c is NumericUpDown)
             {
                 NumericUpDown n = (NumericUpDown)c;
                 n.Value = Math.Max(n.Minimum, Math.Min(n.Maximum, (int)o));
-                n.ValueChanged += (s, e) => { fi.SetValue(SharedState.Options, (int)n.Value); Init5(); };
+                n.ValueChanged += (s, e) => { fi.SetValue(SharedState.Options, (int)n.Value); UpdateState(); };
             }
             else if (c is ComboBox && fi.FieldType == typeof(int))
             {
@@ -177,22 +177,22 @@ namespace Forms
                 // the DBF library takes it; 0 is the library's default.
                 if (box.Items.Count == 0) { box.Items.Add("Default"); for (int j = 1; j <= 8; j++) { box.Items.Add((j * 512).ToString()); } }
                 box.SelectedIndex = Math.Min((int)o, box.Items.Count - 1);
-                box.SelectedIndexChanged += (s, e) => { fi.SetValue(SharedState.Options, box.SelectedIndex); Init5(); };
+                box.SelectedIndexChanged += (s, e) => { fi.SetValue(SharedState.Options, box.SelectedIndex); UpdateState(); };
             }
             else
             {
                 ComboBox box = c as ComboBox;
                 if (box != null && box.DropDownStyle == ComboBoxStyle.DropDownList) { box.SelectedIndex = box.Items.IndexOf(o); }
                 else { c.Text = (string)o; }
-                c.TextChanged += (s, e) => { fi.SetValue(SharedState.Options, c.Text); Init5(); };
-                if (box != null) { box.SelectedIndexChanged += (s, e) => { fi.SetValue(SharedState.Options, box.Text); Init5(); }; }
+                c.TextChanged += (s, e) => { fi.SetValue(SharedState.Options, c.Text); UpdateState(); };
+                if (box != null) { box.SelectedIndexChanged += (s, e) => { fi.SetValue(SharedState.Options, box.Text); UpdateState(); }; }
             }
         }
 
         /// <summary>
         /// Input files list their tables or sheets, checked; only the checked ones convert.
         /// </summary>
-        public void Init2()
+        public void ShowTables()
         {
             listTables = true;
             filesTree.CheckBoxes = true;
@@ -202,7 +202,7 @@ namespace Forms
         /// <summary>
         /// The switch list and the command line equal to the current options.
         /// </summary>
-        public void Init3()
+        public void ShowOptions()
         {
             switchList = new ListView() { Dock = DockStyle.Fill, CheckBoxes = true, View = View.List };
             commandLine = new TextBox() { Dock = DockStyle.Bottom, Multiline = true, ReadOnly = true, Height = 60 };
@@ -210,24 +210,24 @@ namespace Forms
             p.Controls.Add(switchList);
             p.Controls.Add(commandLine);
             addTab("Command line", p);
-            Init5();
+            UpdateState();
         }
 
         /// <summary>
         /// The action for a target table or sheet that already exists.
         /// </summary>
-        public void Init4()
+        public void ShowTableAction()
         {
             ComboBox existingTable = addList("If table exists:", "Overwrite", "Append", "Skip", "New name", "Ask");
             existingTable.SelectedIndex = (int)SharedState.Options.optsDoRecreateAccessTable;
-            existingTable.SelectedIndexChanged += (s, e) => { SharedState.Options.optsDoRecreateAccessTable = (ExistingFileAction)existingTable.SelectedIndex; Init5(); };
-            Init5();
+            existingTable.SelectedIndexChanged += (s, e) => { SharedState.Options.optsDoRecreateAccessTable = (ExistingFileAction)existingTable.SelectedIndex; UpdateState(); };
+            UpdateState();
         }
 
         /// <summary>
         /// Enables the controls the current options and run allow, and shows the switches.
         /// </summary>
-        public void Init5()
+        public void UpdateState()
         {
             bool running = worker != null;
             startButton.Enabled = !running && SharedState.Options.filesList.Count > 0;
@@ -261,7 +261,7 @@ namespace Forms
             nodes.Add(n);
             if (!SharedState.Options.filesList.Contains(path)) { SharedState.Options.filesList.Add(path); }
             if (listTables) { addTables(n); }
-            Init5();
+            UpdateState();
         }
 
         private void addTables(Trees.NodeItem n)
@@ -280,7 +280,7 @@ namespace Forms
             nodes.Remove(n);
             SharedState.Options.filesList.Remove(n.FilePath);
             filesTree.Nodes.Remove(n.Node);
-            Init5();
+            UpdateState();
         }
 
         /// <summary>
@@ -385,14 +385,14 @@ namespace Forms
                 if (c.IsCancelled) { c.LogCancelled(logBox); } else { c.LogFinished(logBox); }
                 c.IsCancelled = false;
                 worker = null;
-                Init5();
+                UpdateState();
                 if (SharedState.Options.CommandLineMode)
                 {
                     Console.WriteLine(logBox.Text);
                     Application.Exit();
                 }
             };
-            Init5();
+            UpdateState();
             worker.RunWorkerAsync();
         }
 

@@ -30,8 +30,8 @@ namespace Views {
             if(SharedState.Options.maxCharLen<=0) {
                 SharedState.Options.maxCharLen=255;
             }
-            Init1();
-            Init5();
+            InitializeOptions();
+            UpdateState();
         }
         public override bool showDBFPreview(string s) {
             string ls=Path.GetExtension(s).ToLower();

@@ -32,8 +32,8 @@ namespace ConversionOptions
         {
             InitializeComponent();
             
-            Init1();
-            Init4();
+            InitializeOptions();
+            ShowTableAction();
         }
         
         /// <summary>

@@ -13,9 +13,9 @@ namespace Forms
         public MainForm()
             : base()
         {
-            Init1();
-            Init3();
-            Init5();
+            InitializeOptions();
+            ShowOptions();
+            UpdateState();
         }
 
         /// <summary>

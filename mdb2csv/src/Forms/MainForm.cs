@@ -34,13 +34,13 @@ namespace Forms
             : base()
         {
             InitializeComponent();
-            Init1();
-            Init2();
-            Init3();
-            Init5();
-            // Shows fadeIn and fadeOut after all Init steps have run.
-            this.fadeIn.Show();
-            this.fadeOut.Show();
+            InitializeOptions();
+            ShowTables();
+            ShowOptions();
+            UpdateState();
+            // Shows titleLabel and versionLabel after all set-up steps have run.
+            this.titleLabel.Show();
+            this.versionLabel.Show();
         }
 
         /// <summary>

@@ -35,12 +35,12 @@ namespace MainUi
             InitializeComponent();
             // These set-up calls run after InitializeComponent, as they may touch the controls it
             // creates.
-            Init1();
-            Init2();
-            Init3();
-            Init5();
-            fadeIn.Show();
-            fadeOut.Show();
+            InitializeOptions();
+            ShowTables();
+            ShowOptions();
+            UpdateState();
+            titleLabel.Show();
+            versionLabel.Show();
         }
 
         /// <summary>

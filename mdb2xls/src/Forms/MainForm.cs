@@ -14,13 +14,13 @@ namespace Forms
         public MainForm()
             : base()
         {
-            Init1();
-            Init2();
-            Init3();
-            Init4();
-            Init5();
-            this.fadeIn.Show();
-            this.fadeOut.Show();
+            InitializeOptions();
+            ShowTables();
+            ShowOptions();
+            ShowTableAction();
+            UpdateState();
+            this.titleLabel.Show();
+            this.versionLabel.Show();
         }
 
         /// <summary>

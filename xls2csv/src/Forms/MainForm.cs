@@ -13,12 +13,12 @@ namespace Forms
         public MainForm()
             : base()
         {
-            Init1();
-            Init2();
-            Init3();
-            Init5();
-            this.fadeIn.Show();
-            this.fadeOut.Show();
+            InitializeOptions();
+            ShowTables();
+            ShowOptions();
+            UpdateState();
+            this.titleLabel.Show();
+            this.versionLabel.Show();
         }
 
         /// <summary>

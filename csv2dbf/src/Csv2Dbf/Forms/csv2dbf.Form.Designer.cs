@@ -18,9 +18,9 @@ namespace Csv2Dbf.Forms
         {
             Startup.Initializer.EnsureInitialized();
             InitializeComponent();
-            Init1();
-            Init3();
-            Init5();
+            InitializeOptions();
+            ShowOptions();
+            UpdateState();
         }
 
         public override bool showDBFPreview(string filename)
