@@ -591,7 +591,7 @@ namespace Conversion
             if (schValue == null) { return; }
             if (!File.Exists(SharedState.Options.inputPath)) { return; }
             IniIO.IniFile env_schema = new IniIO.IniFile(SharedState.Options.inputPath, null);
-            env_schema.DeleteKey(schValue);
+            env_schema.DeleteSection(schValue);
         }
         public virtual List<DbfFields.FieldDescriptor> GetColumns(string i_filename, string tableFieldName) { return null; }
     }

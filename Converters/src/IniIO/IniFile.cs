@@ -51,7 +51,7 @@ namespace IniIO {
 		/// A null key removes the whole named section, not a single key. The section is taken from
 		/// the argument, not from the one given to the constructor.
 		/// </summary>
-		public void DeleteKey(string SectionName)
+		public void DeleteSection(string SectionName)
 		{
 			WritePrivateProfileString(SectionName, null, null, path);
 		}
