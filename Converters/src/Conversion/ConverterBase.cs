@@ -105,7 +105,7 @@ namespace Conversion
         public virtual string GetVersion() { return "3.0"; }
         public virtual string GetProductCode() { return "logo"; }
         public virtual string GetConverterName() { return "Converter"; }
-        public virtual List<string> ListSourceItems(string fn, bool includeSystem) { List<string> ls = new List<string>(); return ls; }
+        public virtual List<string> ListSourceItems(string fn, bool includeSystem) { return new List<string>(); }
         /// <summary>
         /// A missing file and a failed open give the same CannotOpen report, sent with percent
         /// value 2.
@@ -131,23 +131,23 @@ namespace Conversion
                     // ignores case.
                     if ((SelectedTables != null) && (SelectedTables.Length > 0))
                     {
-                        bool ff = false;
-                        foreach (string s1 in SelectedTables)
+                        bool isSelected = false;
+                        foreach (string selectedTable in SelectedTables)
                         {
-                            if (s1.ToLower() == s.ToLower()) { ff = true; break; }
+                            if (selectedTable.ToLower() == s.ToLower()) { isSelected = true; break; }
                         }
-                        if (!ff) { continue; }
+                        if (!isSelected) { continue; }
                     }
                     CurrentTable = s;
-                    int w = prepareOutputFile(SourceFile, CurrentTable, worker);
-                    if (w == -1)
+                    int outputState = prepareOutputFile(SourceFile, CurrentTable, worker);
+                    if (outputState == -1)
                     {
                         // On cancel the source is closed before returning. The single-output
                         // branch below returns without closing.
                         CloseSource();
                         return false;
                     }
-                    else if (w == 0)
+                    else if (outputState == 0)
                     {
                         worker.ReportProgress(0, new ProgressReport(ProgressKind.Skipped, 0, EmptyFileName, ""));
                         continue;
@@ -162,9 +162,9 @@ namespace Conversion
             }
             else
             {
-                int w = prepareOutputFile(SourceFile, null, worker);
-                if (w == -1) { return false; }
-                else if (w == 0) { worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, "")); return true; }
+                int outputState = prepareOutputFile(SourceFile, null, worker);
+                if (outputState == -1) { return false; }
+                else if (outputState == 0) { worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, "")); return true; }
                 worker.ReportProgress(0, new ProgressReport(ProgressKind.Start, 0, SourceFile, OutputFile));
                 StartTime = System.DateTime.Now;
                 if (RunDefaultConversion(worker))
@@ -185,25 +185,25 @@ namespace Conversion
             {
                 string ext = Path.GetExtension(fileName);
                 string fn = Path.GetFileNameWithoutExtension(fileName);
-                string rn = Path.GetExtension(fn);
+                string counterText = Path.GetExtension(fn);
                 if (ext.StartsWith("."))
                 {
                     ext = ext.Substring(1);
                 }
-                if (rn.StartsWith("."))
+                if (counterText.StartsWith("."))
                 {
-                    rn = rn.Substring(1);
+                    counterText = counterText.Substring(1);
                 }
-                if (int.TryParse(rn, out _))
+                if (int.TryParse(counterText, out _))
                 {
                     fn = Path.GetFileNameWithoutExtension(fn);
                 }
-                int r;
-                // On parse failure r stays 0, so the counter starts at 1.
-                int.TryParse(rn, out r);
-                r++;
-                rn = r.ToString();
-                fileName = Path.Combine(Path.GetDirectoryName(fileName), fn + "." + rn + "." + ext);
+                int counter;
+                // On parse failure counter stays 0, so the counter starts at 1.
+                int.TryParse(counterText, out counter);
+                counter++;
+                counterText = counter.ToString();
+                fileName = Path.Combine(Path.GetDirectoryName(fileName), fn + "." + counterText + "." + ext);
                 if (!File.Exists(fileName))
                 {
                     break;
@@ -214,7 +214,7 @@ namespace Conversion
         /// <summary>
         /// Sets OutputFile. Returns -1 to cancel the run, 0 to skip this output, and 1 to go ahead.
         /// </summary>
-        private int prepareOutputFile(string w, string ds, BackgroundWorker worker)
+        private int prepareOutputFile(string sourcePath, string tableName, BackgroundWorker worker)
         {
             string o_folder = SharedState.Options.outputFolder;
             bool o_exists = false;
@@ -222,32 +222,32 @@ namespace Conversion
             // directory, so the option may hold a file path. Without it, a non-directory value is
             // used as the output path itself.
             if (Directory.Exists(o_folder)) { o_exists = true; }
-            if ((ds != null) && (ds.Length > 0))
+            if ((tableName != null) && (tableName.Length > 0))
             {
-                string o1 = ds + "." + SharedState.Options.outputExt;
+                string outputName = tableName + "." + SharedState.Options.outputExt;
                 if (SharedState.Options.outputUseFolder)
                 {
                     if (!o_exists) { o_folder = Path.GetDirectoryName(o_folder); }
-                    o_folder = Path.Combine(o_folder, o1);
+                    o_folder = Path.Combine(o_folder, outputName);
                 }
                 else
                 {
-                    if (o_exists) { o_folder = Path.Combine(o_folder, o1); }
+                    if (o_exists) { o_folder = Path.Combine(o_folder, outputName); }
                 }
             }
             else
             {
                 // For a file with no tables, the output is named after the source file with its
                 // extension swapped.
-                string o1 = Path.ChangeExtension(Path.GetFileName(w), SharedState.Options.outputExt);
+                string outputName = Path.ChangeExtension(Path.GetFileName(sourcePath), SharedState.Options.outputExt);
                 if (SharedState.Options.outputUseFolder)
                 {
                     if (!o_exists) { o_folder = Path.GetDirectoryName(o_folder); }
-                    o_folder = Path.Combine(o_folder, o1);
+                    o_folder = Path.Combine(o_folder, outputName);
                 }
                 else
                 {
-                    if (o_exists) { o_folder = Path.Combine(o_folder, o1); }
+                    if (o_exists) { o_folder = Path.Combine(o_folder, outputName); }
                 }
             }
             OutputFile = ResolveOutputPath(o_folder);
@@ -303,7 +303,7 @@ namespace Conversion
             LastOutputFile = OutputFile;
             return 1;
         }
-        public virtual string ResolveOutputPath(string o) { return o; }
+        public virtual string ResolveOutputPath(string path) { return path; }
         public virtual bool OpenSource(BackgroundWorker worker) { MessageBox.Show("Error in openSourceFile"); return true; }
         public virtual bool CloseSource() { MessageBox.Show("Error in closeSourceFile"); return true; }
         /// <summary>
@@ -348,9 +348,9 @@ namespace Conversion
                 }
             }
         }
-        public void LogSkipped(TextBox tb, string s_sk)
+        public void LogSkipped(TextBox tb, string s_file)
         {
-            string ss = string.Format("Skipped: {0}", s_sk);
+            string ss = string.Format("Skipped: {0}", s_file);
             tb.AppendText(Environment.NewLine);
             tb.AppendText(ss);
             tb.AppendText(Environment.NewLine);
@@ -412,9 +412,9 @@ namespace Conversion
             tb.AppendText(ss);
             AppendLog(ss);
         }
-        public void LogTable(TextBox tb, string s_fieldname)
+        public void LogTable(TextBox tb, string s_table)
         {
-            string ss = string.Format("  Table: {0}", s_fieldname);
+            string ss = string.Format("  Table: {0}", s_table);
             tb.AppendText(Environment.NewLine);
             tb.AppendText(ss);
             AppendLog(ss);
@@ -422,9 +422,9 @@ namespace Conversion
         public void LogSpacer(TextBox tb)
         {
         }
-        public void LogIndentedSkip(TextBox tb, string s_fieldname)
+        public void LogIndentedSkip(TextBox tb, string s_table)
         {
-            string ss = string.Format("  Skipped: {0}", s_fieldname);
+            string ss = string.Format("  Skipped: {0}", s_table);
             tb.AppendText(Environment.NewLine);
             tb.AppendText(ss);
             AppendLog(ss);
@@ -439,8 +439,8 @@ namespace Conversion
         {
             // A missing output file is reported as 0 bytes.
             FileInfo o_file = new FileInfo(s_file);
-            long l = o_file.Exists ? o_file.Length : 0;
-            string ss = string.Format("Done, {0} records, size of the output file: {1} bytes", RecordCount, l);
+            long size = o_file.Exists ? o_file.Length : 0;
+            string ss = string.Format("Done, {0} records, size of the output file: {1} bytes", RecordCount, size);
             tb.AppendText(Environment.NewLine);
             tb.AppendText(ss);
             AppendLog(ss);
@@ -489,26 +489,26 @@ namespace Conversion
         public string FormatDateTime(int year, int month, int day, int hour, int minute, int second)
         {
             string s = "";
-            string fch = "";
-            int sz = 10;
+            string separator = "";
+            int dateLength = 10;
             switch (SharedState.Options.dateType)
             {
-                case 0: case 1: case 2: fch = "."; break;
-                case 3: case 4: case 5: fch = "-"; break;
-                case 6: case 7: case 8: fch = "/"; break;
-                default: sz = 8; break;
+                case 0: case 1: case 2: separator = "."; break;
+                case 3: case 4: case 5: separator = "-"; break;
+                case 6: case 7: case 8: separator = "/"; break;
+                default: dateLength = 8; break;
             }
             switch (SharedState.Options.dateType)
             {
-                case 0: case 3: case 6: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", day, fch, month, fch, year, hour, minute, second); break;
-                case 1: case 4: case 7: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", month, fch, day, fch, year, hour, minute, second); break;
-                case 8: default: s = string.Format("{0:0000}{1}{2:00}{3}{4:00} {5:00}:{6:00}:{7:00}", year, fch, month, fch, day, hour, minute, second); break;
+                case 0: case 3: case 6: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", day, separator, month, separator, year, hour, minute, second); break;
+                case 1: case 4: case 7: s = string.Format("{0:00}{1}{2:00}{3}{4:0000} {5:00}:{6:00}:{7:00}", month, separator, day, separator, year, hour, minute, second); break;
+                case 8: default: s = string.Format("{0:0000}{1}{2:00}{3}{4:00} {5:00}:{6:00}:{7:00}", year, separator, month, separator, day, hour, minute, second); break;
             }
             // At exactly midnight only the date part is kept. That is 10 characters, or 8 without
             // a separator, for example "dd.MM.yyyy".
             if (hour + minute + second == 0)
             {
-                s = s.Substring(0, sz);
+                s = s.Substring(0, dateLength);
             }
             return s;
         }
@@ -523,21 +523,21 @@ namespace Conversion
             schemaType = null;
             precision = null;
             int retv = 0;
-            IniIO.IniFile env_choice = null;
+            IniIO.IniFile lookup = null;
             // The outputPath lookup is keyed by the source file name only. The inputPath lookup is
             // keyed by the full source path. outputPath wins when both exist.
-            if (File.Exists(SharedState.Options.outputPath)) { env_choice = new IniIO.IniFile(SharedState.Options.outputPath, Path.GetFileName(SourceFile)); }
-            else if (File.Exists(SharedState.Options.inputPath)) { env_choice = new IniIO.IniFile(SharedState.Options.inputPath, SourceFile); }
-            if (env_choice == null) { return retv; }
-            if (!env_choice.HasSection()) { return retv; }
-            string ss = env_choice.ReadValue(fieldname);
-            if (ss == "") { return -1; }
-            Array als = ss.Split(new char[] { ';' });
+            if (File.Exists(SharedState.Options.outputPath)) { lookup = new IniIO.IniFile(SharedState.Options.outputPath, Path.GetFileName(SourceFile)); }
+            else if (File.Exists(SharedState.Options.inputPath)) { lookup = new IniIO.IniFile(SharedState.Options.inputPath, SourceFile); }
+            if (lookup == null) { return retv; }
+            if (!lookup.HasSection()) { return retv; }
+            string value = lookup.ReadValue(fieldname);
+            if (value == "") { return -1; }
+            Array parts = value.Split(new char[] { ';' });
             retv++;
-            if (als != null)
+            if (parts != null)
             {
-                if (als.Length > 0) {string s1 = (string)als.GetValue(0); if (s1 != "=") { schemaType = s1; } retv++; }
-                if (als.Length > 1) {precision = (string)als.GetValue(1); retv++;}
+                if (parts.Length > 0) {string first = (string)parts.GetValue(0); if (first != "=") { schemaType = first; } retv++; }
+                if (parts.Length > 1) {precision = (string)parts.GetValue(1); retv++;}
             }
             return retv;
         }
@@ -548,34 +548,34 @@ namespace Conversion
         /// </summary>
         public string AddRecord(int groupNo, string fieldname)
         {
-            string scht1 = fieldname;
-            string scht = null;
-            string prec = null;
-            int rs = ReadMapping(scht1,out scht,out prec);
-            if (rs == -1) { return null; }
-            if ((rs > 0) && (scht != null) && (scht.Length > 0)) { scht1 = scht; }
+            string name = fieldname;
+            string schemaType = null;
+            string precision = null;
+            int mapping = ReadMapping(name,out schemaType,out precision);
+            if (mapping == -1) { return null; }
+            if ((mapping > 0) && (schemaType != null) && (schemaType.Length > 0)) { name = schemaType; }
             RecordRows.Add(groupNo);
-            RecordValues.Add(scht1);
-            return (rs > 0) ? scht1 : null;
+            RecordValues.Add(name);
+            return (mapping > 0) ? name : null;
         }
         /// <summary>
         /// Tries the current culture, then en-US, then invariant. The group separator is removed
         /// first, so with "," as separator "1,234.5" parses as 1234.5. NumberStyles.Any also
         /// accepts currency symbols, parentheses and exponents.
         /// </summary>
-        public bool TryParseNumber(string schValue, out double dd)
+        public bool TryParseNumber(string text, out double value)
         {
             bool retv = true;
-            dd = 0;
-            if (schValue == null) { return false; }
-            string s = schValue.Trim();
+            value = 0;
+            if (text == null) { return false; }
+            string s = text.Trim();
             if (s.Length == 0) { return false; }
             s = s.Replace(sGroupSep, "");
-            if (!double.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out dd))
+            if (!double.TryParse(s, NumberStyles.Any, CultureInfo.CurrentCulture, out value))
             {
-                if (!double.TryParse(s, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out dd))
+                if (!double.TryParse(s, NumberStyles.Any, CultureInfo.GetCultureInfo("en-US"), out value))
                 {
-                    if (!double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out dd))
+                    if (!double.TryParse(s, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
                     {
                         retv = false;
                     }
@@ -586,12 +586,12 @@ namespace Conversion
         /// <summary>
         /// Writes only into a lookup file that already exists. Nothing is created here.
         /// </summary>
-        public void SaveLookupEntry(string schValue)
+        public void SaveLookupEntry(string section)
         {
-            if (schValue == null) { return; }
+            if (section == null) { return; }
             if (!File.Exists(SharedState.Options.inputPath)) { return; }
-            IniIO.IniFile env_schema = new IniIO.IniFile(SharedState.Options.inputPath, null);
-            env_schema.DeleteSection(schValue);
+            IniIO.IniFile lookup = new IniIO.IniFile(SharedState.Options.inputPath, null);
+            lookup.DeleteSection(section);
         }
         public virtual List<DbfFields.FieldDescriptor> GetColumns(string i_filename, string tableFieldName) { return null; }
     }
