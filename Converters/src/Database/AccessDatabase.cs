@@ -17,14 +17,14 @@ namespace Database
     {
         private OleDbConnection Connection;
         private OleDbDataAdapter daTemp;
-        private DataTable dtAutoNumbers;
+        private DataTable loadedTable;
 
         public AccessDatabase()
             : base()
         {
             Connection = null;
             daTemp = null;
-            dtAutoNumbers = null;
+            loadedTable = null;
         }
 
         #region Connect methods
@@ -38,14 +38,14 @@ namespace Database
         {
             string retv = null;
             string strPassword = password == null ? "" : ";Jet OLEDB:Database Password=" + password + ";";
-            List<string> L_strings = new List<string>() { 
+            List<string> providers = new List<string>() { 
                 "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=", 
                 "Provider=Microsoft.ACE.OLEDB.10.0;Data Source=", 
                 "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=", 
                 "Provider=Microsoft.ACE.OLEDB.14.0;Data Source=", 
                 "Provider=Microsoft.ACE.OLEDB.15.0;Data Source=" 
             };
-            foreach (string s in L_strings)
+            foreach (string s in providers)
             {
                 try
                 {
@@ -151,18 +151,18 @@ namespace Database
         /// </summary>
         public List<string> GetTableNames()
         {
-            List<string> ls_array = new List<string>();
+            List<string> names = new List<string>();
             using (DataTable dt = Connection.GetSchema("Tables"))
             {
                 for (int j = 0; j < dt.Rows.Count; j++)
                 {
                     if (dt.Rows[j].ItemArray[dt.Columns.IndexOf("TABLE_TYPE")].ToString() == "TABLE")
                     {
-                        ls_array.Add(dt.Rows[j].ItemArray[dt.Columns.IndexOf("TABLE_NAME")].ToString());
+                        names.Add(dt.Rows[j].ItemArray[dt.Columns.IndexOf("TABLE_NAME")].ToString());
                     }
                 }
             }
-            return ls_array;
+            return names;
         }
         /// <summary>
         /// Columns come in ORDINAL_POSITION order. groupNo is the zero-based position passed into
@@ -171,31 +171,31 @@ namespace Database
         public List<DbfFields.FieldDescriptor> GetColumnInfos(string tableName)
         {
             DataTable dt = Connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns, new object[] { null, null, tableName });
-            DataRow[] dra = dt.Select(null, "ORDINAL_POSITION", DataViewRowState.CurrentRows);
-            List<DbfFields.FieldDescriptor> L = new List<DbfFields.FieldDescriptor>();
+            DataRow[] rows = dt.Select(null, "ORDINAL_POSITION", DataViewRowState.CurrentRows);
+            List<DbfFields.FieldDescriptor> columns = new List<DbfFields.FieldDescriptor>();
             int groupNo = 0;
-            foreach (DataRow dr in dra)
+            foreach (DataRow dr in rows)
             {
                 char dataType = getColumnDataType((int)dr["DATA_TYPE"]);
-                int prec1 = getColumnPrec1((int)dr["DATA_TYPE"], getInt(dr["CHARACTER_MAXIMUM_LENGTH"]));
-                int prec2 = getColumnPrec2((int)dr["DATA_TYPE"], getInt(dr["NUMERIC_PRECISION"]));
+                int length = getColumnLength((int)dr["DATA_TYPE"], getInt(dr["CHARACTER_MAXIMUM_LENGTH"]));
+                int decimals = getColumnDecimals((int)dr["DATA_TYPE"], getInt(dr["NUMERIC_PRECISION"]));
 
                 // Narrows wide floating columns. A Double with the default width 20 and precision
                 // 15 differs by 5, within the limit of 10, so it becomes 10 and 9.
-                if ((prec2 == 15) && ((prec1 - prec2) <= 10)) { prec1 = 10; prec2 = 9; }
+                if ((decimals == 15) && ((length - decimals) <= 10)) { length = 10; decimals = 9; }
 
-                DbfFields.FieldDescriptor tr = new DbfFields.FieldDescriptor(dr["COLUMN_NAME"].ToString(), dataType, prec1, prec2);
+                DbfFields.FieldDescriptor column = new DbfFields.FieldDescriptor(dr["COLUMN_NAME"].ToString(), dataType, length, decimals);
 
-                string ss = tr.BuildColumnName(tr.Name, groupNo);
+                string caption = column.BuildColumnName(column.Name, groupNo);
                 // If the repaired name collides with one already taken, it is repaired again from
                 // an empty name with the same groupNo.
-                foreach (DbfFields.FieldDescriptor ff in L) { if (ff.Caption == ss) { ss = tr.BuildColumnName("", groupNo); break; } }
-                tr.Caption = ss;
+                foreach (DbfFields.FieldDescriptor taken in columns) { if (taken.Caption == caption) { caption = column.BuildColumnName("", groupNo); break; } }
+                column.Caption = caption;
 
-                L.Add(tr);
+                columns.Add(column);
                 groupNo++;
             }
-            return L;
+            return columns;
         }
         /// <summary>
         /// The table name is bracketed. A fill error is passed on to the caller, so no empty or
@@ -205,16 +205,16 @@ namespace Database
         {
             daTemp = new OleDbDataAdapter("SELECT * FROM [" + tableName + "]", Connection);
             new OleDbCommandBuilder(daTemp);
-            dtAutoNumbers = new DataTable();
+            loadedTable = new DataTable();
             try 
             {
-                daTemp.Fill(dtAutoNumbers);
+                daTemp.Fill(loadedTable);
             }
             catch (Exception erx)
             {
                 throw new DataException("Cannot load table " + tableName + ": " + erx.Message, erx);
             }
-            return dtAutoNumbers;
+            return loadedTable;
         }
         /// <summary>
         /// The table name is not bracketed here. Returns null on any error. The caller owns the
@@ -224,7 +224,6 @@ namespace Database
         {
             try
             {
-                DataTable dtAutoNumbers = new DataTable();
                 string sqlSelect = "Select * From " + tableName;
                 OleDbCommand cmdSelect = new OleDbCommand(sqlSelect, Connection);
                 return cmdSelect.ExecuteReader();
@@ -270,36 +269,36 @@ namespace Database
         /// </summary>
         public void InsertRow(string newTable, List<string> fieldName, List<object> dataValue)
         {
-            OleDbCommand ai;
-            ai = new OleDbCommand();
-            ai.Connection = Connection;
+            OleDbCommand command;
+            command = new OleDbCommand();
+            command.Connection = Connection;
             string sql_fn = "";
             string sql_fv = "";
             for(int j=0; j<fieldName.Count; j++)
             {
-                string so = fieldName[j];
+                string field = fieldName[j];
                 if (sql_fn != "") { sql_fn += ", "; }
                 if (sql_fv != "") { sql_fv += ", "; }
-                sql_fn += "[" + so + "]";
+                sql_fn += "[" + field + "]";
                 sql_fv += "?";
             }
             string sql = "INSERT INTO [" + newTable + "] (" + sql_fn + ") VALUES (" + sql_fv + ");";
-            ai.CommandText = sql;
+            command.CommandText = sql;
             for(int j=0; j<fieldName.Count; j++)
             {
-                string so = fieldName[j];
-                ai.Parameters.AddWithValue("@" + so, dataValue[j]);
+                string field = fieldName[j];
+                command.Parameters.AddWithValue("@" + field, dataValue[j]);
             }
             try
             {
-                ai.ExecuteNonQuery();
+                command.ExecuteNonQuery();
             }
             catch (Exception er) 
             {
                 MessageBox.Show(er.Message + "\n" + sql, "Please send us error message.");
                 if (er != null) { er = null; }
             }
-            ai.Dispose();
+            command.Dispose();
         }
         #endregion
         #region Column methods
@@ -314,9 +313,9 @@ namespace Database
         /// <summary>
         /// Maps OLE DB DATA_TYPE codes to one-letter codes. Unknown codes fall back to 'C'.
         /// </summary>
-        private char getColumnDataType(int t)
+        private char getColumnDataType(int typeCode)
         {
-            switch (t)
+            switch (typeCode)
             {
                 case 11: // Boolean -> L - Logical
                     return 'L';
@@ -361,21 +360,21 @@ namespace Database
         }
         /// <summary>
         /// For 'N', a width over 9 gives Double. So Integer and Short columns, given width 10 by
-        /// getColumnPrec1, come out as Double. Width 9 or less gives Int at scale 0, otherwise
+        /// getColumnLength, come out as Double. Width 9 or less gives Int at scale 0, otherwise
         /// Float.
         /// </summary>
-        public string GetFieldTypeName(char dataType, int prec1, int prec2)
+        public string GetFieldTypeName(char dataType, int length, int decimals)
         {
             switch (dataType)
             {
                 case 'L': // Logical
                     return "Logical";
                 case 'C': // Character
-                    return "Varchar(" + prec1.ToString() + ")";
+                    return "Varchar(" + length.ToString() + ")";
                 case 'F': // Float
                 case 'N': // Numeric
-                    if (prec1 > 9) { return "Double"; }
-                    return prec2 == 0 ? "Int" : "Float";
+                    if (length > 9) { return "Double"; }
+                    return decimals == 0 ? "Int" : "Float";
                 case 'D': // Date
                     return "DateTime";
                 case 'Y':
@@ -388,23 +387,23 @@ namespace Database
                 case 'H':
                 case 'J':
                 case 'K':
-                    return "Varchar(" + prec1.ToString() + ")";
+                    return "Varchar(" + length.ToString() + ")";
                 case 'G':
                 case 'M':
                     return "Memo";
                 case 'T':
                     return "DateTime";
             }
-            return "Varchar(" + prec1.ToString() + ")";
+            return "Varchar(" + length.ToString() + ")";
         }
         /// <summary>
         /// A nonzero reported length is kept as it is. Otherwise a per-type default applies, and
         /// unlisted types get 255.
         /// </summary>
-        private int getColumnPrec1(int t, int prec1)
+        private int getColumnLength(int typeCode, int length)
         {
-            if (prec1 != 0) { return prec1; }
-            switch (t)
+            if (length != 0) { return length; }
+            switch (typeCode)
             {
                 case 2: // Short integer
                     return 10;
@@ -439,7 +438,7 @@ namespace Database
                 case 21:
                     return 20;
                 case 135:
-                    return ((prec1 == 0) ? 20 : prec1);
+                    return ((length == 0) ? 20 : length);
             }
             return 255;
         }
@@ -447,9 +446,9 @@ namespace Database
         /// Integer-like, date and boolean types get scale 0. Codes 4 and 14 get 5. All other types
         /// keep the reported precision.
         /// </summary>
-        private int getColumnPrec2(int t, int prec2)
+        private int getColumnDecimals(int typeCode, int decimals)
         {
-            switch (t)
+            switch (typeCode)
             {
                 case 2: // Short integer
                 case 3: // Integer
@@ -474,9 +473,9 @@ namespace Database
                 case 12:
                 case 13:
                 case 15:
-                    return prec2;
+                    return decimals;
             }
-            return prec2;
+            return decimals;
         }
         #endregion
     }
