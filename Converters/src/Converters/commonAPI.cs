@@ -42,7 +42,7 @@ namespace Converters {
 
 			Shared.SharedState.Options.ApplyCommandLine (parameters);
 
-			// Code 10 is reported when a merge or gathering mode is still set to ask, or when
+			// Code 10 is reported when the action for an existing file or table is still set to ask, or when
 			// there are no files or no output folder. No worker is created in that case.
 			if ((Shared.SharedState.Options.onDupFile == ExistingFileAction.askType) || (Shared.SharedState.Options.optsDoRecreateAccessTable == ExistingFileAction.askType) || (Shared.SharedState.Options.filesList.Count == 0) || (Shared.SharedState.Options.outputFolder == null) || (Shared.SharedState.Options.outputFolder.Length == 0)) {
 				if (conversionDidFail != null)
@@ -92,13 +92,13 @@ namespace Converters {
 
 						if (Shared.SharedState.Converter.TryOpenSource(worker))
 						{
-							// CloseSource runs even when gathering says stop, so the file in
+							// CloseSource runs even when RunConversion says stop, so the file in
 							// progress is committed before the loop ends.
-							bool gatheringContinue = Shared.SharedState.Converter.RunConversion (worker);
+							bool goOn = Shared.SharedState.Converter.RunConversion (worker);
 
 							Shared.SharedState.Converter.CloseSource ();
 
-							if (gatheringContinue == false)
+							if (goOn == false)
 								break;
 						}
 					}
@@ -159,7 +159,7 @@ namespace Converters {
 					{
 						Shared.SharedState.Converter.LogCannotSave (logWindow, p.FileName);
 
-						// memoryInfo is also reported to conversionDidFail, with code 60.
+						// CannotSave is also reported to conversionDidFail, with code 60.
 						if (conversionDidFail != null)
 							conversionDidFail (60);
 
