@@ -12,27 +12,27 @@ namespace DbfFields {
 		public string Caption;
 		public bool IsKey;
 		
-		public FieldDescriptor(string k, char t, int w, int p)
+		public FieldDescriptor(string name, char type, int length, int decimals)
 		{
-			Name = k;
+			Name = name;
 
-			Type = t;
-			Length = w;
-			Decimals = p;
+			Type = type;
+			Length = length;
+			Decimals = decimals;
 
 			Display = Type + "(" + Length + "." + Decimals + ")";
 		}
 
 		/// <summary>
-		/// Builds an identifier from k. If k does not start with a letter, or is null or empty, it
+		/// Builds an identifier from name. If name does not start with a letter, or is null or empty, it
 		/// becomes FLD_ plus the four-digit count, so count 7 gives FLD_0007. The name is cut to 10
 		/// characters, or to 31 when outputType is 6.
 		/// </summary>
-		public string BuildColumnName(string k, int count)
+		public string BuildColumnName(string name, int count)
 		{
 			String res = "";
 			
-			String s = k;
+			String s = name;
 
 			if (s != null)
 			{
@@ -46,15 +46,14 @@ namespace DbfFields {
 			if (res == "")
 				res = String.Format("FLD_{0:0000}", count);
 
-			int l1 = res.Length;
-			int l2 = 10;
+			int maxLength = 10;
 
 			if (Shared.SharedState.Options.outputType == 6)
 			{
-				l2 = 31;
+				maxLength = 31;
 			}
 
-			res = res.Substring(0, Math.Min(l1, l2));
+			res = res.Substring(0, Math.Min(res.Length, maxLength));
 
 			return res;
 		}
