@@ -30,11 +30,11 @@ namespace NumberUtils {
 			if (pos == -1)
 				return new KeyValuePair<int, int>(s.Length, 0);
 
-			int p = s.Length - pos - 1;
+			int scale = s.Length - pos - 1;
 
 			s = s.Substring(0, pos);
 			
-			return new KeyValuePair<int, int>(s.Length, p);
+			return new KeyValuePair<int, int>(s.Length, scale);
 		}
 	}
 }
