@@ -12,12 +12,12 @@ namespace Progress
         public int Value;
         public string FileName;
         public string Detail;
-        public ProgressReport(ProgressKind mType, int mData, string FN1, string FN2)
+        public ProgressReport(ProgressKind kind, int value, string fileName, string detail)
         {
-            Kind = mType;
-            Value = mData;
-            FileName = FN1;
-            Detail = FN2;
+            Kind = kind;
+            Value = value;
+            FileName = fileName;
+            Detail = detail;
         }
     }
 }
