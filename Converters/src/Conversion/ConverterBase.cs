@@ -20,7 +20,7 @@ namespace Conversion
     /// </summary>
     public class ConverterBase
     {
-        public Dictionary<string, Array> ArraysByKey;
+        public Dictionary<string, Array> TablesByFile;
         public string SourceFile;
         public Array SelectedTables;
         public string CurrentTable;
@@ -52,7 +52,7 @@ namespace Conversion
             // Captured once from the thread culture at construction. TryParseNumber strips it, so
             // a culture change made later is not seen.
             sGroupSep = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator;
-            ArraysByKey = new Dictionary<string, Array>();
+            TablesByFile = new Dictionary<string, Array>();
             // Starts unsignaled. The worker blocks on it in prepareOutputFile until the UI answers
             // the existing-file question and calls Set.
             UserResponse = new AutoResetEvent(false);

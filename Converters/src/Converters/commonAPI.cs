@@ -60,10 +60,10 @@ namespace Converters {
 
 			// Tasks are keyed by file name, so a duplicate entry in filesList makes Add throw an
 			// ArgumentException here, before the worker starts.
-			Shared.SharedState.Converter.ArraysByKey.Clear ();
+			Shared.SharedState.Converter.TablesByFile.Clear ();
 
 			foreach (string key in Shared.SharedState.Options.filesList)
-				Shared.SharedState.Converter.ArraysByKey.Add (key, null);
+				Shared.SharedState.Converter.TablesByFile.Add (key, null);
 
 			bw = new BackgroundWorker ();
 			bw.WorkerReportsProgress = true;
@@ -78,7 +78,7 @@ namespace Converters {
 				Shared.SharedState.Converter.AppendLog (System.DateTime.Now.ToString ("\nyyyy.MM.dd hh:mm:ss"));
 
 				try {
-					foreach (var kv in Shared.SharedState.Converter.ArraysByKey) {
+					foreach (var kv in Shared.SharedState.Converter.TablesByFile) {
 						// Cancellation is cooperative and is checked only between files. A file
 						// already in progress runs to the end of its own steps.
 						if (Shared.SharedState.Converter.IsCancelled == true)

@@ -351,12 +351,12 @@ namespace Forms
         private void startRun()
         {
             Conversion.ConverterBase c = SharedState.Converter;
-            c.ArraysByKey.Clear();
+            c.TablesByFile.Clear();
             foreach (Trees.NodeItem n in nodes)
             {
                 List<string> tables = new List<string>();
                 foreach (TreeNode t in n.Node.Nodes) { if (t.Checked) { tables.Add(t.Text); } }
-                if (n.Node.Nodes.Count > 0 && !c.ArraysByKey.ContainsKey(n.FilePath)) { c.ArraysByKey.Add(n.FilePath, tables.ToArray()); }
+                if (n.Node.Nodes.Count > 0 && !c.TablesByFile.ContainsKey(n.FilePath)) { c.TablesByFile.Add(n.FilePath, tables.ToArray()); }
             }
             tabs.SelectedTab = (TabPage)logBox.Parent;
             worker = new BackgroundWorker() { WorkerReportsProgress = true };
@@ -369,7 +369,7 @@ namespace Forms
                 {
                     if (c.IsCancelled) { break; }
                     c.SourceFile = f;
-                    c.SelectedTables = c.ArraysByKey.ContainsKey(f) ? c.ArraysByKey[f] : null;
+                    c.SelectedTables = c.TablesByFile.ContainsKey(f) ? c.TablesByFile[f] : null;
                     if (c.TryOpenSource(w))
                     {
                         bool go = c.RunConversion(w);
