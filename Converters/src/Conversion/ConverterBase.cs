@@ -24,7 +24,7 @@ namespace Conversion
         public string SourceFile;
         public Array SelectedTables;
         public string CurrentTable;
-        public string EmptyFileName;
+        public string SkippedOutputFile;
         public int ProgressTotal;
         public int RecordCount;
         public string OutputFile;
@@ -71,7 +71,7 @@ namespace Conversion
             SourceFile = null;
             SelectedTables = null;
             CurrentTable = null;
-            EmptyFileName = null;
+            SkippedOutputFile = null;
             ProgressTotal = 0;
             RecordCount = 0;
             OutputFile = null;
@@ -149,7 +149,7 @@ namespace Conversion
                     }
                     else if (outputState == 0)
                     {
-                        worker.ReportProgress(0, new ProgressReport(ProgressKind.Skipped, 0, EmptyFileName, ""));
+                        worker.ReportProgress(0, new ProgressReport(ProgressKind.Skipped, 0, SkippedOutputFile, ""));
                         continue;
                     }
                     worker.ReportProgress(0, new ProgressReport(ProgressKind.Start, 0, SourceFile, OutputFile));
@@ -255,7 +255,7 @@ namespace Conversion
             {
                 // The run's later tables for this path follow the action taken for its first: they
                 // go into the file it chose, or are skipped with it.
-                if (LastOutputFile == null) { EmptyFileName = OutputFile; return 0; }
+                if (LastOutputFile == null) { SkippedOutputFile = OutputFile; return 0; }
                 OutputFile = LastOutputFile;
                 return 1;
             }
@@ -276,7 +276,7 @@ namespace Conversion
                     case ExistingFileAction.useType:
                         break;
                     case ExistingFileAction.skipType:
-                        EmptyFileName = OutputFile;
+                        SkippedOutputFile = OutputFile;
                         LastOutputFile = null;
                         return 0;
                     case ExistingFileAction.uniqueType:
@@ -586,7 +586,7 @@ namespace Conversion
         /// <summary>
         /// Writes only into a lookup file that already exists. Nothing is created here.
         /// </summary>
-        public void SaveLookupEntry(string section)
+        public void DeleteLookupSection(string section)
         {
             if (section == null) { return; }
             if (!File.Exists(SharedState.Options.inputPath)) { return; }
