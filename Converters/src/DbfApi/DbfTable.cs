@@ -43,87 +43,87 @@ namespace DbfApi
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "cdbfapiRelease", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void ReleaseInstance(IntPtr p0);
+        private static extern void ReleaseInstance(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "initLibrary", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void InitLibrary(IntPtr p0, int p1, [MarshalAs(UnmanagedType.LPStr)] string p2);
+        private static extern void InitLibrary(IntPtr handle, int mode, [MarshalAs(UnmanagedType.LPStr)] string path);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "openDBFfile", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool OpenDbfFile(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1);
+        private static extern bool OpenDbfFile(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string fileName);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "closeDBFfile", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CloseDbfFile(IntPtr p0);
+        private static extern void CloseDbfFile(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "recCount", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int RecCount(IntPtr p0);
+        private static extern int RecCount(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldCount", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int FieldCount(IntPtr p0);
+        private static extern int FieldCount(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool GetRecord(IntPtr p0, int p1);
+        private static extern bool GetRecord(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "readRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool ReadRecord(IntPtr p0, int p1);
+        private static extern bool ReadRecord(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "writeRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool WriteRecord(IntPtr p0, int p1);
+        private static extern bool WriteRecord(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "readField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool ReadField(IntPtr p0, int p1, int p2);
+        private static extern bool ReadField(IntPtr handle, int fieldPosition, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "writeField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool WriteField(IntPtr p0, int p1, int p2);
+        private static extern bool WriteField(IntPtr handle, int fieldPosition, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "indexOfField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int IndexOfField(IntPtr p0, [MarshalAs(UnmanagedType.LPArray)] byte[] p1);
+        private static extern int IndexOfField(IntPtr handle, [MarshalAs(UnmanagedType.LPArray)] byte[] fieldName);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getString", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr GetString(IntPtr p0, int p1);
+        private static extern IntPtr GetString(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getData", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int GetData(IntPtr p0, int p1, out IntPtr p2);
+        private static extern int GetData(IntPtr handle, int fieldPosition, out IntPtr dataPtr);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getMemoBuf", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int GetMemoBuf(IntPtr p0, int p1, out IntPtr p2);
+        private static extern int GetMemoBuf(IntPtr handle, int fieldPosition, out IntPtr dataPtr);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setMemoData", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetMemoData(IntPtr p0, int p1, [MarshalAs(UnmanagedType.LPArray)] byte[] p2, int p3);
+        private static extern void SetMemoData(IntPtr handle, int fieldPosition, [MarshalAs(UnmanagedType.LPArray)] byte[] data, int length);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getValue", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern double GetValue(IntPtr p0, int p1);
+        private static extern double GetValue(IntPtr handle, int fieldPosition);
 
 
         /// <summary>
@@ -131,72 +131,72 @@ namespace DbfApi
         /// </summary>
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getTicks", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern long GetTicks(IntPtr p0, int p1);
+        private static extern long GetTicks(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isMemoField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsMemoField(IntPtr p0, int p1);
+        private static extern bool IsMemoField(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isNumericField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsNumericField(IntPtr p0, int p1);
+        private static extern bool IsNumericField(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isDateField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsDateField(IntPtr p0, int p1);
+        private static extern bool IsDateField(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isCurrentDeleted", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsCurrentDeleted(IntPtr p0);
+        private static extern bool IsCurrentDeleted(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isDeleted", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsDeleted(IntPtr p0, int p1);
+        private static extern bool IsDeleted(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "clearRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool ClearRecord(IntPtr p0);
+        private static extern bool ClearRecord(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "clearField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool ClearField(IntPtr p0, int p1);
+        private static extern bool ClearField(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setFieldString", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetFieldString(IntPtr p0, int p1, [MarshalAs(UnmanagedType.LPArray)] byte[] p2);
+        private static extern void SetFieldString(IntPtr handle, int fieldPosition, [MarshalAs(UnmanagedType.LPArray)] byte[] data);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setFieldDouble", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetFieldDouble(IntPtr p0, int p1, double p2);
+        private static extern void SetFieldDouble(IntPtr handle, int fieldPosition, double value);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetField(IntPtr p0, int p1, [MarshalAs(UnmanagedType.LPArray)] byte[] p2, double p3);
+        private static extern void SetField(IntPtr handle, int fieldPosition, [MarshalAs(UnmanagedType.LPArray)] byte[] data, double value);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "markAsDeleted", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool MarkAsDeleted(IntPtr p0, int p1);
+        private static extern bool MarkAsDeleted(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "recallDeleted", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool RecallDeleted(IntPtr p0, int p1);
+        private static extern bool RecallDeleted(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "deleteRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool DeleteRecord(IntPtr p0, int p1);
+        private static extern bool DeleteRecord(IntPtr handle, int recordPosition);
 
 
         /// <summary>
@@ -205,77 +205,77 @@ namespace DbfApi
         /// </summary>
         [DllImport("cdbfapiPlus.dll", EntryPoint = "appendRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool AppendRecord(IntPtr p0, bool p1);
+        private static extern bool AppendRecord(IntPtr handle, bool overwriteEndMarker);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "insertRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool InsertRecord(IntPtr p0, int p1, bool p2);
+        private static extern bool InsertRecord(IntPtr handle, int recordPosition, bool overwrite);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setOrder", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetOrder(IntPtr p0, [MarshalAs(UnmanagedType.LPArray)] byte[] p1);
+        private static extern void SetOrder(IntPtr handle, [MarshalAs(UnmanagedType.LPArray)] byte[] index);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setOrderA", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetOrderA(IntPtr p0, [MarshalAs(UnmanagedType.LPArray)] string[] p1);
+        private static extern void SetOrderA(IntPtr handle, [MarshalAs(UnmanagedType.LPArray)] string[] indexes);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "unsetOrder", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void UnsetOrder(IntPtr p0);
+        private static extern void UnsetOrder(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setFilter", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetFilter(IntPtr p0, [MarshalAs(UnmanagedType.LPArray)] byte[] p1);
+        private static extern void SetFilter(IntPtr handle, [MarshalAs(UnmanagedType.LPArray)] byte[] expression);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "unsetFilter", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void UnsetFilter(IntPtr p0);
+        private static extern void UnsetFilter(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "pack", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool Pack(IntPtr p0);
+        private static extern bool Pack(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "truncate", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool Truncate(IntPtr p0, int p1);
+        private static extern bool Truncate(IntPtr handle, int recordPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "zap", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool Zap(IntPtr p0);
+        private static extern bool Zap(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fileType", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int FileType(IntPtr p0);
+        private static extern int FileType(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "recordLength", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int RecordLength(IntPtr p0);
+        private static extern int RecordLength(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "driverName", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr DriverName(IntPtr p0);
+        private static extern IntPtr DriverName(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldName", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr FieldName(IntPtr p0, int p1);
+        private static extern IntPtr FieldName(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldData", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int FieldData(IntPtr p0, int p1, out IntPtr p2);
+        private static extern int FieldData(IntPtr handle, int fieldPosition, out IntPtr dataPtr);
 
 
         /// <summary>
@@ -284,137 +284,137 @@ namespace DbfApi
         /// </summary>
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldType", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern char FieldType(IntPtr p0, int p1);
+        private static extern char FieldType(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldLength", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int FieldLength(IntPtr p0, int p1);
+        private static extern int FieldLength(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "fieldDecimal", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int FieldDecimal(IntPtr p0, int p1);
+        private static extern int FieldDecimal(IntPtr handle, int fieldPosition);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "prepareNewTable", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool PrepareNewTable(IntPtr p0, int p1);
+        private static extern bool PrepareNewTable(IntPtr handle, int fileType);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "prepareNewTableX", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool PrepareNewTableX(IntPtr p0, int p1, int p2, [MarshalAs(UnmanagedType.LPStr)] string p3);
+        private static extern bool PrepareNewTableX(IntPtr handle, int fileType, int option, [MarshalAs(UnmanagedType.LPStr)] string template);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "addField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void AddField(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1, char p2, int p3);
+        private static extern void AddField(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string name, char type, int length);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "addFieldX", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void AddFieldX(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1, char p2, int p3, int p4);
+        private static extern void AddFieldX(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string name, char type, int length, int decimals);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "pointerToField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int PointerToField(IntPtr p0, int p1, out IntPtr p2);
+        private static extern int PointerToField(IntPtr handle, int fieldPosition, out IntPtr dataPtr);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "charToField", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CharToField(IntPtr p0, int p1, int p2, byte p3);
+        private static extern void CharToField(IntPtr handle, int fieldPosition, int offset, byte value);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "createTable", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool CreateTable(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1);
+        private static extern bool CreateTable(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string fileName);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "createAndOpenTable", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool CreateAndOpenTable(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1);
+        private static extern bool CreateAndOpenTable(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string fileName);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setEncoding", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetEncoding(IntPtr p0, int p1);
+        private static extern void SetEncoding(IntPtr handle, int codePage);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setDateFormat", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetDateFormat(IntPtr p0, [MarshalAs(UnmanagedType.LPStr)] string p1);
+        private static extern void SetDateFormat(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)] string format);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setDateDelimiter", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetDateDelimiter(IntPtr p0, char p1);
+        private static extern void SetDateDelimiter(IntPtr handle, char delimiter);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "isReadOnly", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern bool IsReadOnly(IntPtr p0);
+        private static extern bool IsReadOnly(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setReadOnly", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetReadOnly(IntPtr p0, bool p1);
+        private static extern void SetReadOnly(IntPtr handle, bool readOnly);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "descendingMode", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void DescendingMode(IntPtr p0, bool p1);
+        private static extern void DescendingMode(IntPtr handle, bool descending);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "caseSensitiveMode", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void CaseSensitiveMode(IntPtr p0, bool p1);
+        private static extern void CaseSensitiveMode(IntPtr handle, bool caseSensitive);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "filename", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr Filename(IntPtr p0);
+        private static extern IntPtr Filename(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "filenameMemo", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr FilenameMemo(IntPtr p0);
+        private static extern IntPtr FilenameMemo(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "lastUpdated", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr LastUpdated(IntPtr p0);
+        private static extern IntPtr LastUpdated(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "headerSize", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern int HeaderSize(IntPtr p0);
+        private static extern int HeaderSize(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "resetLastRecord", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void ResetLastRecord(IntPtr p0);
+        private static extern void ResetLastRecord(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "setByte", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern void SetByte(IntPtr p0, int p1, byte p2);
+        private static extern void SetByte(IntPtr handle, int position, byte value);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "getByte", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern byte GetByte(IntPtr p0, int p1);
+        private static extern byte GetByte(IntPtr handle, int position);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "filetypeAsText", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr FiletypeAsText(IntPtr p0);
+        private static extern IntPtr FiletypeAsText(IntPtr handle);
 
 
         [DllImport("cdbfapiPlus.dll", EntryPoint = "typeAsText", CharSet = CharSet.Ansi,
                                     CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr TypeAsText(char p0);
+        private static extern IntPtr TypeAsText(char type);
 
         //---- Constructor, Destructor
 
