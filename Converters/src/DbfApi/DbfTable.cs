@@ -7,7 +7,7 @@ namespace DbfApi
 	///
 	///  C# LIBRARY T O   A C C E S S   D-B-F   F I L E S
 	///
-	///  Filename   : cDatabaseFile.cs    
+	///  Filename   : DbfTable.cs    
 	///
 	//////////////////////////////////////////////////////////////////////////////
 
