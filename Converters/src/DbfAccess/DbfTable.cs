@@ -162,10 +162,10 @@ namespace DbfAccess
 		private static extern bool DeleteRecord(IntPtr api, int record);
 
 		[DllImport("cdbfapiPlus.dll", EntryPoint = "appendRecord", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-		private static extern bool AppendRecord(IntPtr api, bool flag);
+		private static extern bool AppendRecord(IntPtr api, bool overwriteEndMarker);
 
 		[DllImport("cdbfapiPlus.dll", EntryPoint = "insertRecord", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-		private static extern bool InsertRecord(IntPtr api, int record, bool flag);
+		private static extern bool InsertRecord(IntPtr api, int record, bool overwrite);
 
 		[DllImport("cdbfapiPlus.dll", EntryPoint = "setOrder", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
 		private static extern void SetOrder(IntPtr api, byte[] order);
@@ -505,12 +505,12 @@ namespace DbfAccess
 			return true;
 		}
 
-		public bool TryAppendRecord(bool flag)
+		public bool TryAppendRecord(bool overwriteEndMarker)
 		{
 			return true;
 		}
 
-		public bool TryInsertRecord(int record, bool flag)
+		public bool TryInsertRecord(int record, bool overwrite)
 		{
 			return true;
 		}
