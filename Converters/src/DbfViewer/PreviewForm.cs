@@ -36,7 +36,7 @@ namespace DbfViewer {
 			try {
 				System.IO.FileInfo fif = new System.IO.FileInfo(currentFileName);
 
-				System.Text.Encoding e = Shared.SharedState.Options.GetEncoding(EncodingIndex);
+				System.Text.Encoding encoding = Shared.SharedState.Options.GetEncoding(EncodingIndex);
 
 				if (localProcessor != null)
 					localProcessor.CloseFile();
@@ -46,7 +46,7 @@ namespace DbfViewer {
 				// If the handle or the open fails, the error branch below empties the grid, so no
 				// columns or rows of the previous file are left.
 				if (localProcessor.HasHandle() && localProcessor.OpenFile(currentFileName)) {
-					localProcessor.UseEncoding(e);
+					localProcessor.UseEncoding(encoding);
 
 					this.Text = currentFileName;
 
@@ -101,28 +101,26 @@ namespace DbfViewer {
 			viewGrid.Refresh();
 		}
 
-		private void viewGridOnViewGridCellValueNeeded(object sender, System.Windows.Forms.DataGridViewCellValueEventArgs e) {
+		private void viewGrid_CellValueNeeded(object sender, System.Windows.Forms.DataGridViewCellValueEventArgs e) {
 			if (localProcessor == null)
 				return;
 			
 			// Each cell loads its whole record, so drawing one row costs one load per column.
 			localProcessor.LoadRecord(e.RowIndex);
 
-			String s = localProcessor.GetText(e.ColumnIndex);
-
-			e.Value = s;
+			e.Value = localProcessor.GetText(e.ColumnIndex);
 		}
 
 		private void viewGrid_RowPostPaint(object sender, System.Windows.Forms.DataGridViewRowPostPaintEventArgs e) {
 			System.Windows.Forms.DataGridView dg = sender as System.Windows.Forms.DataGridView;
 
-			string RowIndex = (e.RowIndex + 1).ToString();
+			string rowNumber = (e.RowIndex + 1).ToString();
 
 			System.Drawing.StringFormat strFormat = new System.Drawing.StringFormat();
 			strFormat.Alignment = System.Drawing.StringAlignment.Center;
 			strFormat.LineAlignment = System.Drawing.StringAlignment.Center;
 
-			System.Drawing.Size sz = System.Windows.Forms.TextRenderer.MeasureText(RowIndex, this.Font);
+			System.Drawing.Size sz = System.Windows.Forms.TextRenderer.MeasureText(rowNumber, this.Font);
 
 			#pragma warning disable RECS0108
 
@@ -138,7 +136,7 @@ namespace DbfViewer {
 					dg.RowHeadersWidth,
 					e.RowBounds.Height);
 
-			e.Graphics.DrawString(RowIndex, 
+			e.Graphics.DrawString(rowNumber, 
 				this.Font,
 				System.Drawing.SystemBrushes.ControlText,
 				r,
@@ -147,7 +145,7 @@ namespace DbfViewer {
 			strFormat.Dispose();
 		}
 
-		private void parameters_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e) {
+		private void PreviewForm_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e) {
 			// The file is closed here and not in Dispose, so a form that is disposed without being
 			// closed leaves the file open.
 			if ((localProcessor != null) && (localProcessor.HasHandle()))
@@ -187,7 +185,7 @@ namespace DbfViewer {
 			this.viewGrid.Size = new System.Drawing.Size(624, 416);
 			this.viewGrid.TabIndex = 3;
 			this.viewGrid.VirtualMode = true;
-			this.viewGrid.CellValueNeeded += new System.Windows.Forms.DataGridViewCellValueEventHandler(this.viewGridOnViewGridCellValueNeeded);
+			this.viewGrid.CellValueNeeded += new System.Windows.Forms.DataGridViewCellValueEventHandler(this.viewGrid_CellValueNeeded);
 			this.viewGrid.RowPostPaint += new System.Windows.Forms.DataGridViewRowPostPaintEventHandler(this.viewGrid_RowPostPaint);
 			// 
 			// containerStrip
@@ -230,7 +228,7 @@ namespace DbfViewer {
 			this.Controls.Add(this.viewGrid);
 			this.Name = "dbfPreview";
 			this.Text = "dbfPreview";
-			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.parameters_FormClosed);
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.PreviewForm_FormClosed);
 			((System.ComponentModel.ISupportInitialize)(this.viewGrid)).EndInit();
 			this.containerStrip.ResumeLayout(false);
 			this.ResumeLayout(false);
