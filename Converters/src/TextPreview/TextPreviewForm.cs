@@ -67,9 +67,9 @@ namespace TextPreview
                     // encodings the shown text can span more than a megabyte of the file.
                     if (fi.Length > 1024 * 1024)
                     {
-                        Char[] arr = new Char[1024 * 1024];
-                        int read = sr.Read(arr, 0, 1024 * 1024);
-                        this.txt.Text = new String(arr, 0, read);
+                        Char[] chars = new Char[1024 * 1024];
+                        int read = sr.Read(chars, 0, 1024 * 1024);
+                        this.txt.Text = new String(chars, 0, read);
                         this.fileInfo.Text = fi.Length.ToString() + " bytes (only first megabyte is shown)";
                     }
                     else
