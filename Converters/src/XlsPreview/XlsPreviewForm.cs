@@ -52,8 +52,7 @@ public class XlsPreviewForm : Form
       }
       for( var i = 0; i < this.workbook.SheetCount(); i++ )
       {
-        var s = this.workbook.GetSheet(i);
-        this.sheetsList.Items.Add(s.GetName());
+        this.sheetsList.Items.Add(this.workbook.GetSheet(i).GetName());
       }
       // Selecting index 0 raises SelectedIndexChanged, which loads the first sheet and sizes the
       // grid. With zero sheets this throws and the catch below resets the form.
@@ -85,8 +84,7 @@ public class XlsPreviewForm : Form
     }
     try
     {
-      var v = this.sheet.GetCellType(e.RowIndex, e.ColumnIndex);
-      switch( v )
+      switch( this.sheet.GetCellType(e.RowIndex, e.ColumnIndex) )
       {
         case CellType.type_number:
           if( this.sheet.IsDateCell(e.RowIndex, e.ColumnIndex) )
@@ -97,9 +95,9 @@ public class XlsPreviewForm : Form
             var hh = 0;
             var mm = 0;
             var ss = 0;
-            var exl = 0;
+            var msec = 0;
             this.workbook.DecodeDateTime(this.sheet.GetNumber(e.RowIndex, e.ColumnIndex), ref y, ref m, ref d, ref hh, ref mm, ref ss, 
-                      ref exl);
+                      ref msec);
             // The time part is shown only when some component is nonzero, so 5.3.2020 00:00:00
             // displays as "5.3.2020". Parts are not zero-padded: 9:05 shows as "9:5".
             if( (hh + mm + ss) > 0 )
@@ -113,17 +111,14 @@ public class XlsPreviewForm : Form
           }
           else
           {
-            var dt = this.sheet.GetNumber(e.RowIndex, e.ColumnIndex);
-            e.Value = dt.ToString();
+            e.Value = this.sheet.GetNumber(e.RowIndex, e.ColumnIndex).ToString();
           }
           break;
         case CellType.type_string:
-          var s = this.sheet.GetString(e.RowIndex, e.ColumnIndex);
-          e.Value = s;
+          e.Value = this.sheet.GetString(e.RowIndex, e.ColumnIndex);
           break;
         case CellType.type_boolean:
-          var b = this.sheet.GetBoolean(e.RowIndex, e.ColumnIndex);
-          e.Value = ( b ? "True" : "False" );
+          e.Value = ( this.sheet.GetBoolean(e.RowIndex, e.ColumnIndex) ? "True" : "False" );
           break;
       }
     }
@@ -166,13 +161,12 @@ public class XlsPreviewForm : Form
     var stringFormat = new System.Drawing.StringFormat();
     stringFormat.Alignment = System.Drawing.StringAlignment.Center;
     stringFormat.LineAlignment = System.Drawing.StringAlignment.Center;
-    var measureText = TextRenderer.MeasureText(text, this.Font);
-    if( dataGridView.RowHeadersWidth < measureText.Width + 40 )
+    var textSize = TextRenderer.MeasureText(text, this.Font);
+    if( dataGridView.RowHeadersWidth < textSize.Width + 40 )
     {
-      dataGridView.RowHeadersWidth = measureText.Width + 40;
+      dataGridView.RowHeadersWidth = textSize.Width + 40;
     }
-    var bounds = e.RowBounds;
-    var r = new System.Drawing.Rectangle(bounds.Left, e.RowBounds.Top, dataGridView.RowHeadersWidth, 
+    var r = new System.Drawing.Rectangle(e.RowBounds.Left, e.RowBounds.Top, dataGridView.RowHeadersWidth, 
                                          e.RowBounds.Height);
     e.Graphics.DrawString(text, this.Font, System.Drawing.SystemBrushes.ControlText, r, stringFormat);
   }
