@@ -31,11 +31,11 @@ namespace Converter {
 			return al;
 		}
 		public override bool OpenSource(BackgroundWorker oWorker) {
-			bool rv=false;
+			bool opened=false;
 			try {
 				inputTable=new DbfTable();
 				if(inputTable.HasHandle()) {
-					if(rv=inputTable.OpenFile(SourceFile)) {
+					if(opened=inputTable.OpenFile(SourceFile)) {
 						inputTable.ChangeDateFormat("asis");
 					}
 				}
@@ -43,10 +43,10 @@ namespace Converter {
 			catch(Exception) {
 
 			}
-			if(!rv) {
+			if(!opened) {
 				inputTable=null;
 			}
-			return rv;
+			return opened;
 		}
 		public override bool CloseSource() {
 			if(inputTable!=null) {
@@ -56,8 +56,8 @@ namespace Converter {
 			return true;
 		}
 		bool createOutput(BackgroundWorker oWorker) {
-			bool rv=false;
-			bool bWrRv=false;
+			bool created=false;
+			bool opened=false;
 
 			try {
 
@@ -67,7 +67,7 @@ namespace Converter {
 						if(!createOutputTable()) {
 							return false;
 						}
-						rv=true;
+						created=true;
 					}
 					catch(Exception e) {
 						MessageBox.Show(e.ToString());
@@ -77,17 +77,17 @@ namespace Converter {
 				outputTable=new DbfTable();
 				if(outputTable.HasHandle()) {
 					outputTable.Initialize(NumericHelpers.ContactCode,NumericHelpers.SupportEmail);
-					bWrRv=outputTable.OpenFile(OutputFile);
+					opened=outputTable.OpenFile(OutputFile);
 				}
-				if(!bWrRv) {
+				if(!opened) {
 					outputTable=null;
-					return bWrRv;
+					return opened;
 				}
 				outputTable.ChangeDateFormat("asis");
 			
 				// Header bytes are copied only when this run created the file; byte 0 is kept only
 				// when the output type is Auto.
-				if(rv) {
+				if(created) {
 					if(SharedState.Options.outputType==0) {
 						outputTable.SetByteAt(0,inputTable.GetByteAt(0));
 					}
@@ -98,10 +98,10 @@ namespace Converter {
 			catch(Exception e) {
 				return false;
 			}
-			return bWrRv;
+			return opened;
 		}
 		bool createOutputTable() {
-			bool rv=false;
+			bool created=false;
 			DbfTable dbfout=new DbfTable();
 			int nTypeOut=SharedState.Options.outputType;
 			if(nTypeOut>0) {
@@ -124,16 +124,16 @@ namespace Converter {
 
 			for(int i=0;i<inputTable.GetFieldCount();i++) {
 				string sFieldName=inputTable.GetFieldName(i);
-				int ix;
+				int mappedIndex;
 				// With a field mapping in place, fields absent from fieldIndexes are dropped and
 				// the rest take the mapped name.
 				if(RecordRows.Count>0) {
-					ix=RecordRows.IndexOf(i);
+					mappedIndex=RecordRows.IndexOf(i);
 					//Deleted?
-					if(ix==-1) {
+					if(mappedIndex==-1) {
 						continue;
 					}
-					sFieldName=RecordValues[ix];
+					sFieldName=RecordValues[mappedIndex];
 				}
 				char cType=inputTable.GetFieldType(i);
 				int nLength=inputTable.GetFieldLength(i);
@@ -153,30 +153,30 @@ namespace Converter {
 					}
 				}
 
-				string[] s=null;
+				string[] match=null;
 				// Overrides look like "NAME=T(len.dec)", matched case-insensitively; only the
 				// first match applies, and an entry without "=" is ignored.
 				for(int j=0;j<SharedState.Options.fieldTypes.Count();j++) {
-					string[] sp=SharedState.Options.fieldTypes[j].Split('=');
-					if(sp.Length>1&&sFieldName.ToUpper()==sp[0].ToUpper()) {
-						s=sp;
+					string[] parts=SharedState.Options.fieldTypes[j].Split('=');
+					if(parts.Length>1&&sFieldName.ToUpper()==parts[0].ToUpper()) {
+						match=parts;
 						break;
 					}
 				}
-				if(s!=null) {
-					string[] so=s[1].Split('(');
+				if(match!=null) {
+					string[] typeParts=match[1].Split('(');
 					// The type is the first character after "=", so "N(10.2)" gives 'N'; an empty
 					// type text makes this throw.
-					cType=so[0][0];
-					if(so.Length>1) {
-						string[] ss=so[1].Split('.');
+					cType=typeParts[0][0];
+					if(typeParts.Length>1) {
+						string[] sizeParts=typeParts[1].Split('.');
 						int nLen=0;
 						int nDe=0;
-						if(ss.Length>0) {
-							int.TryParse(ss[0].Replace(")",""),out nLen);
+						if(sizeParts.Length>0) {
+							int.TryParse(sizeParts[0].Replace(")",""),out nLen);
 						}
-						if(ss.Length>1) {
-							int.TryParse(ss[1].Replace(")",""),out nDe);
+						if(sizeParts.Length>1) {
+							int.TryParse(sizeParts[1].Replace(")",""),out nDe);
 						}
 						// Length and decimals change only when the length parses above zero, so
 						// "N(x.2)" keeps the old size.
@@ -194,9 +194,9 @@ namespace Converter {
 					dbfout.AddFieldDef(sFieldName,cType,nLength);
 				}
 			}
-			rv=dbfout.CreateNewTable(OutputFile);
+			created=dbfout.CreateNewTable(OutputFile);
 			dbfout=null;
-			return rv;
+			return created;
 		}
 		bool closeOutput(BackgroundWorker oWorker) {
 			try {
@@ -230,37 +230,37 @@ namespace Converter {
 				return false;
 			}
 
-			int nPercentOld=0;
-			int nPercentNew=-1;			
+			int nPercent=0;
+			int nPercentPrev=-1;			
 			Encoding enc=SharedState.Options.GetEncoding(SharedState.Options.OutputEncoding);
 			outputTable.UseEncoding(enc);
-			int l=0;
+			int nRecord=0;
 			try {
-				for(l=0;l<inputTable.RecordCount();l++) {
-					// The check is l>maxRecords, so at most maxRecords+1 records are read.
-					if(l>InvalidIndex||IsCancelled) {
+				for(nRecord=0;nRecord<inputTable.RecordCount();nRecord++) {
+					// The check is nRecord>maxRecords, so at most maxRecords+1 records are read.
+					if(nRecord>InvalidIndex||IsCancelled) {
 						break;
 					}
 
 					// Percent
-					nPercentOld=(int)(((double)100)*l/inputTable.RecordCount());
-					if(nPercentNew!=nPercentOld) {
-						oWorker.ReportProgress(nPercentOld,new ProgressReport(ProgressKind.Step,nPercentOld,"",""));
-						nPercentNew=nPercentOld;
+					nPercent=(int)(((double)100)*nRecord/inputTable.RecordCount());
+					if(nPercentPrev!=nPercent) {
+						oWorker.ReportProgress(nPercent,new ProgressReport(ProgressKind.Step,nPercent,"",""));
+						nPercentPrev=nPercent;
 					}
 
-					inputTable.LoadRecord(l);
+					inputTable.LoadRecord(nRecord);
 					// Skipped deleted records still count toward progress but not convertedCount.
 					if(!SharedState.Options.skipDeleted||!inputTable.IsCurrentRecordDeleted()) {
 						for(int i=0;i<inputTable.GetFieldCount();i++) {
 							string sName=inputTable.GetFieldName(i);
 							if(RecordRows.Count>0) {
-								int ix=RecordRows.IndexOf(i);
+								int mappedIndex=RecordRows.IndexOf(i);
 								//Deleted?
-								if(ix==-1) {
+								if(mappedIndex==-1) {
 									continue;
 								}
-								sName=RecordValues[ix];
+								sName=RecordValues[mappedIndex];
 							}
 							char cType=inputTable.GetFieldType(i);
 							if(inputTable.IsMemo(i)) {
@@ -299,7 +299,7 @@ namespace Converter {
 
 						// Header overrides go in only when the last input record is written; a
 						// skipped last record or an early stop leaves them out.
-						if(l==inputTable.RecordCount()-1) {
+						if(nRecord==inputTable.RecordCount()-1) {
 							applyHeaderBytes();
 						}
 
@@ -310,7 +310,7 @@ namespace Converter {
 			catch(Exception e) {
 				// After a failure the output is still closed, but Finished is not reported.
 				IsCancelled=true;
-				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.RecordError,0,l.ToString(),""));
+				oWorker.ReportProgress(0,new ProgressReport(ProgressKind.RecordError,0,nRecord.ToString(),""));
 			}
 
 			if(!closeOutput(oWorker)) {
@@ -327,15 +327,15 @@ namespace Converter {
 		}
 		void applyHeaderBytes() {
 			for(int i=0;i<SharedState.Options.headerBytes.Count();i++) {
-				string[] s=SharedState.Options.headerBytes[i].Split('=');
-				if(s.Length>1) {
-					int n1=0;
-					int n2=0;
+				string[] parts=SharedState.Options.headerBytes[i].Split('=');
+				if(parts.Length>1) {
+					int offset=0;
+					int value=0;
 					// Both sides are hex, so "1D=03" sets byte 0x1D to 3; the value is cut to its
 					// low byte.
-					if(int.TryParse(s[0],System.Globalization.NumberStyles.HexNumber,null,out n1)&&
-						int.TryParse(s[1],System.Globalization.NumberStyles.HexNumber,null,out n2)) {
-						outputTable.SetByteAt(n1,(byte)n2);
+					if(int.TryParse(parts[0],System.Globalization.NumberStyles.HexNumber,null,out offset)&&
+						int.TryParse(parts[1],System.Globalization.NumberStyles.HexNumber,null,out value)) {
+						outputTable.SetByteAt(offset,(byte)value);
 					}
 				}
 			}
