@@ -125,7 +125,7 @@ namespace Converter {
 			for(int i=0;i<inputTable.GetFieldCount();i++) {
 				string sFieldName=inputTable.GetFieldName(i);
 				int mappedIndex;
-				// With a field mapping in place, fields absent from fieldIndexes are dropped and
+				// With a field mapping in place, fields absent from RecordRows are dropped and
 				// the rest take the mapped name.
 				if(RecordRows.Count>0) {
 					mappedIndex=RecordRows.IndexOf(i);
@@ -237,7 +237,7 @@ namespace Converter {
 			int nRecord=0;
 			try {
 				for(nRecord=0;nRecord<inputTable.RecordCount();nRecord++) {
-					// The check is nRecord>maxRecords, so at most maxRecords+1 records are read.
+					// The check is nRecord>InvalidIndex, so at most InvalidIndex+1 records are read.
 					if(nRecord>InvalidIndex||IsCancelled) {
 						break;
 					}
@@ -250,7 +250,7 @@ namespace Converter {
 					}
 
 					inputTable.LoadRecord(nRecord);
-					// Skipped deleted records still count toward progress but not convertedCount.
+					// Skipped deleted records still count toward progress but not RecordCount.
 					if(!SharedState.Options.skipDeleted||!inputTable.IsCurrentRecordDeleted()) {
 						for(int i=0;i<inputTable.GetFieldCount();i++) {
 							string sName=inputTable.GetFieldName(i);
@@ -285,7 +285,7 @@ namespace Converter {
 									nNumValue=inputTable.GetNumber(i);
 								}
 								else {
-									// Non-numeric fields also get a parsed number so putValue can
+									// Non-numeric fields also get a parsed number so SetTextAndNumber can
 									// fill numeric output columns.
 									TryParseNumber(sCharValue,out nNumValue);
 								}
