@@ -27,8 +27,7 @@ namespace Converter {
 			return "DBF to DBF Converter";
 		}
 		public override List<string> ListSourceItems(string sInputPath, bool bIncludeType) {
-			List<string> al=new List<string>();
-			return al;
+			return new List<string>();
 		}
 		public override bool OpenSource(BackgroundWorker oWorker) {
 			bool opened=false;
@@ -243,7 +242,7 @@ namespace Converter {
 					}
 
 					// Percent
-					nPercent=(int)(((double)100)*nRecord/inputTable.RecordCount());
+					nPercent=(int)(100.0*nRecord/inputTable.RecordCount());
 					if(nPercentPrev!=nPercent) {
 						oWorker.ReportProgress(nPercent,new ProgressReport(ProgressKind.Step,nPercent,"",""));
 						nPercentPrev=nPercent;
