@@ -34,11 +34,11 @@ namespace Views {
             UpdateState();
         }
         public override bool showDBFPreview(string s) {
-            string ls=Path.GetExtension(s).ToLower();
-            if(ls==".dbf") {
-                PreviewForm fm=new PreviewForm();
-                fm.LoadFile(s);
-                fm.Show();
+            string extension=Path.GetExtension(s).ToLower();
+            if(extension==".dbf") {
+                PreviewForm viewer=new PreviewForm();
+                viewer.LoadFile(s);
+                viewer.Show();
                 return true;
             }
             return false;
