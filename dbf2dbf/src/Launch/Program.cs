@@ -5,8 +5,8 @@ using Views;
 
 namespace Launch {
    /// <summary>
-   /// Console mode runs without a window; if startConsole fails, the tool falls back to the form
-   /// with progress display turned off.
+   /// Console mode runs without a window; if RunCommandLine fails, the tool falls back to the form
+   /// with CommandLineMode and AutoRun cleared.
    /// </summary>
    static class Program {
       [STAThread]
