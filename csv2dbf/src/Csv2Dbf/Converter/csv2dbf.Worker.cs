@@ -69,7 +69,7 @@ namespace Csv2Dbf.Converter
         /// </summary>
         private bool PrepareWriter(BackgroundWorker worker)
         {
-            var parsed = false;
+            var opened = false;
 
             try
             {
@@ -96,10 +96,10 @@ namespace Csv2Dbf.Converter
                 {
                     writer.Initialize(NumberUtils.NumericHelpers.ContactCode, NumberUtils.NumericHelpers.SupportEmail);
 
-                    parsed = writer.OpenFile(OutputFile);
+                    opened = writer.OpenFile(OutputFile);
                 }
 
-                if (!parsed)
+                if (!opened)
                 {
                     writer = null;
                 }
@@ -135,7 +135,7 @@ namespace Csv2Dbf.Converter
                 return false;
             }
 
-            return parsed;
+            return opened;
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Csv2Dbf.Converter
             var names = new string[2048];
             var types = new char[2048];
             int[] maxLen = new int[2048];
-            int[] inda = new int[2048];
+            int[] decimals = new int[2048];
             var maxId = 0;
 
             // Skips the first startRow lines before the names line.
@@ -181,11 +181,11 @@ namespace Csv2Dbf.Converter
             {
                 string name = "";
 
-                var uname = AddRecord(id, item);
+                var mappedName = AddRecord(id, item);
 
-                if (uname != null)
+                if (mappedName != null)
                 {
-                    name = uname;
+                    name = mappedName;
                 }
                 else if (Shared.SharedState.Options.firstLine && Char.IsLetter(item.FirstOrDefault()))
                 {
@@ -197,21 +197,21 @@ namespace Csv2Dbf.Converter
                     // Drops everything except letters, digits and underscore, then truncates. For
                     // example, "Total Amount" becomes "TotalAmount", and then "TotalAmoun" at 10
                     // characters.
-                    var pattern = new string (rgx.Replace(item, "").Take(maxNameLength).ToArray());
+                    var cleanName = new string (rgx.Replace(item, "").Take(maxNameLength).ToArray());
 
                     // A name that matches an earlier column is discarded, so the column falls back
                     // to FLD_nnnn.
                     for (var i = 0; i < id; i++)
                     {
-                        if (names[i] == pattern)
+                        if (names[i] == cleanName)
                         {
-                            pattern = null;
+                            cleanName = null;
                         }
                     }
 
-                    if (pattern != null)
+                    if (cleanName != null)
                     {
-                        name = pattern;
+                        name = cleanName;
                     }
                 }
 
@@ -289,12 +289,12 @@ namespace Csv2Dbf.Converter
                                 //  Check for date only
                                 if ((lenItem == 10 && Shared.SharedState.Options.dateType < 9) || (lenItem == 8 && Shared.SharedState.Options.dateType == 9))
                                 {
-                                    var fOnlyItem = item.Replace(".", "").Replace("-", "").Replace("/", "");
+                                    var digitsOnly = item.Replace(".", "").Replace("-", "").Replace("/", "");
 
                                     // Separators are stripped before the digit check. For example,
                                     // "25.12.2021" becomes "25122021", which is 8 digits, and the
                                     // day/month ranges are then tested by serverDateFormat.
-                                    isDate = fOnlyItem.Length == 8 && fOnlyItem.All(char.IsDigit) && this.serverDateFormat(item) != null;
+                                    isDate = digitsOnly.Length == 8 && digitsOnly.All(char.IsDigit) && this.serverDateFormat(item) != null;
                                 }
 
                                 if (isDate)
@@ -311,10 +311,10 @@ namespace Csv2Dbf.Converter
                                         types[idx] = 'n';
                                         // Key is the width needed and Value is the number of
                                         // decimals. Each is widened separately across rows.
-                                        var s = NumberUtils.NumericHelpers.GetPrecisionAndScale(dvalue);
+                                        var widthAndDecimals = NumberUtils.NumericHelpers.GetPrecisionAndScale(dvalue);
 
-                                        maxLen[idx] = Math.Max(maxLen[idx], s.Key);
-                                        inda[idx] = Math.Max(inda[idx], s.Value);
+                                        maxLen[idx] = Math.Max(maxLen[idx], widthAndDecimals.Key);
+                                        decimals[idx] = Math.Max(decimals[idx], widthAndDecimals.Value);
                                     }
                                     else
                                     {
@@ -360,11 +360,11 @@ namespace Csv2Dbf.Converter
                         maxLen[i] = 10;
                     }
 
-                    if (types[i] == 'N' && inda[i] > 0)
+                    if (types[i] == 'N' && decimals[i] > 0)
                     {
                         // Total width is the digits plus the point plus the decimals, capped at
                         // 20. For example, width 5 with 2 decimals becomes 8.
-                        maxLen[i] = Math.Min(20, maxLen[i] + 1 + inda[i]);
+                        maxLen[i] = Math.Min(20, maxLen[i] + 1 + decimals[i]);
                     }
                 }
 
@@ -373,29 +373,29 @@ namespace Csv2Dbf.Converter
                 {
                     for (var i = 0; i < Math.Min(Shared.SharedState.Options.columnTypes.Count(), maxId); i++)
                     {
-                        var t = Shared.SharedState.Options.columnTypes[i].Split('(');
+                        var typeParts = Shared.SharedState.Options.columnTypes[i].Split('(');
 
-                        if (t.Count() == 0 || t[0].Length == 0)
+                        if (typeParts.Count() == 0 || typeParts[0].Length == 0)
                         {
                             continue;
                         }
 
-                        types[i] = t[0][0];
+                        types[i] = typeParts[0][0];
 
-                        if (t.Count() > 1)
+                        if (typeParts.Count() > 1)
                         {
-                            var l = t[1].Split('.');
+                            var sizeParts = typeParts[1].Split('.');
 
                             int len = 0;
                             int dec = 0;
 
-                            if (l.Count() > 0) int.TryParse(l[0].Replace(")", ""), out len);
-                            if (l.Count() > 1) int.TryParse(l[1].Replace(")", ""), out dec);
+                            if (sizeParts.Count() > 0) int.TryParse(sizeParts[0].Replace(")", ""), out len);
+                            if (sizeParts.Count() > 1) int.TryParse(sizeParts[1].Replace(")", ""), out dec);
 
                             if (len > 0)
                             {
                                 maxLen[i] = len;
-                                inda[i] = dec;
+                                decimals[i] = dec;
                             }
                         }
                     }
@@ -405,15 +405,15 @@ namespace Csv2Dbf.Converter
                 // positional ones, so they win. Names that are not found are ignored.
                 for (var i = 0; i < Shared.SharedState.Options.fieldTypes.Count(); i++)
                 {
-                    var e = Shared.SharedState.Options.fieldTypes[i].Split('=');
+                    var parts = Shared.SharedState.Options.fieldTypes[i].Split('=');
 
-                    if (e.Count() > 1)
+                    if (parts.Count() > 1)
                     {
                         var j = 0;
 
                         for (; j < maxId; j++)
                         {
-                            if (names[j] == e[0])
+                            if (names[j] == parts[0])
                             {
                                 break;
                             }
@@ -422,24 +422,24 @@ namespace Csv2Dbf.Converter
                         if (j >= maxId)
                             continue;
 
-                        var t = e[1].Split('(');
+                        var typeParts = parts[1].Split('(');
 
-                        types[j] = t[0][0];
+                        types[j] = typeParts[0][0];
 
-                        if (t.Count() > 1)
+                        if (typeParts.Count() > 1)
                         {
-                            var l = t[1].Split('.');
+                            var sizeParts = typeParts[1].Split('.');
 
                             var len = 0;
                             var dec = 0;
 
-                            if (l.Count() > 0) int.TryParse(l[0].Replace(")", ""), out len);
-                            if (l.Count() > 1) int.TryParse(l[1].Replace(")", ""), out dec);
+                            if (sizeParts.Count() > 0) int.TryParse(sizeParts[0].Replace(")", ""), out len);
+                            if (sizeParts.Count() > 1) int.TryParse(sizeParts[1].Replace(")", ""), out dec);
 
                             if (len > 0)
                             {
                                 maxLen[j] = len;
-                                inda[j] = dec;
+                                decimals[j] = dec;
                             }
                         }
                     }
@@ -470,7 +470,7 @@ namespace Csv2Dbf.Converter
                         // Only N fields carry a decimal count.
                         if (types[i] == 'N')
                         {
-                            dbfWriter.AddFieldDef(names[i], types[i], maxLen[i], inda[i]);
+                            dbfWriter.AddFieldDef(names[i], types[i], maxLen[i], decimals[i]);
                         }
                         else
                         {
@@ -643,13 +643,13 @@ namespace Csv2Dbf.Converter
                     {
                         if (item != null)
                         {
-                            var isDoubleValue = 0.0;
+                            var numberValue = 0.0;
 
                             // When the item does not parse, the writer receives 0.0 alongside the
                             // text.
-                            TryParseNumber(item, out isDoubleValue);
+                            TryParseNumber(item, out numberValue);
 
-                            writer.SetTextAndNumber(fieldNo, this.formatValue(item, writer.GetFieldType(fieldNo)), isDoubleValue);
+                            writer.SetTextAndNumber(fieldNo, this.formatValue(item, writer.GetFieldType(fieldNo)), numberValue);
                         }
 
                         fieldNo++;
