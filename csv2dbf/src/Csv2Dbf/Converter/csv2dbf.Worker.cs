@@ -77,9 +77,7 @@ namespace Csv2Dbf.Converter
                 {
                     try
                     {
-                        var parsedResult = CreateTargetFile();
-
-                        if (!parsedResult)
+                        if (!CreateTargetFile())
                         {
                             return false;
                         }
