@@ -58,7 +58,7 @@ namespace Conversion
             bool success = false;
             try
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, SourceFile, ""));
+                w.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, SourceFile, ""));
 
                 odau = new DbfApi.DbfTable();
                 if (odau.HasHandle())
@@ -119,7 +119,7 @@ namespace Conversion
                 // Checked again because the create step may not have left a file behind.
                 if (File.Exists(OutputFile))
                 {
-                    w.ReportProgress(0, new ProgressReport((ProgressKind)2, 0, OutputFile, ""));
+                    w.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, OutputFile, ""));
                     try
                     {
                         if (!odao.OpenDatabase(OutputFile, null))
@@ -208,7 +208,7 @@ namespace Conversion
                         PendingFileAction = SharedState.Options.optsDoRecreateAccessTable;
                         if (PendingFileAction == ExistingFileAction.askType)
                         {
-                            w.ReportProgress(0, new ProgressReport((ProgressKind)19, 0, SourceFile, newTName));
+                            w.ReportProgress(0, new ProgressReport(ProgressKind.AskExistingTable, 0, SourceFile, newTName));
                             UserResponse.WaitOne();
                         }
                         
@@ -333,7 +333,7 @@ namespace Conversion
             {
                 return 1;
             }
-            w.ReportProgress(0, new ProgressReport((ProgressKind)5, 0, newTName, ""));
+            w.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, newTName, ""));
             return 0;
         }
         
@@ -435,7 +435,7 @@ namespace Conversion
             FileInfo fi = new FileInfo(SourceFile);
             long size = fi.Length;
             ProgressTotal = 100;
-            w.ReportProgress(0, new ProgressReport((ProgressKind)7, ProgressTotal, "", ""));
+            w.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
 
             Encoding enc = SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
             odau.UseEncoding(enc);
@@ -450,7 +450,7 @@ namespace Conversion
             
             if (!mdbOpenO(w))
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)5, 0, OutputFile, ""));
+                w.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
             
@@ -468,7 +468,7 @@ namespace Conversion
                 }
                 else if (m == 0)
                 {
-                    w.ReportProgress(0, new ProgressReport((ProgressKind)15, 0, newTName, ""));
+                    w.ReportProgress(0, new ProgressReport(ProgressKind.TableSkipped, 0, newTName, ""));
                     mdbCloseO(w);
                     return true;
                 }
@@ -487,7 +487,7 @@ namespace Conversion
                     int pr = (int) (100d * n / odau.RecordCount());
                     if (prev != pr)
                     {
-                        w.ReportProgress(pr, new ProgressReport((ProgressKind)8, pr, "", ""));
+                        w.ReportProgress(pr, new ProgressReport(ProgressKind.Step, pr, "", ""));
                         prev = pr;
                     }
                     
@@ -597,14 +597,14 @@ namespace Conversion
                 // Any exception ends the run; the record index n is reported so the failing record
                 // can be found.
                 IsCancelled = true;
-                w.ReportProgress(0, new ProgressReport((ProgressKind)17, 0, n.ToString(), ""));
+                w.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, n.ToString(), ""));
             }
                     
             mdbCloseO(w);
             
             if (!IsCancelled)
             {
-                w.ReportProgress(0, new ProgressReport((ProgressKind)10, 0, OutputFile, ""));
+                w.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
             }
             // True is returned even after an exception; failure is signaled through aan.
             return true;
