@@ -20,9 +20,9 @@ namespace Conversion
     /// </summary>
     public class Dbf2MdbWorker : ConverterBase
     {
-        Database.AccessDatabase odao = null;
-        DbfApi.DbfTable odau = null;
-        string newTName;
+        Database.AccessDatabase database = null;
+        DbfApi.DbfTable source = null;
+        string targetTable;
         
         public override string GetVersion()
         {
@@ -42,7 +42,7 @@ namespace Conversion
         /// <summary>
         /// Always returns an empty list; no files are gathered here.
         /// </summary>
-        public override List<string> ListSourceItems(string path, bool bl)
+        public override List<string> ListSourceItems(string path, bool includeSystem)
         {
             List<string> ls = new List<string>();
             
@@ -50,7 +50,7 @@ namespace Conversion
         }
 
         /// <summary>
-        /// Opens the source DBF at zx; odau is left null on any failure so later steps can tell
+        /// Opens the source DBF at zx; source is left null on any failure so later steps can tell
         /// nothing is open.
         /// </summary>
         public override bool OpenSource(BackgroundWorker w)
@@ -60,34 +60,34 @@ namespace Conversion
             {
                 w.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, SourceFile, ""));
 
-                odau = new DbfApi.DbfTable();
-                if (odau.HasHandle())
+                source = new DbfApi.DbfTable();
+                if (source.HasHandle())
                 {
                     // Assignment inside the condition: success records whether the open succeeded.
-                    if (success = odau.OpenFile(SourceFile))
+                    if (success = source.OpenFile(SourceFile))
                     {
-                        odau.ChangeDateFormat("asis");
+                        source.ChangeDateFormat("asis");
                     }
                 }
             }
             catch (Exception)
             {
             }
-            // Exceptions are swallowed above, so a failure always ends here with odau cleared.
+            // Exceptions are swallowed above, so a failure always ends here with source cleared.
             if (!success)
             {
-                odau = null;
+                source = null;
             }
             return success;
         }
         
         public override bool CloseSource()
         {
-            if (odau != null)
+            if (source != null)
             {
-                odau.CloseFile();
+                source.CloseFile();
             }
-            odau = null;
+            source = null;
             return true;
         }
  
@@ -95,18 +95,18 @@ namespace Conversion
         /// Creates the Access file when it is missing, then opens it; returns false on any failure
         /// so the caller reports the path.
         /// </summary>
-        private bool mdbOpenO(BackgroundWorker w)
+        private bool openDatabase(BackgroundWorker w)
         {
             try
             {
-                odao = new Database.AccessDatabase();
+                database = new Database.AccessDatabase();
                 if (!File.Exists(OutputFile))
                 {
                     try
                     {
-                        if (!odao.CreateDatabase(OutputFile))
+                        if (!database.CreateDatabase(OutputFile))
                         {
-                            odao = null;
+                            database = null;
                             return false;
                         }
                     }
@@ -122,9 +122,9 @@ namespace Conversion
                     w.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, OutputFile, ""));
                     try
                     {
-                        if (!odao.OpenDatabase(OutputFile, null))
+                        if (!database.OpenDatabase(OutputFile, null))
                         {
-                            odao = null;
+                            database = null;
                             return false;
                         }
                     }
@@ -146,33 +146,33 @@ namespace Conversion
         /// "Orders.1" becomes "Orders.2". A non-numeric extension parses as 0, so "a.b" becomes
         /// "a.1".
         /// </summary>
-        private string getNewTableName(string tname)
+        private string getNewTableName(string tableName)
         {
             bool collide;
             while (true)
             {
                 collide = false;
-                string name = Path.GetFileNameWithoutExtension(tname);
-                string ex = Path.GetExtension(tname);
-                if (ex.StartsWith("."))
+                string baseName = Path.GetFileNameWithoutExtension(tableName);
+                string suffix = Path.GetExtension(tableName);
+                if (suffix.StartsWith("."))
                 {
-                    ex = ex.Substring(1);
+                    suffix = suffix.Substring(1);
                 }
-                int n = 0;
-                int.TryParse(ex, out n);
-                n++;
-                ex = n.ToString();
-                tname = name + "." + ex;
+                int number = 0;
+                int.TryParse(suffix, out number);
+                number++;
+                suffix = number.ToString();
+                tableName = baseName + "." + suffix;
                 
                 // The table list is fetched again on each pass, so every candidate is checked
                 // against the current tables.
-                List<string> tnames = odao.GetTableNames();
-                using (List<string>.Enumerator ienumerator = tnames.GetEnumerator())
+                List<string> tableNames = database.GetTableNames();
+                using (List<string>.Enumerator enumerator = tableNames.GetEnumerator())
                 {
-                    while (ienumerator.MoveNext())
+                    while (enumerator.MoveNext())
                     {
-                        string tn = ienumerator.Current;
-                        if (tn == tname)
+                        string existing = enumerator.Current;
+                        if (existing == tableName)
                         {
                                 collide = true;
                                 break;
@@ -184,31 +184,31 @@ namespace Conversion
                     break;
                 }
             }
-            return tname;
+            return tableName;
         }
         
         /// <summary>
         /// Returns 1 to go on copying, 0 to skip this table, -1 when the existing-table action is
         /// still "ask" after waiting.
         /// </summary>
-        private int mdbNewTableO(BackgroundWorker w)
+        private int prepareTable(BackgroundWorker w)
         {
-            newTName = (CurrentTable != null) ? CurrentTable : Path.GetFileNameWithoutExtension(SourceFile);
-            var tnames = odao.GetTableNames();
-            bool use = true;
-            if (tnames.Count > 0)
+            targetTable = (CurrentTable != null) ? CurrentTable : Path.GetFileNameWithoutExtension(SourceFile);
+            var tableNames = database.GetTableNames();
+            bool mustCreate = true;
+            if (tableNames.Count > 0)
             {
-                for (int i = 0; i < tnames.Count; i++)
+                for (int i = 0; i < tableNames.Count; i++)
                 {
-                    string tname = tnames[i];
-                    if (tname == newTName)
+                    string existing = tableNames[i];
+                    if (existing == targetTable)
                     {
                         // The action is read from settings each time; for "ask", the UI is
                         // notified and this thread blocks on aag until an answer is stored in aai.
                         PendingFileAction = SharedState.Options.optsDoRecreateAccessTable;
                         if (PendingFileAction == ExistingFileAction.askType)
                         {
-                            w.ReportProgress(0, new ProgressReport(ProgressKind.AskExistingTable, 0, SourceFile, newTName));
+                            w.ReportProgress(0, new ProgressReport(ProgressKind.AskExistingTable, 0, SourceFile, targetTable));
                             UserResponse.WaitOne();
                         }
                         
@@ -218,13 +218,13 @@ namespace Conversion
                             // created again.
                             default:
                             {
-                                odao.DropTable(newTName);    
+                                database.DropTable(targetTable);    
                                 break;
                             }
                             case ExistingFileAction.useType:
                             {
                                 // Append: the existing table is kept and no CREATE is issued.
-                                use = false;    
+                                mustCreate = false;    
                                 break;
                             }
                             case ExistingFileAction.skipType:
@@ -233,7 +233,7 @@ namespace Conversion
                             }
                             case ExistingFileAction.uniqueType:
                             {
-                                newTName = getNewTableName(newTName);
+                                targetTable = getNewTableName(targetTable);
                                 break;
                             }
                             case ExistingFileAction.askType:
@@ -246,9 +246,9 @@ namespace Conversion
                     }
                 }
             }
-            if (use)
+            if (mustCreate)
             {
-                return mdbNTableO(w);
+                return createTable(w);
             }
             return 1;
         }
@@ -257,38 +257,38 @@ namespace Conversion
         /// Builds the column list "[name] type, ..." from the DBF fields and creates the table;
         /// returns 0 and reports the name if creation fails.
         /// </summary>
-        private int mdbNTableO(BackgroundWorker w)
+        private int createTable(BackgroundWorker w)
         {
-            string fs = "";
-            for (int j = 0; j < odau.GetFieldCount(); j++)
+            string columns = "";
+            for (int j = 0; j < source.GetFieldCount(); j++)
             {
-                string fname = odau.GetFieldName(j);
+                string fieldName = source.GetFieldName(j);
                 // When a field selection exists, only listed fields are kept and aap gives each
                 // its output name.
                 if (RecordRows.Count > 0)
                 {
-                    int r = RecordRows.IndexOf(j);
-                    if (r == -1)
+                    int position = RecordRows.IndexOf(j);
+                    if (position == -1)
                     {
                         continue;
                     }
-                    fname = RecordValues[r];
+                    fieldName = RecordValues[position];
                 }
                 
-                    string fs1 = "[" + fname + "] ";
-                    int fsize = odau.GetFieldLength(j);
-                    char ftype = odau.GetFieldType(j);
+                    string column = "[" + fieldName + "] ";
+                    int fieldSize = source.GetFieldLength(j);
+                    char fieldType = source.GetFieldType(j);
                     // In all-character mode, columns are sized for their text form: 17 for
                     // datetime, 10 for date, 5 for a mapped logical.
-                    if (SharedState.Options.allCharacter && !odau.IsMemo(j))
+                    if (SharedState.Options.allCharacter && !source.IsMemo(j))
                     {
-                        switch (ftype)
+                        switch (fieldType)
                         {
                             case 'T':
                             {
                                 if (SharedState.Options.dateType != 9)
                                 {
-                                    fsize = 17;
+                                    fieldSize = 17;
                                 }
                                 break;
                             }
@@ -296,7 +296,7 @@ namespace Conversion
                             {
                                 if (SharedState.Options.logical > 0)
                                 {
-                                    fsize = 5;
+                                    fieldSize = 5;
                                 }
                                 break;
                             }
@@ -304,44 +304,44 @@ namespace Conversion
                             {
                                 if (SharedState.Options.dateType != 9)
                                 {
-                                    fsize = 10;
+                                    fieldSize = 10;
                                 }
                                 break;
                             }
                         }
-                        fs1 += odao.GetFieldTypeName('C', fsize, odau.GetFieldDecimal(j));
+                        column += database.GetFieldTypeName('C', fieldSize, source.GetFieldDecimal(j));
                     }
                     else
                     {
                         // A mapped logical is stored as 5 characters, enough for "False".
-                        if (ftype == 'L' && SharedState.Options.logical > 0)
+                        if (fieldType == 'L' && SharedState.Options.logical > 0)
                         {
-                            ftype = 'C';
-                            fsize = 5;
+                            fieldType = 'C';
+                            fieldSize = 5;
                         }
-                        fs1 += odao.GetFieldTypeName(ftype, fsize, odau.GetFieldDecimal(j));
+                        column += database.GetFieldTypeName(fieldType, fieldSize, source.GetFieldDecimal(j));
                     }
                 
-                if (fs.Length > 0)
+                if (columns.Length > 0)
                 {
-                    fs += ", ";
+                    columns += ", ";
                 }
-                fs += fs1;
+                columns += column;
             }
             
-            if (odao.CreateTable(newTName, fs))
+            if (database.CreateTable(targetTable, columns))
             {
                 return 1;
             }
-            w.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, newTName, ""));
+            w.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, targetTable, ""));
             return 0;
         }
         
-        private bool mdbCloseO(BackgroundWorker w)
+        private bool closeDatabase(BackgroundWorker w)
         {
             try
             {
-                odao = null;
+                database = null;
             }
             catch (Exception)
             {                
@@ -376,44 +376,44 @@ namespace Conversion
         /// Parses "yyyyMMdd" or "yyyyMMddHHmmss"; for example "20240131" gives year 2024, month 1,
         /// day 31, and the time parts stay 0.
         /// </summary>
-        private object makeDateTime(string line)
+        private object makeDateTime(string text)
         {
-            string ts = "", tst = "", tsm = "";
-            string ms = "0", mst = "0", msm = "0";
-            ts = line.Substring(6, 2);
-            tst = line.Substring(4, 2);
-            tsm = line.Substring(0, 4);
-            if (line.Length == 14)
+            string dayText = "", monthText = "", yearText = "";
+            string hourText = "0", minuteText = "0", secondText = "0";
+            dayText = text.Substring(6, 2);
+            monthText = text.Substring(4, 2);
+            yearText = text.Substring(0, 4);
+            if (text.Length == 14)
             {
-                ms = line.Substring(8, 2);
-                mst = line.Substring(10, 2);
-                msm = line.Substring(12, 2);
+                hourText = text.Substring(8, 2);
+                minuteText = text.Substring(10, 2);
+                secondText = text.Substring(12, 2);
             }
 
-            int code;
-            int.TryParse(ts, out code);
-            int code2;
-            int.TryParse(tst, out code2);
-            int code3;
-            int.TryParse(tsm, out code3);
-            int code4;
-            int.TryParse(ms, out code4);
-            int code5;
-            int.TryParse(mst, out code5);
-            int code6;
-            int.TryParse(msm, out code6);
+            int day;
+            int.TryParse(dayText, out day);
+            int month;
+            int.TryParse(monthText, out month);
+            int year;
+            int.TryParse(yearText, out year);
+            int hour;
+            int.TryParse(hourText, out hour);
+            int minute;
+            int.TryParse(minuteText, out minute);
+            int second;
+            int.TryParse(secondText, out second);
 
             // In all-character mode the value is formatted as text; otherwise an invalid date is
             // caught and yields null.
             if (SharedState.Options.allCharacter)
             {
-                return makeNull(FormatDateTime(code3, code2, code, code4, code5, code6));
+                return cleanText(FormatDateTime(year, month, day, hour, minute, second));
             }
             else
             {
                 try
                 {
-                    DateTime dt = new DateTime (code3, code2, code, code4, code5, code6);
+                    DateTime dt = new DateTime (year, month, day, hour, minute, second);
                     return dt;
                 }
                 catch
@@ -438,90 +438,90 @@ namespace Conversion
             w.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
 
             Encoding enc = SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
-            odau.UseEncoding(enc);
+            source.UseEncoding(enc);
             
             // Field mapping is rebuilt from the DBF field names for every table.
             RecordRows.Clear();
             RecordValues.Clear();
-            for (int i = 0; i < odau.GetFieldCount(); i++)
+            for (int i = 0; i < source.GetFieldCount(); i++)
             {
-                AddRecord(i, odau.GetFieldName(i));
+                AddRecord(i, source.GetFieldName(i));
             }
             
-            if (!mdbOpenO(w))
+            if (!openDatabase(w))
             {
                 w.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
                 return false;
             }
             
-            int prev = -1;
-            int n = 0;
+            int lastPercent = -1;
+            int index = 0;
             try
             {
-                int m = mdbNewTableO(w);
-                if (m == -1)
+                int prepared = prepareTable(w);
+                if (prepared == -1)
                 {
                     // Setting aan stops the whole run, not just this table.
                     IsCancelled = true;
-                    mdbCloseO(w);
+                    closeDatabase(w);
                     return false;
                 }
-                else if (m == 0)
+                else if (prepared == 0)
                 {
-                    w.ReportProgress(0, new ProgressReport(ProgressKind.TableSkipped, 0, newTName, ""));
-                    mdbCloseO(w);
+                    w.ReportProgress(0, new ProgressReport(ProgressKind.TableSkipped, 0, targetTable, ""));
+                    closeDatabase(w);
                     return true;
                 }
                 
-                n = 0;
-                while (n < odau.RecordCount())
+                index = 0;
+                while (index < source.RecordCount())
                 {
                     // Stops after record index aam or when aan is set, so up to aam+1 records are
                     // read.
-                    if (n > InvalidIndex || IsCancelled)
+                    if (index > InvalidIndex || IsCancelled)
                     {
                         break;
                     }
                     // Progress is reported only when the whole percent changes, which keeps UI
                     // messages at no more than 101.
-                    int pr = (int) (100d * n / odau.RecordCount());
-                    if (prev != pr)
+                    int percent = (int) (100d * index / source.RecordCount());
+                    if (lastPercent != percent)
                     {
-                        w.ReportProgress(pr, new ProgressReport(ProgressKind.Step, pr, "", ""));
-                        prev = pr;
+                        w.ReportProgress(percent, new ProgressReport(ProgressKind.Step, percent, "", ""));
+                        lastPercent = percent;
                     }
                     
-                    odau.LoadRecord(n);
+                    source.LoadRecord(index);
 
                     // With mg set, records for which ct() is true are skipped.
-                    if (!SharedState.Options.skipDeleted || !odau.IsCurrentRecordDeleted())
+                    if (!SharedState.Options.skipDeleted || !source.IsCurrentRecordDeleted())
                     {
                         var fields = new List<string>();
                         var values = new List<Object>();
                         
-                        for (int i = 0; i < odau.GetFieldCount(); i++)
+                        for (int i = 0; i < source.GetFieldCount(); i++)
                         {
-                            int res1 = 0;
+                            int valueIndex = 0;
                             if (RecordRows.Count > 0)
                             {
-                                res1 = RecordRows.IndexOf(i);
-                                if (res1 == -1)
+                                valueIndex = RecordRows.IndexOf(i);
+                                if (valueIndex == -1)
                                 {
                                     continue;
                                 }
                             }
                             else
                             {
-                                res1 = i;
+                                valueIndex = i;
                             }
                             
-                            string fieldStr = odau.GetText(i);
+                            string fieldStr = source.GetText(i);
                             if (fieldStr != null)
                             {
-                                Object vsql = null;
+                                Object value = null;
                                 
                                 int len = fieldStr.Length;
-                                switch (odau.GetFieldType(i))
+                                switch (source.GetFieldType(i))
                                 {
                                     case 'T':
                                     {
@@ -529,7 +529,7 @@ namespace Conversion
                                         // blank or malformed dates become null and are omitted.
                                         if (len == 14 && fieldStr.All (char.IsDigit))
                                         {
-                                            vsql = makeDateTime(fieldStr);
+                                            value = makeDateTime(fieldStr);
                                         }
                                         break;
                                     }
@@ -537,14 +537,14 @@ namespace Conversion
                                     {
                                         // A value starting with T, Y or 1 is true; anything else
                                         // is false.
-                                        bool tf = ("TY1".IndexOf(fieldStr[0]) != -1);
+                                        bool isTrue = ("TY1".IndexOf(fieldStr[0]) != -1);
                                         if (SharedState.Options.logical > 0 || SharedState.Options.allCharacter)
                                         {
-                                            vsql = makeNull(SharedState.Options.FormatLogical(tf));
+                                            value = cleanText(SharedState.Options.FormatLogical(isTrue));
                                         }
                                         else
                                         {
-                                            vsql = tf;
+                                            value = isTrue;
                                         }
                                         break;
                                     }
@@ -552,55 +552,55 @@ namespace Conversion
                                     {
                                         if (len == 8 && fieldStr.All (char.IsDigit))
                                         {
-                                            vsql = makeDateTime(fieldStr);
+                                            value = makeDateTime(fieldStr);
                                         }
                                         break;
                                     }
                                     default:
                                     {
-                                        if (odau.IsNumeric(i))
+                                        if (source.IsNumeric(i))
                                         {
                                             if (SharedState.Options.allCharacter)
                                             {
-                                                vsql = makeNull(fieldStr);
+                                                value = cleanText(fieldStr);
                                             }
                                             else
                                             {
-                                                vsql = odau.GetNumber(i);
+                                                value = source.GetNumber(i);
                                             }
                                         }
                                         else
                                         {
-                                            vsql = makeNull(fieldStr);
+                                            value = cleanText(fieldStr);
                                         }
                                         break;
                                     }
                                 }
-                                if (vsql != null)
+                                if (value != null)
                                 {
-                                    fields.Add(RecordValues[res1]);
-                                    values.Add(vsql);
+                                    fields.Add(RecordValues[valueIndex]);
+                                    values.Add(value);
                                 }
                             }
                         }
                         
                         // A record whose values are all null is still inserted with an empty field
                         // list.
-                        odao.InsertRow (newTName, fields, values);
+                        database.InsertRow (targetTable, fields, values);
                         RecordCount++;
                     }
-                    n++;
+                    index++;
                 }
             }
             catch (Exception)
             {
-                // Any exception ends the run; the record index n is reported so the failing record
+                // Any exception ends the run; the record index is reported so the failing record
                 // can be found.
                 IsCancelled = true;
-                w.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, n.ToString(), ""));
+                w.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, index.ToString(), ""));
             }
                     
-            mdbCloseO(w);
+            closeDatabase(w);
             
             if (!IsCancelled)
             {
@@ -610,11 +610,11 @@ namespace Conversion
             return true;
         }
 
-        private string makeNull(string line)
+        private string cleanText(string text)
         {
-              line = SharedState.Options.ConvertText(line);
-              line = SharedState.Options.CleanText(line);
-            return line;
+              text = SharedState.Options.ConvertText(text);
+              text = SharedState.Options.CleanText(text);
+            return text;
         }
     }
 }
