@@ -44,9 +44,7 @@ namespace Conversion
         /// </summary>
         public override List<string> ListSourceItems(string path, bool includeSystem)
         {
-            List<string> ls = new List<string>();
-            
-            return ls;
+            return new List<string>();
         }
 
         /// <summary>
@@ -413,8 +411,7 @@ namespace Conversion
             {
                 try
                 {
-                    DateTime dt = new DateTime (year, month, day, hour, minute, second);
-                    return dt;
+                    return new DateTime (year, month, day, hour, minute, second);
                 }
                 catch
                 {
