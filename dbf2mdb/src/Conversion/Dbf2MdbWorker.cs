@@ -48,7 +48,7 @@ namespace Conversion
         }
 
         /// <summary>
-        /// Opens the source DBF at zx; source is left null on any failure so later steps can tell
+        /// Opens the source DBF at SourceFile; source is left null on any failure so later steps can tell
         /// nothing is open.
         /// </summary>
         public override bool OpenSource(BackgroundWorker w)
@@ -202,7 +202,7 @@ namespace Conversion
                     if (existing == targetTable)
                     {
                         // The action is read from settings each time; for "ask", the UI is
-                        // notified and this thread blocks on aag until an answer is stored in aai.
+                        // notified and this thread blocks on UserResponse until an answer is stored in PendingFileAction.
                         PendingFileAction = SharedState.Options.optsDoRecreateAccessTable;
                         if (PendingFileAction == ExistingFileAction.askType)
                         {
@@ -261,7 +261,7 @@ namespace Conversion
             for (int j = 0; j < source.GetFieldCount(); j++)
             {
                 string fieldName = source.GetFieldName(j);
-                // When a field selection exists, only listed fields are kept and aap gives each
+                // When a field selection exists, only listed fields are kept and RecordValues gives each
                 // its output name.
                 if (RecordRows.Count > 0)
                 {
@@ -348,7 +348,7 @@ namespace Conversion
         }
  
         /// <summary>
-        /// Setting lr picks the extension: 0 gives .mdb, 1 gives .accdb, anything else keeps the
+        /// Setting outputType picks the extension: 0 gives .mdb, 1 gives .accdb, anything else keeps the
         /// path unchanged.
         /// </summary>
         public override string ResolveOutputPath(string path)
@@ -458,7 +458,7 @@ namespace Conversion
                 int prepared = prepareTable(w);
                 if (prepared == -1)
                 {
-                    // Setting aan stops the whole run, not just this table.
+                    // Setting IsCancelled stops the whole run, not just this table.
                     IsCancelled = true;
                     closeDatabase(w);
                     return false;
@@ -473,7 +473,7 @@ namespace Conversion
                 index = 0;
                 while (index < source.RecordCount())
                 {
-                    // Stops after record index aam or when aan is set, so up to aam+1 records are
+                    // Stops after record index InvalidIndex or when IsCancelled is set, so up to InvalidIndex+1 records are
                     // read.
                     if (index > InvalidIndex || IsCancelled)
                     {
@@ -490,7 +490,7 @@ namespace Conversion
                     
                     source.LoadRecord(index);
 
-                    // With mg set, records for which ct() is true are skipped.
+                    // With skipDeleted set, records for which IsCurrentRecordDeleted() is true are skipped.
                     if (!SharedState.Options.skipDeleted || !source.IsCurrentRecordDeleted())
                     {
                         var fields = new List<string>();
@@ -603,7 +603,7 @@ namespace Conversion
             {
                 w.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
             }
-            // True is returned even after an exception; failure is signaled through aan.
+            // True is returned even after an exception; failure is signaled through IsCancelled.
             return true;
         }
 
