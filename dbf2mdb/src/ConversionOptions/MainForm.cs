@@ -45,9 +45,9 @@ namespace ConversionOptions
             string ext = Path.GetExtension(path).ToLower();
             if (ext == ".dbf")
             {
-                PreviewForm t = new PreviewForm();
-                t.LoadFile(path);
-                t.Show();
+                PreviewForm preview = new PreviewForm();
+                preview.LoadFile(path);
+                preview.Show();
                 return true;
             }
             return false;
@@ -63,9 +63,9 @@ namespace ConversionOptions
             {
                 return false;
             }
-            AccessPreviewForm t = new AccessPreviewForm();
-            t.LoadFile(path);
-            t.Show();
+            AccessPreviewForm preview = new AccessPreviewForm();
+            preview.LoadFile(path);
+            preview.Show();
             return true;
         }
         
@@ -93,7 +93,7 @@ namespace ConversionOptions
             this.groupBox3.SuspendLayout();
             this.SuspendLayout();
             // 
-            // uf
+            // optionsPanel
             // 
             this.optionsPanel.Controls.Add(this.groupBox1);
             this.optionsPanel.Controls.Add(this.groupBox3);
