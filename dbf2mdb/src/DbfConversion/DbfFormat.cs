@@ -13,7 +13,7 @@ namespace DbfConversion
     {
         public DbfFormat()
         {
-            // lk and ll are set separately; the table action in Converter reads ll, which starts
+            // onDupFile and optsDoRecreateAccessTable are set separately; the table action in Converter reads optsDoRecreateAccessTable, which starts
             // as overwrite.
             onDupFile = ExistingFileAction.useType;
             optsDoRecreateAccessTable = ExistingFileAction.overwriteType;
