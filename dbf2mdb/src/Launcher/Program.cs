@@ -21,11 +21,11 @@ namespace Launcher
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            MainForm u = new MainForm();
+            MainForm form = new MainForm();
             if (SharedState.Options.CommandLineMode)
             {
-                // In batch mode, when wi() succeeds the message loop runs with no main window.
-                if (u.RunCommandLine())
+                // In batch mode, when RunCommandLine() succeeds the message loop runs with no main window.
+                if (form.RunCommandLine())
                 {
                     Application.Run();
                     return 0;
@@ -38,7 +38,7 @@ namespace Launcher
                     SharedState.Options.AutoRun = false;
                 }
             }
-            Application.Run(u);
+            Application.Run(form);
             return 0;
         }
     }
