@@ -36,21 +36,21 @@ namespace Converters.Properties
         internal static System.Drawing.Bitmap dbf2mdb {
             get {
                 // The cast throws if the resource is of another type; a missing name returns null.
-                object obj = ResourceCache.GetObject("dbf2mdb", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                object resource = ResourceCache.GetObject("dbf2mdb", resourceCulture);
+                return ((System.Drawing.Bitmap)(resource));
             }
         }
         
         internal static System.Drawing.Icon GetDbf2MdbIcon() {
             // The icon is fetched on every call.
-            object obj = ResourceCache.GetObject("dbf2mdbico", resourceCulture);
-            return ((System.Drawing.Icon)(obj));
+            object resource = ResourceCache.GetObject("dbf2mdbico", resourceCulture);
+            return ((System.Drawing.Icon)(resource));
         }
         
         internal static System.Drawing.Bitmap spinner {
             get {
-                object obj = ResourceCache.GetObject("spinner", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                object resource = ResourceCache.GetObject("spinner", resourceCulture);
+                return ((System.Drawing.Bitmap)(resource));
             }
         }
     }

@@ -46,23 +46,23 @@ namespace Converters.Properties
         {
             get
             {
-                object @object = Properties.Resources.ResourceManager.GetObject("mdb2dbf", Properties.Resources.resourceCulture);
-                return (Bitmap)@object;
+                object resource = Properties.Resources.ResourceManager.GetObject("mdb2dbf", Properties.Resources.resourceCulture);
+                return (Bitmap)resource;
             }
         }
 
         internal static Icon Mdb2DbfIcon()
         {
-            object @object = Properties.Resources.ResourceManager.GetObject("mdb2dbfico", Properties.Resources.resourceCulture);
-            return (Icon)@object;
+            object resource = Properties.Resources.ResourceManager.GetObject("mdb2dbfico", Properties.Resources.resourceCulture);
+            return (Icon)resource;
         }
 
         internal static Bitmap spinner
         {
             get
             {
-                object @object = Properties.Resources.ResourceManager.GetObject("spinner", Properties.Resources.resourceCulture);
-                return (Bitmap)@object;
+                object resource = Properties.Resources.ResourceManager.GetObject("spinner", Properties.Resources.resourceCulture);
+                return (Bitmap)resource;
             }
         }
     }
