@@ -16,7 +16,7 @@ namespace Launcher
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(defaultValue: false);
             MainUi.MainForm form = new MainUi.MainForm();
-            // With ns set, a run with no window is tried first; if wi fails, ns and nr are cleared
+            // With CommandLineMode set, a run with no window is tried first; if RunCommandLine fails, CommandLineMode and AutoRun are cleared
             // and the normal window opens.
             if (Shared.SharedState.Options.CommandLineMode)
             {

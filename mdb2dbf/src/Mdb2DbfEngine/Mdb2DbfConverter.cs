@@ -53,7 +53,7 @@ namespace Mdb2DbfEngine
         {
             try
             {
-                // The result is thrown away; the call only throws if zx is not a valid path, which
+                // The result is thrown away; the call only throws if SourceFile is not a valid path, which
                 // the outer catch turns into false.
                 Path.GetExtension(SourceFile).ToLower();
                 reader = new Database.AccessDatabase();
@@ -207,7 +207,7 @@ namespace Mdb2DbfEngine
             writer.UseEncoding(encoding);
             RecordCount = 0;
             DataTable table = reader.LoadTable(CurrentTable);
-            // The row limit is the smaller of the table's row count and aam.
+            // The row limit is the smaller of the table's row count and InvalidIndex.
             uint limit = Math.Min((uint)table.Rows.Count, InvalidIndex);
             int index = 0;
             int column;
@@ -219,7 +219,7 @@ namespace Mdb2DbfEngine
             int fieldIndex;
             foreach (DataRow row in table.Rows)
             {
-                // The test is index > limit, so one row past the limit can still be written; aan
+                // The test is index > limit, so one row past the limit can still be written; IsCancelled
                 // stops the loop at the next row.
                 if (IsCancelled || index > limit)
                 {
@@ -235,7 +235,7 @@ namespace Mdb2DbfEngine
                 }
                 writer.ClearCurrentRecord();
                 // Columns are matched to fields by position, so the reader must return them in the
-                // same order as acq.
+                // same order as fields.
                 for (column = 0; column < Enumerable.Count(row.ItemArray); column++)
                 {
                     fieldName = fields[column].Caption;
@@ -275,7 +275,7 @@ namespace Mdb2DbfEngine
                     else
                     {
                         text = value.ToString();
-                        // Other values are parsed for a number by acg; a failed parse should leave
+                        // Other values are parsed for a number by TryParseNumber; a failed parse should leave
                         // number at 0.
                         TryParseNumber(text, out number);
                     }
@@ -351,7 +351,7 @@ namespace Mdb2DbfEngine
             {
                 if (fields[i].Type == 'Y' || fields[i].Type == 'B')
                 {
-                    // When lr is not 4 (Visual FoxPro in the list), Y and B become N(20) with at
+                    // When outputType is not 4 (Visual FoxPro in the list), Y and B become N(20) with at
                     // most 15 decimals.
                     if (SharedState.Options.outputType != 4)
                     {
@@ -378,7 +378,7 @@ namespace Mdb2DbfEngine
                     fields[i].Type = 'C';
                     fields[i].Length = 10;
                 }
-                // With mt set (all fields Character) or with no type, every field becomes C with
+                // With allCharacter set (all fields Character) or with no type, every field becomes C with
                 // no decimals.
                 if (fields[i].Type == 0 || SharedState.Options.allCharacter)
                 {
@@ -431,7 +431,7 @@ namespace Mdb2DbfEngine
                     }
                 }
             }
-            // Named overrides "name=N(12.2)" match ro exactly; unknown names and entries with no
+            // Named overrides "name=N(12.2)" match Name exactly; unknown names and entries with no
             // '=' are skipped.
             for (int i = 0; i < Enumerable.Count(SharedState.Options.fieldTypes); i++)
             {

@@ -25,7 +25,7 @@ namespace TextPreview
         {
             InitializeComponent();
             wordWrapCheckBox.Checked = textBox.WordWrap;
-            // The encoding list is filled before the saved index is read, so ShowFile can select
+            // The encoding list is filled before the saved index is read, so SetFile can select
             // an entry that exists.
             Shared.SharedState.Options.FillEncodings(encodingsComboBox);
             EncodingIndex = Shared.SharedState.Options.InputEncoding;
