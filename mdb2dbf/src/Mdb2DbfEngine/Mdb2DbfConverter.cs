@@ -215,7 +215,7 @@ namespace Mdb2DbfEngine
             double number;
             string text;
             object value;
-            bool flag;
+            bool isTrue;
             int fieldIndex;
             foreach (DataRow row in table.Rows)
             {
@@ -256,9 +256,9 @@ namespace Mdb2DbfEngine
                     }
                     else if (value is bool)
                     {
-                        flag = (bool)value;
-                        text = SharedState.Options.FormatLogical(flag);
-                        if (flag)
+                        isTrue = (bool)value;
+                        text = SharedState.Options.FormatLogical(isTrue);
+                        if (isTrue)
                         {
                             // False leaves number at 0.0, so logicals also go out as 1 or 0.
                             number = 1.0;
