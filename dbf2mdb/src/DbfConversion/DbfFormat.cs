@@ -25,9 +25,9 @@ namespace DbfConversion
             InputEncoding = 1251;
         }
         
-        public override string BuildArguments(string lang)
+        public override string BuildArguments(string input)
         {
-            return ComposeArguments(lang, "DBF2MDB", 1, 2, 2, 2);
+            return ComposeArguments(input, "DBF2MDB", 1, 2, 2, 2);
         }
 
         public override List<string> GetSwitches()
