@@ -13,7 +13,7 @@ namespace DbfConversion
     {
         public DbfFormat()
         {
-            // lk and ll are set separately; the table action in Converter reads ll, which starts
+            // onDupFile and optsDoRecreateAccessTable are set separately; the table action in Converter reads optsDoRecreateAccessTable, which starts
             // as overwrite.
             onDupFile = ExistingFileAction.useType;
             optsDoRecreateAccessTable = ExistingFileAction.overwriteType;
@@ -25,9 +25,9 @@ namespace DbfConversion
             InputEncoding = 1251;
         }
         
-        public override string BuildArguments(string lang)
+        public override string BuildArguments(string input)
         {
-            return ComposeArguments(lang, "DBF2MDB", 1, 2, 2, 2);
+            return ComposeArguments(input, "DBF2MDB", 1, 2, 2, 2);
         }
 
         public override List<string> GetSwitches()
