@@ -47,14 +47,14 @@ namespace Dbf2Sql
 
 		public override bool OpenSource(BackgroundWorker worker)
 		{
-			bool flag = false;
+			bool opened = false;
 			try
 			{
 				reader = new DbfTable();
 				if (reader.HasHandle())
 				{
-					flag = reader.OpenFile(SourceFile);
-					if (flag)
+					opened = reader.OpenFile(SourceFile);
+					if (opened)
 					{
 						reader.ChangeDateFormat("asis");
 					}
@@ -63,11 +63,11 @@ namespace Dbf2Sql
 			catch (Exception)
 			{
 			}
-			if (!flag)
+			if (!opened)
 			{
 				reader = null;
 			}
-			return flag;
+			return opened;
 		}
 
 		public override bool CloseSource()
@@ -102,18 +102,18 @@ namespace Dbf2Sql
 		private void NextOutputFileName()
 		{
 			string extension = Path.GetExtension(OutputFile);
-			string text = Path.GetFileNameWithoutExtension(OutputFile);
-			string s = Path.GetExtension(text);
-			text = int.TryParse(s.TrimStart('.'), out _) ? Path.GetFileNameWithoutExtension(text) : text;
-			if (s.StartsWith("."))
+			string baseName = Path.GetFileNameWithoutExtension(OutputFile);
+			string suffix = Path.GetExtension(baseName);
+			baseName = int.TryParse(suffix.TrimStart('.'), out _) ? Path.GetFileNameWithoutExtension(baseName) : baseName;
+			if (suffix.StartsWith("."))
 			{
-				s = s.Substring(1);
+				suffix = suffix.Substring(1);
 			}
 			int result = 0;
-			int.TryParse(s, out result);
+			int.TryParse(suffix, out result);
 			result++;
-			s = result.ToString();
-			string path = text + "." + s + extension;
+			suffix = result.ToString();
+			string path = baseName + "." + suffix + extension;
 			string directoryName = Path.GetDirectoryName(OutputFile);
 			OutputFile = Path.Combine(directoryName, path);
 		}
@@ -158,88 +158,88 @@ namespace Dbf2Sql
 				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
 				return false;
 			}
-			int num = 0;
-			int num2 = -1;
-			int num3 = 0;
-			string text = Path.GetFileNameWithoutExtension(SourceFile).Replace(" ", "_");
-			text = QuoteIdentifier(text);
+			int percent = 0;
+			int lastPercent = -1;
+			int recordIndex = 0;
+			string tableName = Path.GetFileNameWithoutExtension(SourceFile).Replace(" ", "_");
+			tableName = QuoteIdentifier(tableName);
 			try
 			{
 				ConfigureDateFormat();
 				writer.Write("-- source file --" + Environment.NewLine + "-- {0}" + Environment.NewLine + Environment.NewLine, SourceFile);
 				if (SharedState.Options.header)
 				{
-					string text2 = "";
-					string text3 = ((SharedState.Options.outputType == 5) ? "" : "IF EXISTS ");
-					string text4 = ((SharedState.Options.outputType == 5) ? "" : "IF NOT EXISTS ");
+					string createSql = "";
+					string ifExists = ((SharedState.Options.outputType == 5) ? "" : "IF EXISTS ");
+					string ifNotExists = ((SharedState.Options.outputType == 5) ? "" : "IF NOT EXISTS ");
 					if (SharedState.Options.drop)
 					{
-						text2 = text2 + "DROP TABLE " + text3 + text + ";" + Environment.NewLine;
+						createSql = createSql + "DROP TABLE " + ifExists + tableName + ";" + Environment.NewLine;
 					}
-					text2 = text2 + "CREATE TABLE " + text4 + text + " (" + Environment.NewLine;
-					bool flag = false;
+					createSql = createSql + "CREATE TABLE " + ifNotExists + tableName + " (" + Environment.NewLine;
+					bool columnWritten = false;
 					for (int j = 0; j < reader.GetFieldCount(); j++)
 					{
-						string text5 = reader.GetFieldName(j);
-						string text6 = null;
+						string columnName = reader.GetFieldName(j);
+						string mappedName = null;
 						string sqlType = null;
 						if (RecordRows.Count > 0)
 						{
-							int num4 = ReadMapping(text5, out text6, out sqlType);
-							if (num4 == -1)
+							int mapping = ReadMapping(columnName, out mappedName, out sqlType);
+							if (mapping == -1)
 							{
 								continue;
 							}
-							if (num4 > 0 && text6 != null && text6.Length > 0)
+							if (mapping > 0 && mappedName != null && mappedName.Length > 0)
 							{
-								text5 = text6;
+								columnName = mappedName;
 							}
 						}
-						if (flag)
+						if (columnWritten)
 						{
-							text2 = text2 + "," + Environment.NewLine;
+							createSql = createSql + "," + Environment.NewLine;
 						}
-						flag = true;
-						text5 = QuoteIdentifier(text5);
-						char c = reader.GetFieldType(j);
-						text2 = text2 + "\t" + text5 + "\t" + ((sqlType != null) ? sqlType : GetSqlType(j));
-						if (SharedState.Options.outputType != 4 && sqlType == null && ((c == 'N' || c == 'F') && reader.GetFieldDecimal(j) > 0))
+						columnWritten = true;
+						columnName = QuoteIdentifier(columnName);
+						char fieldType = reader.GetFieldType(j);
+						createSql = createSql + "\t" + columnName + "\t" + ((sqlType != null) ? sqlType : GetSqlType(j));
+						if (SharedState.Options.outputType != 4 && sqlType == null && ((fieldType == 'N' || fieldType == 'F') && reader.GetFieldDecimal(j) > 0))
 						{
-							text2 += $"({reader.GetFieldLength(j)},{reader.GetFieldDecimal(j)})";
+							createSql += $"({reader.GetFieldLength(j)},{reader.GetFieldDecimal(j)})";
 						}
-						else if ((c == 'N' || c == 'F' || c == 'C') && SharedState.Options.outputType != 4 && sqlType == null)
+						else if ((fieldType == 'N' || fieldType == 'F' || fieldType == 'C') && SharedState.Options.outputType != 4 && sqlType == null)
 						{
-							text2 += $"({reader.GetFieldLength(j)})";
+							createSql += $"({reader.GetFieldLength(j)})";
 						}
 					}
 					if (SharedState.Options.delmark)
 					{
-						if (flag)
+						if (columnWritten)
 						{
-							text2 = text2 + "," + Environment.NewLine;
+							createSql = createSql + "," + Environment.NewLine;
 						}
-						text2 = text2 + "\t" + QuoteIdentifier("deletionMark") + "\t" + DeletionMarkType() + "\t";
+						createSql = createSql + "\t" + QuoteIdentifier("deletionMark") + "\t" + DeletionMarkType() + "\t";
 					}
-					text2 = text2 + Environment.NewLine + "\t);" + Environment.NewLine + Environment.NewLine;
-					writer.Write(text2);
+					createSql = createSql + Environment.NewLine + "\t);" + Environment.NewLine + Environment.NewLine;
+					writer.Write(createSql);
 				}
 				if (SharedState.Options.deleteFrom)
 				{
-					writer.Write("DELETE FROM " + text + ";" + Environment.NewLine);
+					writer.Write("DELETE FROM " + tableName + ";" + Environment.NewLine);
 				}
 				if (SharedState.Options.body)
 				{
-					for (num3 = 0; num3 < reader.RecordCount(); num3++)
+					for (recordIndex = 0; recordIndex < reader.RecordCount(); recordIndex++)
 					{
-						if (num3 > (long)InvalidIndex || IsCancelled)
+						if (recordIndex > (long)InvalidIndex || IsCancelled)
 						{
 							break;
 						}
-						num = (int)(100.0 * num3 / reader.RecordCount());
-						if (num2 != num)
+						percent = (int)(100.0 * recordIndex / reader.RecordCount());
+						if (lastPercent != percent)
 						{
-							worker.ReportProgress(num, new ProgressReport(ProgressKind.Step, num, "", ""));
-							num2 = num;
+							worker.ReportProgress(percent, new ProgressReport(ProgressKind.Step, percent, "", ""));
+							lastPercent = percent;
 						}
 						if (SharedState.Options.maxfilesize > 0 && writer.BaseStream.Length > SharedState.Options.maxfilesize)
 						{
@@ -254,109 +254,109 @@ namespace Dbf2Sql
 								return false;
 							}
 						}
-						reader.LoadRecord(num3);
+						reader.LoadRecord(recordIndex);
 						if (SharedState.Options.skipDeleted && reader.IsCurrentRecordDeleted())
 						{
 							continue;
 						}
-						string text7 = "";
-						text7 = text7 + "INSERT INTO " + text + " ";
+						string insertSql = "";
+						insertSql = insertSql + "INSERT INTO " + tableName + " ";
 						if (SharedState.Options.names)
 						{
-							text7 += "(";
-							bool flag2 = false;
+							insertSql += "(";
+							bool nameWritten = false;
 							for (int k = 0; k < reader.GetFieldCount(); k++)
 							{
 								string columnName = reader.GetFieldName(k);
 								if (RecordRows.Count > 0)
 								{
-									int num5 = RecordRows.IndexOf(k);
-									if (num5 == -1)
+									int position = RecordRows.IndexOf(k);
+									if (position == -1)
 									{
 										continue;
 									}
-									columnName = RecordValues[num5];
+									columnName = RecordValues[position];
 								}
-								if (flag2)
+								if (nameWritten)
 								{
-									text7 += ", ";
+									insertSql += ", ";
 								}
-								flag2 = true;
+								nameWritten = true;
 								columnName = QuoteIdentifier(columnName);
-								text7 += columnName;
+								insertSql += columnName;
 							}
 							if (SharedState.Options.delmark)
 							{
-								if (flag2)
+								if (nameWritten)
 								{
-									text7 += ", ";
+									insertSql += ", ";
 								}
-								text7 += QuoteIdentifier("deletionMark");
+								insertSql += QuoteIdentifier("deletionMark");
 							}
-							text7 += ")";
+							insertSql += ")";
 						}
-						text7 += " VALUES (";
-						bool flag3 = false;
+						insertSql += " VALUES (";
+						bool valueWritten = false;
 						for (int l = 0; l < reader.GetFieldCount(); l++)
 						{
 							if (RecordRows.Count > 0 && RecordRows.IndexOf(l) == -1)
 							{
 								continue;
 							}
-							if (flag3)
+							if (valueWritten)
 							{
-								text7 += ", ";
+								insertSql += ", ";
 							}
-							flag3 = true;
-							char c2 = reader.GetFieldType(l);
-							string text8 = reader.GetText(l);
-							if (text8 == null)
+							valueWritten = true;
+							char fieldType = reader.GetFieldType(l);
+							string value = reader.GetText(l);
+							if (value == null)
 							{
-								text8 = "";
+								value = "";
 							}
-							if (c2 == 'L')
+							if (fieldType == 'L')
 							{
-								bool flag4 = text8.Length > 0 && "TY1".IndexOf(text8[0]) != -1;
-								text8 = SharedState.Options.FormatLogical(flag4);
+								bool isTrue = value.Length > 0 && "TY1".IndexOf(value[0]) != -1;
+								value = SharedState.Options.FormatLogical(isTrue);
 							}
-							if (c2 == 'D' || c2 == 'T')
+							if (fieldType == 'D' || fieldType == 'T')
 							{
-								text8 = FormatEmptyDate(text8, c2 == 'T');
-								if (text8 == "NULL")
+								value = FormatEmptyDate(value, fieldType == 'T');
+								if (value == "NULL")
 								{
-									text7 += text8;
+									insertSql += value;
 								}
 								else
 								{
-									text7 += QuoteValue(text8, c2);
+									insertSql += QuoteValue(value, fieldType);
 								}
 							}
 							else
 							{
-								text7 += QuoteValue(text8, c2);
+								insertSql += QuoteValue(value, fieldType);
 							}
 						}
 						if (SharedState.Options.delmark)
 						{
-							if (flag3)
+							if (valueWritten)
 							{
-								text7 += ", ";
+								insertSql += ", ";
 							}
-							if (reader.IsRecordDeleted(num3))
+							if (reader.IsRecordDeleted(recordIndex))
 							{
-								text7 += QuoteValue("*", 'C');
+								insertSql += QuoteValue("*", 'C');
 							}
 							else
 							{
-								text7 += QuoteValue("", 'C');
+								insertSql += QuoteValue("", 'C');
 							}
 						}
-						text7 = text7 + ");" + Environment.NewLine;
-						if (SharedState.Options.addgo > 0 && num3 > 0 && num3 % SharedState.Options.addgo == 0)
+						insertSql = insertSql + ");" + Environment.NewLine;
+						if (SharedState.Options.addgo > 0 && recordIndex > 0 && recordIndex % SharedState.Options.addgo == 0)
 						{
-							text7 = text7 + "GO;" + Environment.NewLine + Environment.NewLine;
+							insertSql = insertSql + "GO;" + Environment.NewLine + Environment.NewLine;
 						}
-						writer.Write(text7);
+						writer.Write(insertSql);
 						RecordCount++;
 					}
 				}
@@ -365,7 +365,7 @@ namespace Dbf2Sql
 			catch (Exception)
 			{
 				IsCancelled = true;
-				worker.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, num3.ToString(), ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.RecordError, 0, recordIndex.ToString(), ""));
 			}
 			if (!CloseOutput(worker))
 			{
@@ -402,24 +402,24 @@ namespace Dbf2Sql
 			{
 				return "NULL";
 			}
-			string text = "";
-			string text2 = "00010101";
+			string separator = "";
+			string emptyDate = "00010101";
 			switch (SharedState.Options.dateType)
 			{
 			case 0:
 			case 1:
 			case 2:
-				text = ".";
+				separator = ".";
 				break;
 			case 3:
 			case 4:
 			case 5:
-				text = "-";
+				separator = "-";
 				break;
 			case 6:
 			case 7:
 			case 8:
-				text = "/";
+				separator = "/";
 				break;
 			}
 			switch (SharedState.Options.dateType)
@@ -430,27 +430,27 @@ namespace Dbf2Sql
 			case 4:
 			case 6:
 			case 7:
-				text2 = "01" + text + "01" + text + "0001";
+				emptyDate = "01" + separator + "01" + separator + "0001";
 				break;
 			case 2:
 			case 5:
 			case 8:
-				text2 = "0001" + text + "01" + text + "01";
+				emptyDate = "0001" + separator + "01" + separator + "01";
 				break;
 			}
 			if (withTime)
 			{
-				if (text.Length > 0)
+				if (separator.Length > 0)
 				{
-					text = " ";
-					text2 += text + "00:00:00";
+					separator = " ";
+					emptyDate += separator + "00:00:00";
 				}
 				else
 				{
-					text2 += "000000";
+					emptyDate += "000000";
 				}
 			}
-			return text2;
+			return emptyDate;
 		}
 
 		private string DeletionMarkType()
@@ -470,13 +470,13 @@ namespace Dbf2Sql
 
 		private string GetSqlType(int index)
 		{
-			char c = reader.GetFieldType(index);
-			int num = reader.GetFieldLength(index);
-			int num2 = reader.GetFieldDecimal(index);
+			char fieldType = reader.GetFieldType(index);
+			int length = reader.GetFieldLength(index);
+			int decimals = reader.GetFieldDecimal(index);
 			switch ((FieldTypeCode)SharedState.Options.outputType)
 			{
 			case FieldTypeCode.Access:
-				switch (c)
+				switch (fieldType)
 				{
 				case 'G':
 				case 'M':
@@ -485,11 +485,11 @@ namespace Dbf2Sql
 				case 'N':
 					return "Decimal";
 				case 'B':
-					if (num == 8)
+					if (length == 8)
 					{
-						if (num2 > 0)
+						if (decimals > 0)
 						{
-							return "Decimal(20," + num2.ToString() + ")";
+							return "Decimal(20," + decimals.ToString() + ")";
 						}
 						return "Decimal(20)";
 					}
@@ -499,7 +499,7 @@ namespace Dbf2Sql
 				}
 				break;
 			case FieldTypeCode.MySQL:
-				switch (c)
+				switch (fieldType)
 				{
 				case 'G':
 				case 'M':
@@ -508,7 +508,7 @@ namespace Dbf2Sql
 				case 'N':
 					return "Decimal";
 				case 'B':
-					if (num == 8)
+					if (length == 8)
 					{
 						return "double";
 					}
@@ -522,7 +522,7 @@ namespace Dbf2Sql
 				}
 				break;
 			case FieldTypeCode.Oracle:
-				switch (c)
+				switch (fieldType)
 				{
 				case 'F':
 				case 'N':
@@ -534,7 +534,7 @@ namespace Dbf2Sql
 				case 'T':
 					return "Date";
 				case 'B':
-					if (num == 8)
+					if (length == 8)
 					{
 						return "double";
 					}
@@ -542,7 +542,7 @@ namespace Dbf2Sql
 				}
 				break;
 			case FieldTypeCode.Sqlite:
-				switch (c)
+				switch (fieldType)
 				{
 				case 'I':
 					return "INTEGER";
@@ -551,20 +551,20 @@ namespace Dbf2Sql
 					return "BLOB";
 				case 'F':
 				case 'N':
-					if (num2 == 0)
+					if (decimals == 0)
 					{
 						return "INTEGER";
 					}
 					return "REAL";
 				default:
-					if (c == 'B' || c == 'Y')
+					if (fieldType == 'B' || fieldType == 'Y')
 					{
 						return "REAL";
 					}
 					return "TEXT";
 				}
 			case FieldTypeCode.SQLServer:
-				switch (c)
+				switch (fieldType)
 				{
 				case 'L':
 					return "Tinyint";
@@ -575,11 +575,11 @@ namespace Dbf2Sql
 				case 'N':
 					return "Decimal";
 				case 'B':
-					if (num == 8)
+					if (length == 8)
 					{
-						if (num2 > 0)
+						if (decimals > 0)
 						{
-							return "Decimal(20," + num2.ToString() + ")";
+							return "Decimal(20," + decimals.ToString() + ")";
 						}
 						return "Decimal(20)";
 					}
@@ -589,16 +589,16 @@ namespace Dbf2Sql
 				}
 				break;
 			}
-			switch (c)
+			switch (fieldType)
 			{
 			default:
-				return GetDbfTypeName(c, num);
+				return GetDbfTypeName(fieldType, length);
 			case 'B':
-				if (num == 8)
+				if (length == 8)
 				{
-					if (num2 > 0)
+					if (decimals > 0)
 					{
-						return "Decimal(20," + num2.ToString() + ")";
+						return "Decimal(20," + decimals.ToString() + ")";
 					}
 					return "Decimal(20)";
 				}
