@@ -170,8 +170,8 @@ namespace Dbf2Sql
 				if (SharedState.Options.header)
 				{
 					string createSql = "";
-					string ifExists = ((SharedState.Options.outputType == 5) ? "" : "IF EXISTS ");
-					string ifNotExists = ((SharedState.Options.outputType == 5) ? "" : "IF NOT EXISTS ");
+					string ifExists = ((SharedState.Options.outputType == (int)FieldTypeCode.SQLServer) ? "" : "IF EXISTS ");
+					string ifNotExists = ((SharedState.Options.outputType == (int)FieldTypeCode.SQLServer) ? "" : "IF NOT EXISTS ");
 					if (SharedState.Options.drop)
 					{
 						createSql = createSql + "DROP TABLE " + ifExists + tableName + ";" + Environment.NewLine;
@@ -203,11 +203,11 @@ namespace Dbf2Sql
 						columnName = QuoteIdentifier(columnName);
 						char fieldType = reader.GetFieldType(j);
 						createSql = createSql + "\t" + columnName + "\t" + ((sqlType != null) ? sqlType : GetSqlType(j));
-						if (SharedState.Options.outputType != 4 && sqlType == null && ((fieldType == 'N' || fieldType == 'F') && reader.GetFieldDecimal(j) > 0))
+						if (SharedState.Options.outputType != (int)FieldTypeCode.Sqlite && sqlType == null && ((fieldType == 'N' || fieldType == 'F') && reader.GetFieldDecimal(j) > 0))
 						{
 							createSql += $"({reader.GetFieldLength(j)},{reader.GetFieldDecimal(j)})";
 						}
-						else if ((fieldType == 'N' || fieldType == 'F' || fieldType == 'C') && SharedState.Options.outputType != 4 && sqlType == null)
+						else if ((fieldType == 'N' || fieldType == 'F' || fieldType == 'C') && SharedState.Options.outputType != (int)FieldTypeCode.Sqlite && sqlType == null)
 						{
 							createSql += $"({reader.GetFieldLength(j)})";
 						}
@@ -455,13 +455,13 @@ namespace Dbf2Sql
 
 		private string DeletionMarkType()
 		{
-			switch ((int)SharedState.Options.outputType)
+			switch ((FieldTypeCode)SharedState.Options.outputType)
 			{
-			case 2:
+			case FieldTypeCode.MySQL:
 				return "varchar(1)";
-			case 4:
+			case FieldTypeCode.Sqlite:
 				return "TEXT";
-			case 5:
+			case FieldTypeCode.SQLServer:
 				return "Text";
 			default:
 				return "Character(1)";
