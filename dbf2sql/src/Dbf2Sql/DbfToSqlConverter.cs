@@ -41,8 +41,7 @@ namespace Dbf2Sql
 
 		public override List<string> ListSourceItems(string path, bool recursive)
 		{
-			List<string> list = new List<string>();
-			return list;
+			return new List<string>();
 		}
 
 		public override bool OpenSource(BackgroundWorker worker)
