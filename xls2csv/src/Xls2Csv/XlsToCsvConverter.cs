@@ -112,13 +112,13 @@ namespace Xls2Csv
 			return list;
 		}
 
-		public override bool OpenSource(BackgroundWorker o)
+		public override bool OpenSource(BackgroundWorker worker)
 		{
-			string text;
+			string extension;
 			try
 			{
-				text = Path.GetExtension(SourceFile).ToLower();
-				if (text == ".xls")
+				extension = Path.GetExtension(SourceFile).ToLower();
+				if (extension == ".xls")
 				{
 					workbook = new XlsWorkbook();
 				}
@@ -131,7 +131,7 @@ namespace Xls2Csv
 				workbook.SetConversion(ConverterDefaults.convert_date_time, ConverterDefaults.convert_raw_numbers);
 				try
 				{
-					o.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, SourceFile, ""));
+					worker.ReportProgress(0, new ProgressReport(ProgressKind.Loading, 0, SourceFile, ""));
 					if (IntPtr.Size == 4)
 					{
 						workbook.LoadWithTempFile(SourceFile, Path.GetTempFileName());
@@ -165,7 +165,7 @@ namespace Xls2Csv
 			return true;
 		}
 
-		private bool OpenOutput(BackgroundWorker o)
+		private bool OpenOutput(BackgroundWorker worker)
 		{
 			Encoding encoding;
 			try
@@ -193,7 +193,7 @@ namespace Xls2Csv
 		/// <summary>
 		/// Returns false when flushing or closing throws.
 		/// </summary>
-		private bool CloseOutput(BackgroundWorker o)
+		private bool CloseOutput(BackgroundWorker worker)
 		{
 			try
 			{
@@ -209,22 +209,22 @@ namespace Xls2Csv
 			return false;
 		}
 
-		public override string ResolveOutputPath(string o)
+		public override string ResolveOutputPath(string path)
 		{
-			return o;
+			return path;
 		}
 
-		public override bool ReportOutputReady(BackgroundWorker o)
+		public override bool ReportOutputReady(BackgroundWorker worker)
 		{
-			int num;
-			int num2;
-			string text;
-			uint num3;
+			int percent;
+			int lastPercent;
+			string separator;
+			uint rowLimit;
 			int i;
-			string text2;
-			bool flag;
-			int num5;
-			string text3;
+			string line;
+			bool cellRead;
+			int column;
+			string cellText;
 			CellType type;
 			if (!SelectSheet())
 			{
@@ -232,93 +232,93 @@ namespace Xls2Csv
 			}
 
 			ProgressTotal = 100;
-			o.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
-			if (!OpenOutput(o))
+			worker.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
+			if (!OpenOutput(worker))
 			{
-				o.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotCreate, 0, OutputFile, ""));
 				return false;
 			}
 
-			num = 0;
-			num2 = -1;
+			percent = 0;
+			lastPercent = -1;
 			// "TAB" and "PIPE" are keywords for tab and '|'; any other value is used literally as
 			// the separator.
-			text = ((SharedState.Options.FieldDelimiter == "TAB") ? "\t" : ((!(SharedState.Options.FieldDelimiter == "PIPE")) ? SharedState.Options.FieldDelimiter : "|"));
+			separator = ((SharedState.Options.FieldDelimiter == "TAB") ? "\t" : ((!(SharedState.Options.FieldDelimiter == "PIPE")) ? SharedState.Options.FieldDelimiter : "|"));
 			// The row limit is the sheet's row count capped by MaxRows.
-			num3 = Math.Min((uint)sheet.RowCount(), InvalidIndex);
+			rowLimit = Math.Min((uint)sheet.RowCount(), InvalidIndex);
 			RecordCount = 0;
 			i = SharedState.Options.startRow;
-			while (i < num3 && !IsCancelled)
+			while (i < rowLimit && !IsCancelled)
 			{
 				// Progress is measured against the full row count, not the capped limit, so with
 				// 1000 rows capped at 500 it stops near 49%.
-				num = (int)(100.0 * (double)i / (double)sheet.RowCount());
+				percent = (int)(100.0 * (double)i / (double)sheet.RowCount());
 				// Reports only when the whole percentage changes, at most about 100 updates.
-				if (num2 != num)
+				if (lastPercent != percent)
 				{
-					o.ReportProgress(num, new ProgressReport(ProgressKind.Step, num, "", ""));
-					num2 = num;
+					worker.ReportProgress(percent, new ProgressReport(ProgressKind.Step, percent, "", ""));
+					lastPercent = percent;
 				}
 
-				text2 = "";
-				flag = false;
-				num5 = 0;
+				line = "";
+				cellRead = false;
+				column = 0;
 				while (true)
 				{
-					if (num5 < sheet.ColumnCount())
+					if (column < sheet.ColumnCount())
 					{
-						// A separator goes before every column after the first; flag covers a row
+						// A separator goes before every column after the first; cellRead covers a row
 						// whose earlier cells read as empty text.
-						if (text2 != "" || flag)
+						if (line != "" || cellRead)
 						{
-							text2 += text;
+							line += separator;
 						}
 
-						text3 = "";
-						type = sheet.GetCellType(i, num5);
+						cellText = "";
+						type = sheet.GetCellType(i, column);
 						try
 						{
 							switch (type)
 							{
 								case CellType.type_number:
-									if (sheet.IsDateCell(i, num5))
+									if (sheet.IsDateCell(i, column))
 									{
-										int convert = 0;
-										int convert2 = 0;
-										int convert3 = 0;
-										int convert4 = 0;
-										int convert5 = 0;
-										int convert6 = 0;
-										int convert7 = 0;
-										workbook.DecodeDateTime(sheet.GetNumber(i, num5), ref convert, ref convert2, ref convert3, ref convert4, ref convert5, ref convert6, ref convert7);
-										text3 = FormatDateTime(convert, convert2, convert3, convert4, convert5, convert6);
+										int year = 0;
+										int month = 0;
+										int day = 0;
+										int hour = 0;
+										int minute = 0;
+										int second = 0;
+										int millisecond = 0;
+										workbook.DecodeDateTime(sheet.GetNumber(i, column), ref year, ref month, ref day, ref hour, ref minute, ref second, ref millisecond);
+										cellText = FormatDateTime(year, month, day, hour, minute, second);
 									}
 									else
 									{
-										double cellValue = sheet.GetNumber(i, num5);
-										text3 = cellValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
+										double cellValue = sheet.GetNumber(i, column);
+										cellText = cellValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
 									}
 
 									break;
 								case CellType.type_string:
 									{
-										string cellString = sheet.GetString(i, num5);
-										text3 = cellString;
+										string cellString = sheet.GetString(i, column);
+										cellText = cellString;
 										break;
 									}
 								case CellType.type_boolean:
 									{
-										bool cellValue2 = sheet.GetBoolean(i, num5);
-										text3 = SharedState.Options.FormatLogical(cellValue2);
+										bool cellBoolean = sheet.GetBoolean(i, column);
+										cellText = SharedState.Options.FormatLogical(cellBoolean);
 										break;
 									}
 							}
 
-							flag = true;
+							cellRead = true;
 						}
 						catch (WorkbookException)
 						{
-							flag = true;
+							cellRead = true;
 						}
 					}
 					else
@@ -326,37 +326,37 @@ namespace Xls2Csv
 						// "CR" and "LF" select a single character; any other value gives CRLF.
 						if (SharedState.Options.RecordDelimiter == "CR")
 						{
-							text2 += "\r";
+							line += "\r";
 						}
 						else if (SharedState.Options.RecordDelimiter == "LF")
 						{
-							text2 += "\n";
+							line += "\n";
 						}
 						else
 						{
-							text2 += "\r\n";
+							line += "\r\n";
 						}
 
-						writer.Write(text2);
+						writer.Write(line);
 						RecordCount++;
 						i++;
 						break;
 					}
 
 					// Cell types not handled above still produce an empty field.
-					text2 += FormatField(text3, type);
-					num5++;
+					line += FormatField(cellText, type);
+					column++;
 				}
 			}
 
-			if (!CloseOutput(o))
+			if (!CloseOutput(worker))
 			{
-				o.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.CannotSave, 0, OutputFile, ""));
 				return false;
 			}
 			if (!IsCancelled)
 			{
-				o.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
+				worker.ReportProgress(0, new ProgressReport(ProgressKind.Done, 0, OutputFile, ""));
 			}
 
 			return true;
@@ -383,27 +383,27 @@ namespace Xls2Csv
 		/// Order matters: backslashes are replaced before quotes, so backslashes introduced by the
 		/// quote replacement are not replaced again.
 		/// </summary>
-		private string FormatField(string o, CellType cellType)
+		private string FormatField(string value, CellType cellType)
 		{
-			o = SharedState.Options.ConvertText(o);
-			o = SharedState.Options.CleanText(o);
+			value = SharedState.Options.ConvertText(value);
+			value = SharedState.Options.CleanText(value);
 			if (SharedState.Options.BackslashEscape.Length > 0)
 			{
-				o = o.Replace("\\", SharedState.Options.BackslashEscape);
+				value = value.Replace("\\", SharedState.Options.BackslashEscape);
 			}
 
 			if (SharedState.Options.QuoteEscape.Length > 0)
 			{
-				o = o.Replace("\"", SharedState.Options.QuoteEscape);
+				value = value.Replace("\"", SharedState.Options.QuoteEscape);
 			}
 
 			// Wrapping comes last so the enclosing quotes are never escaped.
 			if (SharedState.Options.AllInQuotes || (SharedState.Options.TextInQuotes && cellType == CellType.type_string))
 			{
-				o = "\"" + o + "\"";
+				value = "\"" + value + "\"";
 			}
 
-			return o;
+			return value;
 		}
 
 	}
