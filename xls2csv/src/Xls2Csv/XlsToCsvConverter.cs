@@ -244,7 +244,7 @@ namespace Xls2Csv
 			// "TAB" and "PIPE" are keywords for tab and '|'; any other value is used literally as
 			// the separator.
 			separator = ((SharedState.Options.FieldDelimiter == "TAB") ? "\t" : ((!(SharedState.Options.FieldDelimiter == "PIPE")) ? SharedState.Options.FieldDelimiter : "|"));
-			// The row limit is the sheet's row count capped by MaxRows.
+			// The row limit is the sheet's row count capped by InvalidIndex.
 			rowLimit = Math.Min((uint)sheet.RowCount(), InvalidIndex);
 			RecordCount = 0;
 			i = SharedState.Options.startRow;
@@ -252,7 +252,7 @@ namespace Xls2Csv
 			{
 				// Progress is measured against the full row count, not the capped limit, so with
 				// 1000 rows capped at 500 it stops near 49%.
-				percent = (int)(100.0 * (double)i / (double)sheet.RowCount());
+				percent = (int)(100.0 * i / sheet.RowCount());
 				// Reports only when the whole percentage changes, at most about 100 updates.
 				if (lastPercent != percent)
 				{
@@ -302,8 +302,7 @@ namespace Xls2Csv
 									break;
 								case CellType.type_string:
 									{
-										string cellString = sheet.GetString(i, column);
-										cellText = cellString;
+										cellText = sheet.GetString(i, column);
 										break;
 									}
 								case CellType.type_boolean:
