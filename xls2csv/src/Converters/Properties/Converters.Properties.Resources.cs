@@ -49,8 +49,8 @@ namespace Converters.Properties
 		{
 			get
 			{
-				object @object = Resources.ResourceStore.GetObject("spinner", Resources.resourceCulture);
-				return (Bitmap)@object;
+				object resource = Resources.ResourceStore.GetObject("spinner", Resources.resourceCulture);
+				return (Bitmap)resource;
 			}
 		}
 
@@ -58,15 +58,15 @@ namespace Converters.Properties
 		{
 			get
 			{
-				object @object = Resources.ResourceStore.GetObject("xls2csv", Resources.resourceCulture);
-				return (Bitmap)@object;
+				object resource = Resources.ResourceStore.GetObject("xls2csv", Resources.resourceCulture);
+				return (Bitmap)resource;
 			}
 		}
 
 		internal static Icon AppIcon()
 		{
-			object @object = Resources.ResourceStore.GetObject("xls2csvico", Resources.resourceCulture);
-			return (Icon)@object;
+			object resource = Resources.ResourceStore.GetObject("xls2csvico", Resources.resourceCulture);
+			return (Icon)resource;
 		}
 	}
 
