@@ -25,7 +25,7 @@ namespace MdbConverter {
     public override string GetConverterName() { 
       return "MDB to XLS Converter"; 
     }
-    public override List<string> ListSourceItems(string fileName, bool flag) {
+    public override List<string> ListSourceItems(string fileName, bool useOpened) {
       List<string> tableNames = new List<string>();
       Database.AccessDatabase db = new Database.AccessDatabase();
       if (db.OpenDatabase(fileName, Shared.SharedState.Options.DatabasePassword)) {
@@ -309,11 +309,11 @@ namespace MdbConverter {
                 sheet.WriteNumber(sheetRow, column, number);
               }
             } else if (value is bool) {
-              bool flag = (bool)value;
+              bool boolValue = (bool)value;
               if (Shared.SharedState.Options.logical > 0 || Shared.SharedState.Options.allCharacter) {
-                text = Shared.SharedState.Options.FormatLogical(flag);
+                text = Shared.SharedState.Options.FormatLogical(boolValue);
               } else {
-                sheet.WriteBoolean(sheetRow, column, flag);
+                sheet.WriteBoolean(sheetRow, column, boolValue);
               }
             } else if (value is DateTime) {
               if (Shared.SharedState.Options.allCharacter) {
