@@ -132,7 +132,7 @@ namespace MdbConverter {
             PendingFileAction = Shared.SharedState.Options.optsDoRecreateAccessTable;
             if (PendingFileAction == FileActions.ExistingFileAction.askType) {
               worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.AskExistingTable, 0, SourceFile, sheetName));
-              // Blocks until the user answers; aue is expected to hold the chosen mode afterwards.
+              // Blocks until the user answers; PendingFileAction is expected to hold the chosen mode afterwards.
               UserResponse.WaitOne();
             }
             switch (PendingFileAction) {
@@ -261,7 +261,7 @@ namespace MdbConverter {
             for (int columnIndex = 0; columnIndex < columns.Count; columnIndex++) {
               string header = columns[columnIndex].Caption;
               // When a column selection exists, only listed columns are written, under the
-              // replacement name at the same position in aul.
+              // replacement name at the same position in RecordValues.
               if (RecordRows.Count > 0) {
                 int position = RecordRows.IndexOf(columnIndex);
                 if (position == -1) {
@@ -275,7 +275,7 @@ namespace MdbConverter {
             sheetRow++;
           }
         }
-        // Stops at the row limit or when auj is set; rowIndex also never passes aui.
+        // Stops at the row limit or when IsCancelled is set; rowIndex also never passes InvalidIndex.
         if (rowIndex <= InvalidIndex && !IsCancelled && rowIndex < rowLimit) {
           // Example: row 250 of 1000 gives 25; progress is only reported when the percent changes.
           percent = (int)((double)(100f * rowIndex) / table.Rows.Count);
