@@ -12,8 +12,8 @@ namespace Xls2Csv
 {
     
 	/// <summary>
-	/// Converts one named sheet to delimited text; Open loads the workbook, Convert writes rows,
-	/// Close drops the references.
+	/// Converts one named sheet to delimited text; OpenSource loads the workbook, ReportOutputReady writes rows,
+	/// CloseSource drops the references.
 	/// </summary>
 	class XlsToCsvConverter : ConverterBase
 	{
