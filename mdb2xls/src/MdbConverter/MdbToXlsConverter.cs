@@ -25,7 +25,7 @@ namespace MdbConverter {
     public override string GetConverterName() { 
       return "MDB to XLS Converter"; 
     }
-    public override List<string> ListSourceItems(string fileName, bool flag) {
+    public override List<string> ListSourceItems(string fileName, bool useOpened) {
       List<string> tableNames = new List<string>();
       Database.AccessDatabase db = new Database.AccessDatabase();
       if (db.OpenDatabase(fileName, Shared.SharedState.Options.DatabasePassword)) {
@@ -132,7 +132,7 @@ namespace MdbConverter {
             PendingFileAction = Shared.SharedState.Options.optsDoRecreateAccessTable;
             if (PendingFileAction == FileActions.ExistingFileAction.askType) {
               worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.AskExistingTable, 0, SourceFile, sheetName));
-              // Blocks until the user answers; aue is expected to hold the chosen mode afterwards.
+              // Blocks until the user answers; PendingFileAction is expected to hold the chosen mode afterwards.
               UserResponse.WaitOne();
             }
             switch (PendingFileAction) {
@@ -261,7 +261,7 @@ namespace MdbConverter {
             for (int columnIndex = 0; columnIndex < columns.Count; columnIndex++) {
               string header = columns[columnIndex].Caption;
               // When a column selection exists, only listed columns are written, under the
-              // replacement name at the same position in aul.
+              // replacement name at the same position in RecordValues.
               if (RecordRows.Count > 0) {
                 int position = RecordRows.IndexOf(columnIndex);
                 if (position == -1) {
@@ -275,7 +275,7 @@ namespace MdbConverter {
             sheetRow++;
           }
         }
-        // Stops at the row limit or when auj is set; rowIndex also never passes aui.
+        // Stops at the row limit or when IsCancelled is set; rowIndex also never passes InvalidIndex.
         if (rowIndex <= InvalidIndex && !IsCancelled && rowIndex < rowLimit) {
           // Example: row 250 of 1000 gives 25; progress is only reported when the percent changes.
           percent = (int)((double)(100f * rowIndex) / table.Rows.Count);
@@ -309,11 +309,11 @@ namespace MdbConverter {
                 sheet.WriteNumber(sheetRow, column, number);
               }
             } else if (value is bool) {
-              bool flag = (bool)value;
+              bool boolValue = (bool)value;
               if (Shared.SharedState.Options.logical > 0 || Shared.SharedState.Options.allCharacter) {
-                text = Shared.SharedState.Options.FormatLogical(flag);
+                text = Shared.SharedState.Options.FormatLogical(boolValue);
               } else {
-                sheet.WriteBoolean(sheetRow, column, flag);
+                sheet.WriteBoolean(sheetRow, column, boolValue);
               }
             } else if (value is DateTime) {
               if (Shared.SharedState.Options.allCharacter) {
