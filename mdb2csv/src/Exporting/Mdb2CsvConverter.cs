@@ -33,13 +33,13 @@ namespace Exporting
         }
         public override List<string> ListSourceItems(string file, bool all)
         {
-            List<string> l = new List<string>();
-            Database.AccessDatabase c = new Database.AccessDatabase();
-            if (c.OpenDatabase(file, Shared.SharedState.Options.DatabasePassword))
+            List<string> tableNames = new List<string>();
+            Database.AccessDatabase db = new Database.AccessDatabase();
+            if (db.OpenDatabase(file, Shared.SharedState.Options.DatabasePassword))
             {
-                l = c.GetTableNames();
+                tableNames = db.GetTableNames();
             }
-            return l;
+            return tableNames;
         }
         /// <summary>
         /// The outer catch covers a failure creating the database object; the inner one shows open
@@ -169,7 +169,7 @@ namespace Exporting
             string text;
             double number;
             int valueType;
-            bool flag;
+            bool logical;
             foreach (DataRow row in dataTable.Rows)
             {
                 if (this.IsCancelled || index >= limit) break;
@@ -208,9 +208,9 @@ namespace Exporting
                     }
                     else if (value is bool)
                     {
-                        flag = (bool)value;
-                        text = Shared.SharedState.Options.FormatLogical(flag);
-                        if (flag) number = 1; else number = 0;
+                        logical = (bool)value;
+                        text = Shared.SharedState.Options.FormatLogical(logical);
+                        if (logical) number = 1; else number = 0;
                         valueType = 1;//bool - not string
                     }
                     else if (value is DateTime)
@@ -252,9 +252,9 @@ namespace Exporting
             return true;
         }
         
-        private string FormatDate(DateTime yourDate)
+        private string FormatDate(DateTime date)
         {
-            return FormatDateTime(yourDate.Year, yourDate.Month, yourDate.Day, yourDate.Hour, yourDate.Minute, yourDate.Second);
+            return FormatDateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second);
         }
 
         /// <summary>
