@@ -9,7 +9,7 @@ namespace Converters.Properties
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
     internal class Resources
     {
-        private static global::System.Resources.ResourceManager resourceMane;
+        private static global::System.Resources.ResourceManager resourceManager;
         private static global::System.Globalization.CultureInfo resourceCulture;
         internal Resources() 
         { }
@@ -19,12 +19,11 @@ namespace Converters.Properties
             get
             {
                 // Created on first use and reused; a null culture uses the current UI culture.
-                if (object.ReferenceEquals(resourceMane, null))
+                if (object.ReferenceEquals(resourceManager, null))
                 {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMane = temp;
+                    resourceManager = new global::System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
                 }
-                return resourceMane;
+                return resourceManager;
             }
         }
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
@@ -41,8 +40,7 @@ namespace Converters.Properties
             {
                 // The result is cast directly, so a missing or differently typed resource gives
                 // null or a cast error.
-                object obj = Manager.GetObject("mdb2csv", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return (System.Drawing.Bitmap)Manager.GetObject("mdb2csv", resourceCulture);
             }
         }
         /// <summary>
@@ -50,15 +48,13 @@ namespace Converters.Properties
         /// </summary>
         internal static System.Drawing.Icon Icon()
         {
-            object obj = Manager.GetObject("mdb2csvico", resourceCulture);
-            return ((System.Drawing.Icon)(obj));
+            return (System.Drawing.Icon)Manager.GetObject("mdb2csvico", resourceCulture);
         }
         internal static System.Drawing.Bitmap spinner
         {
             get
             {
-                object obj = Manager.GetObject("spinner", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return (System.Drawing.Bitmap)Manager.GetObject("spinner", resourceCulture);
             }
         }
     }
