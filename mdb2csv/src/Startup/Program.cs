@@ -18,12 +18,12 @@ namespace Startup
             Shared.SharedState.Options.ApplyCommandLine(args);
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Forms.MainForm f = new Forms.MainForm();
+            Forms.MainForm form = new Forms.MainForm();
             if (Shared.SharedState.Options.CommandLineMode)
             {
                 // On success the message loop runs without a main form; on failure both flags are
                 // cleared and the normal window opens.
-                if (f.RunCommandLine())
+                if (form.RunCommandLine())
                 {
                     Application.Run();
                     return 0;
@@ -34,7 +34,7 @@ namespace Startup
                     Shared.SharedState.Options.AutoRun = false;
                 }
             }
-            Application.Run(f);
+            Application.Run(form);
             return 0;
         }
     }
