@@ -35,41 +35,40 @@ namespace Options
         }
 
         /// <summary>
-        /// Switch positions matter; the trailing numbers mark where each group starts, so insert
-        /// new switches only at the end.
+        /// The switches this converter does not take; their order does not matter.
         /// </summary>
         public override System.Collections.Generic.List<string> GetSwitches()
         {
             List<String> list = new List<string>();
-            list.Add("-incharset=");//0
+            list.Add("-incharset=");
             list.Add("-header=");
             list.Add("-body=");
             list.Add("-types=");
             list.Add("-nulldate=");
             list.Add("-blocksize=");
 
-            list.Add("-driver=");//6
+            list.Add("-driver=");
             list.Add("-recall=");
             list.Add("-recno=");
             list.Add("-delmark=");
 
-            list.Add("-cdata=");//10
+            list.Add("-cdata=");
             list.Add("-brackets=");
             list.Add("-backticks=");
             list.Add("-names=");
 
-            list.Add("-addgo=");//14
+            list.Add("-addgo=");
             list.Add("-drop=");
             list.Add("-fieldnames=");
 
-            list.Add("-allchar=");//17
+            list.Add("-allchar=");
             list.Add("-uppercase=");
             list.Add("-memochar="); 
             list.Add("-precision=");
             list.Add("-spacing="); 
             list.Add("-skipzero=");
 
-            list.Add("-maxfilesize=");//23
+            list.Add("-maxfilesize=");
             list.Add("-startrow=");
             list.Add("-skipdel=");
 
