@@ -68,8 +68,8 @@ internal class SharedState {
   public static XlsConversion.XlsJsonConverter Options;
   public static XlsToJson.XlsToJsonConverter Converter;
 static SharedState() { Options=new XlsConversion.XlsJsonConverter(); Converter=new XlsToJson.XlsToJsonConverter(); }
-} // ----------  end of class AppServices  ----------
-} // ----------  end of namespace AppState  ----------
+} // ----------  end of class SharedState  ----------
+} // ----------  end of namespace Shared  ----------
 
 namespace Forms {
 
@@ -175,7 +175,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     (( System.ComponentModel.ISupportInitialize )( this.startRow )).BeginInit();
     this.SuspendLayout();
     // 
-    // groupBox_process
+    // optionsPanel
     // 
     this.optionsPanel.Controls.Add(this.groupBox3);
     this.optionsPanel.Controls.Add(this.groupBox1);
@@ -365,7 +365,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     this.startRow.Size = new System.Drawing.Size(120, 20);
     this.startRow.TabIndex = 24;
     // 
-    // Form1
+    // xls2jsonForm
     // 
     this.AutoScaleMode = AutoScaleMode.None;
     this.ClientSize = new System.Drawing.Size(524, 462);
