@@ -135,7 +135,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     return true;
   }
 
-  void skipZerosCheckedChanged(object sender, EventArgs e)
+  void label4Click(object sender, EventArgs e)
   {
   }
 
@@ -356,7 +356,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     this.label4.TabIndex = 25;
     this.label4.Text = "Start row:";
     this.label4.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-    this.label4.Click += new System.EventHandler(this.skipZerosCheckedChanged);
+    this.label4.Click += new System.EventHandler(this.label4Click);
     // 
     // startRow
     // 
