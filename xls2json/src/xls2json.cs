@@ -295,7 +295,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     // 
     this.delimiterRecords.DropDownStyle = ComboBoxStyle.DropDownList;
     this.delimiterRecords.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.5F, 
-                    (( System.Drawing.FontStyle )( System.Drawing.FontStyle.Regular )), 
+                    System.Drawing.FontStyle.Regular, 
                     System.Drawing.GraphicsUnit.Point, (( byte )( 204 )));
     this.delimiterRecords.FormattingEnabled = true;
     this.delimiterRecords.Items.AddRange(new object[] {"CRLF", "CR", "LF"});
