@@ -38,8 +38,7 @@ internal class XlsJsonConverter : Options.ConverterOptionsBase
   }
 
   /// <summary>
-  /// Command line option prefixes offered for this converter; each ends in "=" so a value can
-  /// follow.
+  /// The switches this converter does not take, each with its "=" as on the command line.
   /// </summary>
   public override System.Collections.Generic.List<string> GetSwitches()
   {
