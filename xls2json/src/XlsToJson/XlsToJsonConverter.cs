@@ -305,13 +305,11 @@ namespace XlsToJson
                                 break;
                             case Spreadsheet.CellType.type_string:
 
-                                string text = sheet.GetString(row, column);
-                                value = text;
+                                value = sheet.GetString(row, column);
                                 break;
                             case Spreadsheet.CellType.type_boolean:
 
-                                bool flag = sheet.GetBoolean(row, column);
-                                value = Shared.SharedState.Options.FormatLogical(flag);
+                                value = Shared.SharedState.Options.FormatLogical(sheet.GetBoolean(row, column));
                                 break;
                         }
                     }
