@@ -523,8 +523,7 @@ namespace Converters.Properties
             {
                 if (object.ReferenceEquals(resourceManager, null))
                 {
-                    System.Resources.ResourceManager manager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
-                    resourceManager = manager;
+                    resourceManager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
                 }
 
                 return resourceManager;
@@ -544,8 +543,7 @@ namespace Converters.Properties
         {
             get
             {
-                object resource = ResourceManagerInstance.GetObject("spinner", resourceCulture);
-                return (System.Drawing.Bitmap)resource;
+                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("spinner", resourceCulture);
             }
         }
 
@@ -553,15 +551,13 @@ namespace Converters.Properties
         {
             get
             {
-                object resource = ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
-                return (System.Drawing.Bitmap)resource;
+                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
             }
         }
 
         internal static System.Drawing.Icon Icon()
         {
-            object resource = ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
-            return (System.Drawing.Icon)resource;
+            return (System.Drawing.Icon)ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
         }
     }
     [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
