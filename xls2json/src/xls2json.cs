@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace XlsConversion {
 
 /// <summary>
-/// JSON output settings for xls, xlsx and xlsm input; both the output file and directory use
-/// overwriteType mode.
+/// JSON output settings for xls, xlsx and xlsm input; both the existing-file and existing-table
+/// actions default to overwriteType.
 /// </summary>
 internal class XlsJsonConverter : Options.ConverterOptionsBase
 {
