@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace XlsConversion {
 
 /// <summary>
-/// JSON output settings for xls, xlsx and xlsm input; both the output file and directory use
-/// overwriteType mode.
+/// JSON output settings for xls, xlsx and xlsm input; both the existing-file and existing-table
+/// actions default to overwriteType.
 /// </summary>
 internal class XlsJsonConverter : Options.ConverterOptionsBase
 {
@@ -38,8 +38,7 @@ internal class XlsJsonConverter : Options.ConverterOptionsBase
   }
 
   /// <summary>
-  /// Command line option prefixes offered for this converter; each ends in "=" so a value can
-  /// follow.
+  /// The switches this converter does not take, each with its "=" as on the command line.
   /// </summary>
   public override System.Collections.Generic.List<string> GetSwitches()
   {
@@ -68,8 +67,8 @@ internal class SharedState {
   public static XlsConversion.XlsJsonConverter Options;
   public static XlsToJson.XlsToJsonConverter Converter;
 static SharedState() { Options=new XlsConversion.XlsJsonConverter(); Converter=new XlsToJson.XlsToJsonConverter(); }
-} // ----------  end of class AppServices  ----------
-} // ----------  end of namespace AppState  ----------
+} // ----------  end of class SharedState  ----------
+} // ----------  end of namespace Shared  ----------
 
 namespace Forms {
 
@@ -135,7 +134,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     return true;
   }
 
-  void skipZerosCheckedChanged(object sender, EventArgs e)
+  void label4Click(object sender, EventArgs e)
   {
   }
 
@@ -175,7 +174,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     (( System.ComponentModel.ISupportInitialize )( this.startRow )).BeginInit();
     this.SuspendLayout();
     // 
-    // groupBox_process
+    // optionsPanel
     // 
     this.optionsPanel.Controls.Add(this.groupBox3);
     this.optionsPanel.Controls.Add(this.groupBox1);
@@ -295,7 +294,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     // 
     this.delimiterRecords.DropDownStyle = ComboBoxStyle.DropDownList;
     this.delimiterRecords.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.5F, 
-                    (( System.Drawing.FontStyle )( System.Drawing.FontStyle.Regular )), 
+                    System.Drawing.FontStyle.Regular, 
                     System.Drawing.GraphicsUnit.Point, (( byte )( 204 )));
     this.delimiterRecords.FormattingEnabled = true;
     this.delimiterRecords.Items.AddRange(new object[] {"CRLF", "CR", "LF"});
@@ -356,7 +355,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     this.label4.TabIndex = 25;
     this.label4.Text = "Start row:";
     this.label4.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
-    this.label4.Click += new System.EventHandler(this.skipZerosCheckedChanged);
+    this.label4.Click += new System.EventHandler(this.label4Click);
     // 
     // startRow
     // 
@@ -365,7 +364,7 @@ public class ConversionSettingsForm : Forms.MainFormBase
     this.startRow.Size = new System.Drawing.Size(120, 20);
     this.startRow.TabIndex = 24;
     // 
-    // Form1
+    // xls2jsonForm
     // 
     this.AutoScaleMode = AutoScaleMode.None;
     this.ClientSize = new System.Drawing.Size(524, 462);

@@ -305,13 +305,11 @@ namespace XlsToJson
                                 break;
                             case Spreadsheet.CellType.type_string:
 
-                                string text = sheet.GetString(row, column);
-                                value = text;
+                                value = sheet.GetString(row, column);
                                 break;
                             case Spreadsheet.CellType.type_boolean:
 
-                                bool flag = sheet.GetBoolean(row, column);
-                                value = Shared.SharedState.Options.FormatLogical(flag);
+                                value = Shared.SharedState.Options.FormatLogical(sheet.GetBoolean(row, column));
                                 break;
                         }
                     }
@@ -525,8 +523,7 @@ namespace Converters.Properties
             {
                 if (object.ReferenceEquals(resourceManager, null))
                 {
-                    System.Resources.ResourceManager manager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
-                    resourceManager = manager;
+                    resourceManager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
                 }
 
                 return resourceManager;
@@ -546,8 +543,7 @@ namespace Converters.Properties
         {
             get
             {
-                object resource = ResourceManagerInstance.GetObject("spinner", resourceCulture);
-                return (System.Drawing.Bitmap)resource;
+                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("spinner", resourceCulture);
             }
         }
 
@@ -555,15 +551,13 @@ namespace Converters.Properties
         {
             get
             {
-                object resource = ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
-                return (System.Drawing.Bitmap)resource;
+                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
             }
         }
 
         internal static System.Drawing.Icon Icon()
         {
-            object resource = ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
-            return (System.Drawing.Icon)resource;
+            return (System.Drawing.Icon)ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
         }
     }
     [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
