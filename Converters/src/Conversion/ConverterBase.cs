@@ -39,16 +39,16 @@ namespace Conversion
         public string OpenPassword;
         public uint InvalidIndex;
         public bool IsCancelled;
-        public List<int> RecordRows;
-        public List<string> RecordValues;
+        public List<int> FieldIndexes;
+        public List<string> FieldNames;
         public string BaseUrl;
         private string sGroupSep;
 
         public ConverterBase()
             :base()
         {
-            RecordRows = new List<int>();
-            RecordValues = new List<string>();
+            FieldIndexes = new List<int>();
+            FieldNames = new List<string>();
             // Captured once from the thread culture at construction. TryParseNumber strips it, so
             // a culture change made later is not seen.
             sGroupSep = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberGroupSeparator;
@@ -154,7 +154,7 @@ namespace Conversion
                     }
                     worker.ReportProgress(0, new ProgressReport(ProgressKind.Start, 0, SourceFile, OutputFile));
                     StartTime = System.DateTime.Now;
-                    if (ReportOutputReady(worker))
+                    if (ConvertTable(worker))
                     {
                         worker.ReportProgress(0, new ProgressReport(ProgressKind.Completed, 0, OutputFile, ""));
                     }
@@ -323,7 +323,7 @@ namespace Conversion
             if (!IsCancelled) { worker.ReportProgress(0, new ProgressReport(ProgressKind.Done, 100, OutputFile, "")); }
             return true;
         }
-        public virtual bool ReportOutputReady(BackgroundWorker worker)
+        public virtual bool ConvertTable(BackgroundWorker worker)
         {
             worker.ReportProgress(0, new ProgressReport(ProgressKind.OutputReady, 100, OutputFile, ""));
             return true;
@@ -543,10 +543,10 @@ namespace Conversion
         }
         /// <summary>
         /// A field mapped to empty (-1) is dropped: it returns null and records nothing. A field no
-        /// lookup maps returns null too, but is recorded under its own name. RecordRows
-        /// and RecordValues always grow together, one entry each.
+        /// lookup maps returns null too, but is recorded under its own name. FieldIndexes
+        /// and FieldNames always grow together, one entry each.
         /// </summary>
-        public string AddRecord(int groupNo, string fieldname)
+        public string AddFieldMapping(int groupNo, string fieldname)
         {
             string name = fieldname;
             string schemaType = null;
@@ -554,8 +554,8 @@ namespace Conversion
             int mapping = ReadMapping(name,out schemaType,out precision);
             if (mapping == -1) { return null; }
             if ((mapping > 0) && (schemaType != null) && (schemaType.Length > 0)) { name = schemaType; }
-            RecordRows.Add(groupNo);
-            RecordValues.Add(name);
+            FieldIndexes.Add(groupNo);
+            FieldNames.Add(name);
             return (mapping > 0) ? name : null;
         }
         /// <summary>

@@ -124,15 +124,15 @@ namespace Converter {
 			for(int i=0;i<inputTable.GetFieldCount();i++) {
 				string sFieldName=inputTable.GetFieldName(i);
 				int mappedIndex;
-				// With a field mapping in place, fields absent from RecordRows are dropped and
+				// With a field mapping in place, fields absent from FieldIndexes are dropped and
 				// the rest take the mapped name.
-				if(RecordRows.Count>0) {
-					mappedIndex=RecordRows.IndexOf(i);
+				if(FieldIndexes.Count>0) {
+					mappedIndex=FieldIndexes.IndexOf(i);
 					//Deleted?
 					if(mappedIndex==-1) {
 						continue;
 					}
-					sFieldName=RecordValues[mappedIndex];
+					sFieldName=FieldNames[mappedIndex];
 				}
 				char cType=inputTable.GetFieldType(i);
 				int nLength=inputTable.GetFieldLength(i);
@@ -217,10 +217,10 @@ namespace Converter {
 			Encoding encIn=SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
 			inputTable.UseEncoding(encIn);
 
-			RecordRows.Clear();
-			RecordValues.Clear();
+			FieldIndexes.Clear();
+			FieldNames.Clear();
 			for(int i=0;i<inputTable.GetFieldCount();i++) {
-				AddRecord(i,inputTable.GetFieldName(i));
+				AddFieldMapping(i,inputTable.GetFieldName(i));
 			}
 
 			// Create result DBF
@@ -253,13 +253,13 @@ namespace Converter {
 					if(!SharedState.Options.skipDeleted||!inputTable.IsCurrentRecordDeleted()) {
 						for(int i=0;i<inputTable.GetFieldCount();i++) {
 							string sName=inputTable.GetFieldName(i);
-							if(RecordRows.Count>0) {
-								int mappedIndex=RecordRows.IndexOf(i);
+							if(FieldIndexes.Count>0) {
+								int mappedIndex=FieldIndexes.IndexOf(i);
 								//Deleted?
 								if(mappedIndex==-1) {
 									continue;
 								}
-								sName=RecordValues[mappedIndex];
+								sName=FieldNames[mappedIndex];
 							}
 							char cType=inputTable.GetFieldType(i);
 							if(inputTable.IsMemo(i)) {

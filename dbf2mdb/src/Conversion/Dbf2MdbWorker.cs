@@ -261,16 +261,16 @@ namespace Conversion
             for (int j = 0; j < source.GetFieldCount(); j++)
             {
                 string fieldName = source.GetFieldName(j);
-                // When a field selection exists, only listed fields are kept and RecordValues gives each
+                // When a field selection exists, only listed fields are kept and FieldNames gives each
                 // its output name.
-                if (RecordRows.Count > 0)
+                if (FieldIndexes.Count > 0)
                 {
-                    int position = RecordRows.IndexOf(j);
+                    int position = FieldIndexes.IndexOf(j);
                     if (position == -1)
                     {
                         continue;
                     }
-                    fieldName = RecordValues[position];
+                    fieldName = FieldNames[position];
                 }
                 
                     string column = "[" + fieldName + "] ";
@@ -438,11 +438,11 @@ namespace Conversion
             source.UseEncoding(enc);
             
             // Field mapping is rebuilt from the DBF field names for every table.
-            RecordRows.Clear();
-            RecordValues.Clear();
+            FieldIndexes.Clear();
+            FieldNames.Clear();
             for (int i = 0; i < source.GetFieldCount(); i++)
             {
-                AddRecord(i, source.GetFieldName(i));
+                AddFieldMapping(i, source.GetFieldName(i));
             }
             
             if (!openDatabase(w))
@@ -499,9 +499,9 @@ namespace Conversion
                         for (int i = 0; i < source.GetFieldCount(); i++)
                         {
                             int valueIndex = 0;
-                            if (RecordRows.Count > 0)
+                            if (FieldIndexes.Count > 0)
                             {
-                                valueIndex = RecordRows.IndexOf(i);
+                                valueIndex = FieldIndexes.IndexOf(i);
                                 if (valueIndex == -1)
                                 {
                                     continue;
@@ -575,7 +575,7 @@ namespace Conversion
                                 }
                                 if (value != null)
                                 {
-                                    fields.Add(RecordValues[valueIndex]);
+                                    fields.Add(FieldNames[valueIndex]);
                                     values.Add(value);
                                 }
                             }

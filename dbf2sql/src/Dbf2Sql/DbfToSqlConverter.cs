@@ -146,11 +146,11 @@ namespace Dbf2Sql
 			worker.ReportProgress(0, new ProgressReport(ProgressKind.SetMaximum, ProgressTotal, "", ""));
 			Encoding encoding = SharedState.Options.GetEncoding(SharedState.Options.InputEncoding);
 			reader.UseEncoding(encoding);
-			RecordRows.Clear();
-			RecordValues.Clear();
+			FieldIndexes.Clear();
+			FieldNames.Clear();
 			for (int i = 0; i < reader.GetFieldCount(); i++)
 			{
-				AddRecord(i, reader.GetFieldName(i));
+				AddFieldMapping(i, reader.GetFieldName(i));
 			}
 			if (!OpenOutput(worker))
 			{
@@ -182,7 +182,7 @@ namespace Dbf2Sql
 						string columnName = reader.GetFieldName(j);
 						string mappedName = null;
 						string sqlType = null;
-						if (RecordRows.Count > 0)
+						if (FieldIndexes.Count > 0)
 						{
 							int mapping = ReadMapping(columnName, out mappedName, out sqlType);
 							if (mapping == -1)
@@ -267,14 +267,14 @@ namespace Dbf2Sql
 							for (int k = 0; k < reader.GetFieldCount(); k++)
 							{
 								string columnName = reader.GetFieldName(k);
-								if (RecordRows.Count > 0)
+								if (FieldIndexes.Count > 0)
 								{
-									int position = RecordRows.IndexOf(k);
+									int position = FieldIndexes.IndexOf(k);
 									if (position == -1)
 									{
 										continue;
 									}
-									columnName = RecordValues[position];
+									columnName = FieldNames[position];
 								}
 								if (nameWritten)
 								{
@@ -298,7 +298,7 @@ namespace Dbf2Sql
 						bool valueWritten = false;
 						for (int l = 0; l < reader.GetFieldCount(); l++)
 						{
-							if (RecordRows.Count > 0 && RecordRows.IndexOf(l) == -1)
+							if (FieldIndexes.Count > 0 && FieldIndexes.IndexOf(l) == -1)
 							{
 								continue;
 							}

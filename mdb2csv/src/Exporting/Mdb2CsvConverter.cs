@@ -127,7 +127,7 @@ namespace Exporting
         /// Writes a header of column names, then every row, reporting progress each time the whole
         /// percentage changes.
         /// </summary>
-        public override bool ReportOutputReady(BackgroundWorker bw)
+        public override bool ConvertTable(BackgroundWorker bw)
         {
             this.columns = this.database.GetColumnInfos(this.CurrentTable);
             this.ProgressTotal = 100;

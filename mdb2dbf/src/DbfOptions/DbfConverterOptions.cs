@@ -21,7 +21,7 @@ namespace DbfOptions
             // Zero leaves precision on Auto; AdjustFieldTypes only forces decimals when this is
             // above 0.
             precision = 0;
-            // 1251 is the default output code page passed to UseEncoding in ReportOutputReady.
+            // 1251 is the default output code page passed to UseEncoding in ConvertTable.
             OutputEncoding = 1251;
         }
 

@@ -188,7 +188,7 @@ namespace Mdb2DbfEngine
             return true;
         }
 
-        public override bool ReportOutputReady(BackgroundWorker worker)
+        public override bool ConvertTable(BackgroundWorker worker)
         {
             // fields must be filled and adjusted before OpenWriter, as CreateDbfFile builds the
             // file header from them.

@@ -210,7 +210,7 @@ namespace MdbConverter {
       return true;
     }
     // Export
-    public override bool ReportOutputReady(System.ComponentModel.BackgroundWorker worker) {
+    public override bool ConvertTable(System.ComponentModel.BackgroundWorker worker) {
       columns = database.GetColumnInfos(CurrentTable);
       ProgressTotal = 100;
       worker.ReportProgress(0, new Progress.ProgressReport(Progress.ProgressKind.SetMaximum, ProgressTotal, "", ""));
@@ -261,13 +261,13 @@ namespace MdbConverter {
             for (int columnIndex = 0; columnIndex < columns.Count; columnIndex++) {
               string header = columns[columnIndex].Caption;
               // When a column selection exists, only listed columns are written, under the
-              // replacement name at the same position in RecordValues.
-              if (RecordRows.Count > 0) {
-                int position = RecordRows.IndexOf(columnIndex);
+              // replacement name at the same position in FieldNames.
+              if (FieldIndexes.Count > 0) {
+                int position = FieldIndexes.IndexOf(columnIndex);
                 if (position == -1) {
                   continue;
                 }
-                header = RecordValues[position];
+                header = FieldNames[position];
               }
               sheet.WriteString(sheetRow, column, PrepareText(header));
               column++;
@@ -285,8 +285,8 @@ namespace MdbConverter {
           }
           column = 0;
           for (int columnIndex = 0; columnIndex < row.ItemArray.Count(); columnIndex++) {
-            if (RecordRows.Count > 0) {
-              int position = RecordRows.IndexOf(columnIndex);
+            if (FieldIndexes.Count > 0) {
+              int position = FieldIndexes.IndexOf(columnIndex);
               if (position == -1) {
                 continue;
               }

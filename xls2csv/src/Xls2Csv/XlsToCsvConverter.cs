@@ -12,7 +12,7 @@ namespace Xls2Csv
 {
     
 	/// <summary>
-	/// Converts one named sheet to delimited text; OpenSource loads the workbook, ReportOutputReady writes rows,
+	/// Converts one named sheet to delimited text; OpenSource loads the workbook, ConvertTable writes rows,
 	/// CloseSource drops the references.
 	/// </summary>
 	class XlsToCsvConverter : ConverterBase
@@ -214,7 +214,7 @@ namespace Xls2Csv
 			return path;
 		}
 
-		public override bool ReportOutputReady(BackgroundWorker worker)
+		public override bool ConvertTable(BackgroundWorker worker)
 		{
 			int percent;
 			int lastPercent;

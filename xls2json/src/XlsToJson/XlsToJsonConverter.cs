@@ -201,7 +201,7 @@ namespace XlsToJson
             return true;
         }
 
-        public override bool ReportOutputReady(System.ComponentModel.BackgroundWorker worker)
+        public override bool ConvertTable(System.ComponentModel.BackgroundWorker worker)
         {
             if (!SelectSheet())
             {

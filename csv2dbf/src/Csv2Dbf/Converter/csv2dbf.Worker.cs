@@ -158,7 +158,7 @@ namespace Csv2Dbf.Converter
             }
 
             // The line after the skipped ones is always taken as the names line, even when firstLine is
-            // off. In that case the names come from AddRecord or fall back to FLD_nnnn.
+            // off. In that case the names come from AddFieldMapping or fall back to FLD_nnnn.
             var line = reader.ReadLine();
 
             if (line == null)
@@ -170,8 +170,8 @@ namespace Csv2Dbf.Converter
 
             maxId = Math.Max(maxId, lineItems.Count);
 
-            RecordRows.Clear();
-            RecordValues.Clear();
+            FieldIndexes.Clear();
+            FieldNames.Clear();
 
             var id = 0;
             
@@ -179,7 +179,7 @@ namespace Csv2Dbf.Converter
             {
                 string name = "";
 
-                var mappedName = AddRecord(id, item);
+                var mappedName = AddFieldMapping(id, item);
 
                 if (mappedName != null)
                 {
