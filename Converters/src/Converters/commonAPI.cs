@@ -42,8 +42,8 @@ namespace Converters {
 
 			Shared.SharedState.Options.ApplyCommandLine (parameters);
 
-			// Code 10 is reported when the action for an existing file or table is still set to ask, or when
-			// there are no files or no output folder. No worker is created in that case.
+			// Code 10 is reported when the action for an existing file or table is still set to
+			// ask, or when there are no files or no output folder. No worker is created in that case.
 			if ((Shared.SharedState.Options.onDupFile == ExistingFileAction.askType) || (Shared.SharedState.Options.optsDoRecreateAccessTable == ExistingFileAction.askType) || (Shared.SharedState.Options.filesList.Count == 0) || (Shared.SharedState.Options.outputFolder == null) || (Shared.SharedState.Options.outputFolder.Length == 0)) {
 				if (conversionDidFail != null)
 					conversionDidFail (10);

@@ -12,8 +12,8 @@ namespace Xls2Csv
 {
     
 	/// <summary>
-	/// Converts one named sheet to delimited text; OpenSource loads the workbook, ConvertTable writes rows,
-	/// CloseSource drops the references.
+	/// Converts one named sheet to delimited text; OpenSource loads the workbook, ConvertTable
+	/// writes rows, CloseSource drops the references.
 	/// </summary>
 	class XlsToCsvConverter : ConverterBase
 	{

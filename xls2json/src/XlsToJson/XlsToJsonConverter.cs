@@ -523,7 +523,8 @@ namespace Converters.Properties
             {
                 if (object.ReferenceEquals(resourceManager, null))
                 {
-                    resourceManager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
+                    System.Resources.ResourceManager manager = new System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
+                    resourceManager = manager;
                 }
 
                 return resourceManager;
@@ -543,7 +544,8 @@ namespace Converters.Properties
         {
             get
             {
-                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("spinner", resourceCulture);
+                object resource = ResourceManagerInstance.GetObject("spinner", resourceCulture);
+                return (System.Drawing.Bitmap)resource;
             }
         }
 
@@ -551,13 +553,15 @@ namespace Converters.Properties
         {
             get
             {
-                return (System.Drawing.Bitmap)ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
+                object resource = ResourceManagerInstance.GetObject("xls2jsn", resourceCulture);
+                return (System.Drawing.Bitmap)resource;
             }
         }
 
         internal static System.Drawing.Icon Icon()
         {
-            return (System.Drawing.Icon)ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
+            object resource = ResourceManagerInstance.GetObject("xls2jsnico", resourceCulture);
+            return (System.Drawing.Icon)resource;
         }
     }
     [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]

@@ -21,7 +21,8 @@ namespace Converters.Properties
                 // Created on first use and reused; a null culture uses the current UI culture.
                 if (object.ReferenceEquals(resourceManager, null))
                 {
-                    resourceManager = new global::System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Converters.Properties.Resources", typeof(Resources).Assembly);
+                    resourceManager = temp;
                 }
                 return resourceManager;
             }
@@ -40,7 +41,8 @@ namespace Converters.Properties
             {
                 // The result is cast directly, so a missing or differently typed resource gives
                 // null or a cast error.
-                return (System.Drawing.Bitmap)Manager.GetObject("mdb2csv", resourceCulture);
+                object obj = Manager.GetObject("mdb2csv", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
         /// <summary>
@@ -48,13 +50,15 @@ namespace Converters.Properties
         /// </summary>
         internal static System.Drawing.Icon Icon()
         {
-            return (System.Drawing.Icon)Manager.GetObject("mdb2csvico", resourceCulture);
+            object obj = Manager.GetObject("mdb2csvico", resourceCulture);
+            return ((System.Drawing.Icon)(obj));
         }
         internal static System.Drawing.Bitmap spinner
         {
             get
             {
-                return (System.Drawing.Bitmap)Manager.GetObject("spinner", resourceCulture);
+                object obj = Manager.GetObject("spinner", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
             }
         }
     }
